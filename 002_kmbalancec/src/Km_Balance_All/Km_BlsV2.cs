@@ -210,7 +210,7 @@ namespace km_balance_c.Km_Balance_All
         /// </summary>
         public override void IniDefaultStr()
         {
-            DefaultIpFile = km_balance_c.Km_Balance_All.Km_BalanceParm.FileDir + "\\BLSV2.ini";
+            DefaultIpFile = Km_BalanceParm.FileDir + "\\BLSV2.ini";
             AllIpFile = "";
             DefaultPlu = "";
             DefaultMemo = "本型号为佰伦斯传秤V2版本，通过佰伦斯厂商提供的动态库传秤";
@@ -227,9 +227,9 @@ namespace km_balance_c.Km_Balance_All
             {
                 // When there is no V2 file yet, the settings of an existing BLS.ini are taken over
                 // by copying it.
-                if (File.Exists(km_balance_c.Km_Balance_All.Km_BalanceParm.FileDir + "\\BLS.ini"))
+                if (File.Exists(Km_BalanceParm.FileDir + "\\BLS.ini"))
                 {
-                    File.Copy(km_balance_c.Km_Balance_All.Km_BalanceParm.FileDir + "\\BLS.ini", DefaultIpFile, true);
+                    File.Copy(Km_BalanceParm.FileDir + "\\BLS.ini", DefaultIpFile, true);
                 }
             }
             Km_IniFile iniFile = new Km_IniFile(DefaultIpFile);
@@ -341,12 +341,12 @@ namespace km_balance_c.Km_Balance_All
             string iniFile = DefaultIpFile;
             // The driver DLL is expected in Km_BalanceParm.FileDir. A missing file stops the whole
             // run before any scale is contacted.
-            string kMBlV7 = km_balance_c.Km_Balance_All.Km_BalanceParm.FileDir + "\\MBLSDRV.dll";
+            string kMBlV7 = Km_BalanceParm.FileDir + "\\MBLSDRV.dll";
             BalanceResult = new km_balance_c.Model.RespBalanceResult();
             if (!File.Exists(kMBlV7))
             {
                 Messages = "缺失传秤关键文件 " + kMBlV7;
-                Km_Balance_Class.ErrCollention(Messages);
+                this.ErrCollention(Messages);
                 BalanceResult.Message = Messages;
                 BalanceResult.Status = -1;
                 ListBalanceResult(BalanceResult);
@@ -357,7 +357,7 @@ namespace km_balance_c.Km_Balance_All
             if (value == "" || value == "0.0.0.0")
             {
                 Messages = "秤IP地址 配置错误!";
-                Km_Balance_Class.ErrCollention(Messages);
+                this.ErrCollention(Messages);
                 BalanceResult.Message = Messages;
                 BalanceResult.Status = -1;
                 ListBalanceResult(BalanceResult);
@@ -369,7 +369,7 @@ namespace km_balance_c.Km_Balance_All
             if (iPLis == null || iPLis.Count == 0)
             {
                 Messages = "未选择传秤IP信息!";
-                Km_Balance_Class.ErrCollention(Messages);
+                this.ErrCollention(Messages);
                 BalanceResult.Message = Messages;
                 BalanceResult.Status = -1;
                 ListBalanceResult(BalanceResult);
@@ -391,7 +391,7 @@ namespace km_balance_c.Km_Balance_All
                 if (array.Length < 4)
                 {
                     Messages = "佰伦斯条码秤:IP[" + iPAddress + "]格式不正确!";
-                    Km_Balance_Class.ErrCollention(Messages);
+                    this.ErrCollention(Messages);
                     BalanceResult.Message = Messages;
                     BalanceResult.Status = -1;
                     ListBalanceResult(BalanceResult);
@@ -408,7 +408,7 @@ namespace km_balance_c.Km_Balance_All
                 if ((int)intPtr <= 0)
                 {
                     Messages = "佰伦斯条码秤:IP[" + iPAddress + "]连接失败!";
-                    Km_Balance_Class.ErrCollention(Messages);
+                    this.ErrCollention(Messages);
                     PMbsDisConnectEx(intPtr);
                     BalanceResult.Message = Messages;
                     BalanceResult.Status = -1;
@@ -523,7 +523,7 @@ namespace km_balance_c.Km_Balance_All
                                 {
                                     // The message names the first PLU of the cluster that failed.
                                     Messages = $"IP{iPAddress}商品{list[0].LFCode}传输PLU信息失败";
-                                    Km_Balance_Class.ErrCollention(Messages);
+                                    this.ErrCollention(Messages);
                                     PMbsDisConnectEx(intPtr);
                                     flag = false;
                                     BalanceResult.Message = Messages;
@@ -551,7 +551,7 @@ namespace km_balance_c.Km_Balance_All
                             if (PMbsTransferPLUCluster(intPtr, pPC2) > 0)
                             {
                                 Messages = $"IP{iPAddress}商品{list[0].LFCode}传输PLU信息失败";
-                                Km_Balance_Class.ErrCollention(Messages);
+                                this.ErrCollention(Messages);
                                 PMbsDisConnectEx(intPtr);
                                 BalanceResult.Message = Messages;
                                 BalanceResult.Status = -1;
@@ -566,7 +566,7 @@ namespace km_balance_c.Km_Balance_All
                         if (num > 0 && Km_BalanceParm.HotKey == "YES" && PMbsTransferHotkey(intPtr, array3) > 0)
                         {
                             Messages = $"IP{iPAddress}传输热键信息失败";
-                            Km_Balance_Class.ErrCollention(Messages);
+                            this.ErrCollention(Messages);
                             PMbsDisConnectEx(intPtr);
                             BalanceResult.Message = Messages;
                             BalanceResult.Status = -1;
@@ -597,7 +597,7 @@ namespace km_balance_c.Km_Balance_All
                                     if (PMbsTransferSMessage(intPtr, Km_ConverHelper.ToInt32(dataRow2["item_subno"].ToString().PadLeft(6, '0').Substring(0, 6)), array5) > 0)
                                     {
                                         Messages = $"IP{iPAddress}商品编码{dataRow2["item_no"].ToString()}传成分{text3}";
-                                        Km_Balance_Class.ErrCollention(Messages);
+                                        this.ErrCollention(Messages);
                                         PMbsDisConnectEx(intPtr);
                                         flag = false;
                                         BalanceResult.Message = Messages;
@@ -615,7 +615,7 @@ namespace km_balance_c.Km_Balance_All
                     {
                         PMbsDisConnectEx(intPtr);
                         Messages = $"IP{iPAddress}传秤成功！";
-                        Km_Balance_Class.ErrCollention(Messages);
+                        this.ErrCollention(Messages);
                         BalanceResult.Message = Messages;
                         BalanceResult.Status = 1;
                         ListBalanceResult(BalanceResult);

@@ -118,12 +118,10 @@ namespace km_balance_c
             // 
             // col_auto_flag
             // 
-            this.col_auto_flag.DataPropertyName = "auto_flag";
+            this.col_auto_flag.DataPropertyName = "choose";
             this.col_auto_flag.HeaderText = "选择";
             this.col_auto_flag.Name = "auto_flag";
             this.col_auto_flag.Width = 40;
-            this.col_auto_flag.TrueValue = "1";
-            this.col_auto_flag.FalseValue = "0";
             // 
             // col_item_no
             // 

@@ -30,8 +30,25 @@ namespace km_balance_c
         public Km_BalanceForm_Page1()
         {
             InitializeComponent();
+            dtItem.Columns.Add("choose", typeof(bool));
+            dtItem.ColumnChanged += dtItem_ColumnChanged;
             dgv_item.AutoGenerateColumns = false;
             dgv_item.DataSource = dtItem;
+        }
+
+        /// <summary>
+        /// 选择列绑定布尔列choose, 与驱动读取的auto_flag("1"/"0")同步
+        /// </summary>
+        private void dtItem_ColumnChanged(object sender, DataColumnChangeEventArgs e)
+        {
+            if (e.Column.ColumnName == "auto_flag" && !true.Equals(e.Row["choose"]) == (e.ProposedValue.ToString() == "1"))
+            {
+                e.Row["choose"] = e.ProposedValue.ToString() == "1";
+            }
+            else if (e.Column.ColumnName == "choose" && (e.Row["auto_flag"].ToString() == "1") != true.Equals(e.ProposedValue))
+            {
+                e.Row["auto_flag"] = true.Equals(e.ProposedValue) ? "1" : "0";
+            }
         }
 
         public Km_BalanceForm_Page1(string disMode) : this()
@@ -192,9 +209,9 @@ namespace km_balance_c
             foreach (DataRow source in dt.Rows)
             {
                 DataRow dr = dtItem.NewRow();
-                foreach (DataColumn column in dtItem.Columns)
+                foreach (DataColumn column in NewItemTable().Columns)
                 {
-                    dr[column] = dt.Columns.Contains(column.ColumnName) ? source[column.ColumnName].ToString() : "";
+                    dr[column.ColumnName] = dt.Columns.Contains(column.ColumnName) ? source[column.ColumnName].ToString() : "";
                 }
                 for (int i = 0; i < defaults.Length && i + 2 < Km_BalanceParm.DefalutSetValue.Count; i++)
                 {
@@ -298,6 +315,7 @@ namespace km_balance_c
             {
                 dt.ImportRow(dr);
             }
+            dt.Columns.Remove("choose");
             if (dt.Rows.Count == 0)
             {
                 ShowMessage("请选择需要传秤的商品!");

@@ -275,7 +275,6 @@ namespace km_balance_c
             this.Controls.Add(this.gb_auto);
             this.Name = "Km_BalanceForm_Page2";
             this.Text = "Km_BalanceForm_Page2";
-            this.Load += new System.EventHandler(this.Km_BalanceForm_Page2_Load);
             ((System.ComponentModel.ISupportInitialize)(this.dgv_ip)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.dgv_parm)).EndInit();
             this.gb_auto.ResumeLayout(false);

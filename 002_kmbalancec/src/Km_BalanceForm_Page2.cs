@@ -1,9 +1,13 @@
 using km_balance_c.Comm_Frm;
+using km_balance_c.Common;
+using km_balance_c.Handler;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
+using System.Web.Http;
+using System.Web.Http.SelfHost;
 using System.Windows.Forms;
 
 namespace km_balance_c
@@ -19,10 +23,15 @@ namespace km_balance_c
         /// 定时自动传秤
         /// </summary>
         public event AutoTransHandler page1AutoTrans;
+        private DisPlayMsgHandler disPlayMsg;
         /// <summary>
-        /// 主窗体显示局域网服务地址
+        /// 主窗体显示局域网服务地址; 订阅时即显示服务当前状态
         /// </summary>
-        public event DisPlayMsgHandler DisPlayMsgFather;
+        public event DisPlayMsgHandler DisPlayMsgFather
+        {
+            add { disPlayMsg += value; value(apiInfo, apiInfo != ""); }
+            remove { disPlayMsg -= value; }
+        }
         public DataTable page1_dtItem;
 
         /// <summary>
@@ -79,10 +88,6 @@ namespace km_balance_c
             string type = ini.ReadString("app_env", "balancetype", "");
             cmb_type.Items.AddRange(Km_Balance_Factory.BalanceTypes.ToArray());
             cmb_type.SelectedIndex = Math.Max(0, Km_Balance_Factory.BalanceTypes.IndexOf(type));
-        }
-
-        private void Km_BalanceForm_Page2_Load(object sender, EventArgs e)
-        {
             StartAuto();
             StartApi();
         }
@@ -178,8 +183,40 @@ namespace km_balance_c
         #endregion
 
         #region 局域网服务
+        private HttpSelfHostServer apiServer;
+        private string apiInfo = "";
+
+        private void ShowApi(string info)
+        {
+            apiInfo = info;
+            disPlayMsg?.Invoke(info, info != "");
+        }
+
+        /// <summary>
+        /// ApiBalance为"1"时在ApiPort开启局域网服务
+        /// </summary>
         private void StartApi()
         {
+            CloseMessage();
+            if (Km_BalanceParm.ApiBalance != "1")
+            {
+                return;
+            }
+            try
+            {
+                HttpSelfHostConfiguration config = new HttpSelfHostConfiguration("http://localhost:" + Km_BalanceParm.ApiPort);
+                config.Routes.MapHttpRoute("api", "api/{controller}/{action}/{id}", new { id = RouteParameter.Optional });
+                config.MessageHandlers.Add(new CorsHandler());
+                apiServer = new HttpSelfHostServer(config);
+                apiServer.OpenAsync().Wait();
+                ShowApi("局域网[http://" + CommonHelper.GetLocalIP() + ":" + Km_BalanceParm.ApiPort + "]服务已开启");
+            }
+            catch (Exception ex)
+            {
+                Km_Log.WriteLog("开启局域网服务", Km_BalanceParm.ApiPort, ex);
+                apiServer = null;
+                ShowApi("局域网服务开启失败:" + ex.GetBaseException().Message);
+            }
         }
 
         /// <summary>
@@ -187,7 +224,13 @@ namespace km_balance_c
         /// </summary>
         public void CloseMessage()
         {
-            DisPlayMsgFather?.Invoke("", false);
+            if (apiServer != null)
+            {
+                apiServer.CloseAsync().Wait();
+                apiServer.Dispose();
+                apiServer = null;
+            }
+            ShowApi("");
         }
         #endregion
     }

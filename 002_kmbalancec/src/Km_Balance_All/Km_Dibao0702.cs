@@ -318,7 +318,7 @@ namespace km_balance_c.Km_Balance_All
                     }
                     else
                     {
-                        name1 = ChinaString(name1).PadRight(24, ' ');
+                        name1 = name1.PadRight(24, ' ');
                     }
                     SB.Append(name);
                     SB.Append("L2" + groupStr + "A");               // 秤号+秤组号+L2+固定字段
@@ -569,9 +569,9 @@ namespace km_balance_c.Km_Balance_All
 
 
             // 要判断的汉字
-            byte[] bts = System.Text.Encoding.Default.GetBytes(str);
-            // The work is done on default code page bytes, so the length of the returned string
-            // can differ from the input's.
+            byte[] bts = System.Text.Encoding.GetEncoding(936).GetBytes(str);
+            // The work is done on code page 936 bytes (the Chinese Windows default), so the length
+            // of the returned string can differ from the input's.
             for (int i = 0; i < bts.Length; i++)
             {
                 byte first_p = bts[i];
@@ -583,7 +583,7 @@ namespace km_balance_c.Km_Balance_All
                 {
                     short last_p = (short)bts[i + 1];
                     zifu[1] = bts[i + 1];
-                    String zifuu = System.Text.Encoding.Default.GetString(zifu);
+                    String zifuu = System.Text.Encoding.GetEncoding(936).GetString(zifu);
 
                     // Full-width punctuation is replaced by its ASCII counterpart instead of going
                     // through the conversion below.
@@ -622,7 +622,7 @@ namespace km_balance_c.Km_Balance_All
                             A1 = "1" + A.Substring(2, 7);//先计算第一个字节
                             A2 = "1" + A.Substring(A.Length - 7, 7);//先计算第二个字节
                             byte[] bb = new byte[] { Convert.ToByte(Convert.ToInt64(A1, 2)), Convert.ToByte(Convert.ToInt64(A2, 2)) };
-                            Code = System.Text.Encoding.Default.GetString(bb);//两个字节转字符串
+                            Code = System.Text.Encoding.GetEncoding(936).GetString(bb);//两个字节转字符串
                             break;
                     }
                     // The second byte was already used above, so it is skipped here.
@@ -630,7 +630,7 @@ namespace km_balance_c.Km_Balance_All
                 }
                 else // 非汉字字符 
                 {
-                    Code = System.Text.Encoding.Default.GetString(zifu);
+                    Code = System.Text.Encoding.GetEncoding(936).GetString(zifu);
                 }
                 strT += Code;
             }

@@ -11,3 +11,4 @@ for c in "$here"/native/*.c; do
     gcc -shared -fPIC -O2 -o "$out/$(basename "$c" .c)" "$c"
 done
 cp -a "$here"/tools/. "$out"/
+mcs -nologo -r:System.Configuration.Install -out:"$out/installutil.exe" "$here/installutil/installutil.cs"

@@ -75,18 +75,18 @@ namespace BalanceTool.Tests
         }
 
         [Fact]
-        public void WithTheServiceOnCloseKeepsRunningAndTrayExitCloses()
+        public void ABackupOrTheServiceKeepsItRunningUntilTrayExit()
         {
             string dir = TestSupport.NewProgramDir();
             string url = TestSupport.StartStoreService();
             Km_BalanceForm form = Start("XLS/[" + url + "]/m001/C23001/u1/x/k1", dir);
+            form._IsGetInfo = true;
+            form.Close();
+            Assert.False(form.IsDisposed);
+            form._IsGetInfo = false;
             Km_BalanceParm.ApiBalance = "1";
             form.Close();
             Assert.False(form.IsDisposed);
-            form._IsGetInfo = true;
-            TestSupport.Click(form, "cms_close_Click");
-            Assert.False(form.IsDisposed);
-            form._IsGetInfo = false;
             TestSupport.Click(form, "cms_close_Click");
             Assert.True(form.IsDisposed);
         }

@@ -132,7 +132,7 @@ namespace BalanceTool.Tests
                     }
                     if (form.GetType().Name == "MessageBoxForm")
                     {
-                        Messages.Add(string.Join(" ", All(form).Select(c => c.Text).Where(t => t != "")));
+                        Messages.Add(form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form).ToString());
                         form.Close();
                     }
                 }

@@ -76,7 +76,7 @@ namespace km_balance_c
                 {
                     // With a null password the entries are written without encryption.
                     stream.Password = password;
-                    stream.SetComment(comment);
+                    stream.SetComment(comment ?? "");
                     stream.SetLevel(compressionLevel);
                     // Keys are full disk paths and values are names inside the archive. Any key
                     // that is not an existing file, including a path that does not exist, is

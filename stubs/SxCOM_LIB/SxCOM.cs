@@ -12,17 +12,22 @@ namespace SxCOM_LIB.SxCOM
     {
         // The driver hands Windows paths ("...\\SxCOM"); make them usable on this system too.
         internal static string Fix(string p) { return p.Replace('\\', Path.DirectorySeparatorChar); }
+
+        internal static readonly Encoding Utf8 = new UTF8Encoding(false);
     }
 
     public class ConvertData
     {
-        /// <summary>Reads dir/file (csv lines) and dir/iffile (field names, comma separated), writes dir/type.dat. 0 = success.</summary>
+        /// <summary>Reads dir/file (csv lines) and dir/iffile (a line of field names, comma separated; '#' starts a comment line),
+        /// writes dir/type.dat. 0 = success.</summary>
         public int Convert(string dir, string file, string type, string iffile)
         {
             try
             {
                 dir = SxPath.Fix(dir);
-                string[] fields = File.ReadAllText(Path.Combine(dir, iffile)).Trim().Split(',');
+                File.Delete(Path.Combine(dir, type + ".dat"));
+                string[] fields = File.ReadAllLines(Path.Combine(dir, iffile))
+                    .Last(l => l.Trim() != "" && !l.StartsWith("#")).Split(',');
                 string[] lines = File.ReadAllLines(Path.Combine(dir, file), Encoding.UTF8)
                     .Where(l => l.Trim() != "").ToArray();
                 if (fields.Length < 2 || lines.Length == 0) return -1;
@@ -35,7 +40,7 @@ namespace SxCOM_LIB.SxCOM
                     for (int i = 0; i < fields.Length; i++) sb.Append(" " + fields[i].Trim() + "=" + v[i]);
                     sb.AppendLine();
                 }
-                File.WriteAllText(Path.Combine(dir, type + ".dat"), sb.ToString(), Encoding.UTF8);
+                File.WriteAllText(Path.Combine(dir, type + ".dat"), sb.ToString(), SxPath.Utf8);
                 return 0;
             }
             catch (Exception) { return -1; }
@@ -55,7 +60,7 @@ namespace SxCOM_LIB.SxCOM
                 string data = File.ReadAllText(Path.Combine(dir, cmd[1] + ".dat"), Encoding.UTF8);
                 string scale = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(dir)), "scales", ip);
                 Directory.CreateDirectory(scale);
-                File.WriteAllText(Path.Combine(scale, cmd[1] + ".txt"), "port=" + port + "\n" + data, Encoding.UTF8);
+                File.WriteAllText(Path.Combine(scale, cmd[1] + ".txt"), "port=" + port + "\n" + data, SxPath.Utf8);
                 return 0;
             }
             catch (Exception) { return -1; }

@@ -207,7 +207,7 @@ namespace km_balance_c.Km_Balance_All
                     { dt_filter.ImportRow(dr); }
                 }
                 this.Balance_Exp(dt_filter, null);
-                RunExeByProcess(Km_BalanceParm.FileDir + "\\SxCOM\\RemoveBOM.bat", "", "", false, false);
+                RunExeByProcess(Km_BalanceParm.FileDir + "\\SxCOM\\RemoveBOM.bat", "", "", true, false);
                 ConvertData ms = new ConvertData();
                 if (ms.Convert(Km_BalanceParm.FileDir + "\\SxCOM", "plu_utf.txt", "PLST", "plstcsv.if") != 0)
                 {

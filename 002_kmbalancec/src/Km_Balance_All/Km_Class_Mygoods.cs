@@ -617,6 +617,9 @@ namespace km_balance_c.Km_Balance_All
                 im.WriteStringByFile(Km_BalanceParm.IniFileName, BalanceTypeJInfo, ipmol.IPAddress + "CLS", ipmol.ClassNo);
                 im.WriteStringByFile(Km_BalanceParm.IniFileName, BalanceTypeJInfo, ipmol.IPAddress + "memo", ipmol.Memo);
                 SetIPMemo(ipmol);
+                im.WriteStringByFile(DefaultIpFile_ini, (i + 1).ToString(), "IP", ipmol.IPAddress);
+                im.WriteStringByFile(DefaultIpFile_ini, (i + 1).ToString(), "PORT", ipmol.Port);
+                im.WriteStringByFile(DefaultIpFile_ini, (i + 1).ToString(), "configs", ipmol.IsChoose);
 
 
                 // IP地址 lists every scale, while Ip.xml and ip.ini list only the selected ones. For

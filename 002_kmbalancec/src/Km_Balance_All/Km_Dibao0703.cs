@@ -193,7 +193,7 @@ namespace km_balance_c.Km_Balance_All
             {
                 Messages = "传输完成！";
                 ErrCollention(Messages);
-                return -1;
+                return 1;
             }
             else if (result == "No commL.dll")
             {

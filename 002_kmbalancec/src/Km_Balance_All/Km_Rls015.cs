@@ -171,6 +171,7 @@ namespace km_balance_c.Km_Balance_All
                     continue;
                 }
 
+                base.BalanceResult = new RespBalanceResult();
                 DataRow[] filRows = base.GetFilterRows(dt, Km_BalanceParm.ListIPAddress[k]);
                 // An empty filter result is reported as a failure for this address, and no
                 // connection is made.
@@ -721,6 +722,7 @@ namespace km_balance_c.Km_Balance_All
                             base.Messages = "[IP:" + ip + "]传秤成功！";
                             base.ErrCollention(base.Messages);
                             Km_Log.WriteLog(base.Messages, "", null);
+                            base.BalanceResult = new RespBalanceResult { Ip = ip };
                             base.BalanceResult.Message = base.Messages;
                             base.BalanceResult.Status = 1;
                             base.ListBalanceResult(base.BalanceResult);
@@ -744,8 +746,8 @@ namespace km_balance_c.Km_Balance_All
 
         /// <summary>
         /// Builds one comma-separated line per row flagged for automatic upload and writes the text
-        /// to the file in filename. The method always returns true, and with no matching rows an
-        /// empty text is written.
+        /// to the file in filename (PLUFileName for an export, where filename is not set). The
+        /// method always returns true, and with no matching rows an empty text is written.
         /// </summary>
         public override bool Balance_Exp(DataTable dt, IPModle mode = null)
         {
@@ -799,7 +801,7 @@ namespace km_balance_c.Km_Balance_All
                 sb.Append("1,");
                 sb.Append("\r\n");
             }
-            Km_Balance_Class.Writefile(filename, sb.ToString());
+            Km_Balance_Class.Writefile(filename == "" ? Km_BalanceParm.PLUFileName : filename, sb.ToString());
 
             return true;
         }

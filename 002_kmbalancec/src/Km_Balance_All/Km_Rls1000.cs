@@ -306,6 +306,7 @@ namespace km_balance_c.Km_Balance_All
                     continue;
                 }
                
+               BalanceResult = new Model.RespBalanceResult();
                BalanceResult.Ip= Km_BalanceParm.ListIPAddress[i].IPAddress;
                 BalanceResult.ItemCount = dt.Rows.Count.ToString();
                 ListBalanceResult(BalanceResult);

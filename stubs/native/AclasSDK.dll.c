@@ -1,0 +1,134 @@
+/*
+ * Stand-in for AclasSDK.dll, the Aclas label scale SDK used by driver 0205 Km_Lsm3 (which also
+ * checks for AclasSDKConsole.exe: see stubs/tools/).
+ *
+ * AclasSDK_Sync_ExecTaskA_PB(address, port, protocol, proc type, data type, file) "sends" the
+ * file to the scale, which is a folder: it is written as UTF-8 text to scales/<address>/<name>
+ * below the program folder (the current directory, which the program sets to its own folder),
+ * the name by data type: 0 plu.txt, 3 hotkey.txt, 12/13/14/28 note1..note4.txt, others
+ * data<type>.txt. Answers 0 when sent; 1 before AclasSDK_Initialize, 2 when the file is missing
+ * or unreadable, 266 (no connection) for an empty address. AclasSDK_Sync_MT_ExecTaskA_PB does the
+ * same for each address of a comma-separated list and answers the first failure, else 0.
+ * AclasSDK_Initialize / AclasSDK_Finalize answer TRUE; the progress and stop calls do nothing.
+ */
+#include <iconv.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <sys/stat.h>
+
+static int initialized;
+
+static void fixpath(const char *in, char *out, size_t n)
+{
+    snprintf(out, n, "%s", in ? in : "");
+    for (char *p = out; *p; p++)
+        if (*p == '\\') *p = '/';
+}
+
+static char *read_file(const char *path, size_t *len)
+{
+    struct stat st;
+    FILE *f = stat(path, &st) == 0 && S_ISREG(st.st_mode) ? fopen(path, "rb") : NULL;
+    if (!f) return NULL;
+    char *buf = malloc(st.st_size + 1);
+    size_t n = buf ? fread(buf, 1, st.st_size, f) : 0;
+    fclose(f);
+    if (!buf) return NULL;
+    buf[n] = 0;
+    if (len) *len = n;
+    return buf;
+}
+
+static int valid_utf8(const unsigned char *s, size_t n)
+{
+    for (size_t i = 0; i < n;) {
+        int k = s[i] < 0x80 ? 0 : (s[i] >> 5) == 6 ? 1 : (s[i] >> 4) == 14 ? 2 : (s[i] >> 3) == 30 ? 3 : -1;
+        if (k < 0 || (k > 0 && i + k >= n)) return 0;
+        for (int j = 1; j <= k; j++)
+            if ((s[i + j] >> 6) != 2) return 0;
+        i += k + 1;
+    }
+    return 1;
+}
+
+/* The driver writes its files in GB2312; the scale folder keeps UTF-8 text. */
+static int write_utf8(const char *path, char *data, size_t len)
+{
+    FILE *f = fopen(path, "wb");
+    if (!f) return -1;
+    iconv_t cd;
+    if (!valid_utf8((unsigned char *)data, len) && (cd = iconv_open("UTF-8", "GB18030")) != (iconv_t)-1) {
+        char *out = malloc(len * 2 + 1), *o = out, *in = data;
+        size_t il = len, ol = len * 2;
+        iconv(cd, &in, &il, &o, &ol);
+        iconv_close(cd);
+        fwrite(out, 1, o - out, f);
+        free(out);
+    } else {
+        fwrite(data, 1, len, f);
+    }
+    return fclose(f);
+}
+
+int AclasSDK_Initialize(char **Adjuct)
+{
+    (void)Adjuct;
+    initialized = 1;
+    return 1;
+}
+
+int AclasSDK_Finalize(void)
+{
+    initialized = 0;
+    return 1;
+}
+
+void TASSDKOnProgressEvent(uint32_t nErrorCode, uint32_t Index, uint32_t Total, void *lpUserData)
+{
+    (void)nErrorCode; (void)Index; (void)Total; (void)lpUserData;
+}
+
+int32_t AclasSDK_Sync_ExecTaskA_PB(const char *Addr, uint32_t Port, uint32_t ProtocolType, uint32_t ProcType,
+                                   uint32_t DataType, const char *FileName)
+{
+    (void)Port; (void)ProtocolType; (void)ProcType;
+    char file[4096], path[4096], name[32];
+    if (!initialized) return 1;
+    if (!Addr || !Addr[0]) return 266;
+    fixpath(FileName, file, sizeof file);
+    size_t len;
+    char *data = read_file(file, &len);
+    if (!data) return 2;
+    if (DataType == 0) strcpy(name, "plu.txt");
+    else if (DataType == 3) strcpy(name, "hotkey.txt");
+    else if (DataType >= 12 && DataType <= 14) snprintf(name, sizeof name, "note%u.txt", DataType - 11);
+    else if (DataType == 28) strcpy(name, "note4.txt");
+    else snprintf(name, sizeof name, "data%u.txt", DataType);
+    mkdir("scales", 0777);
+    snprintf(path, sizeof path, "scales/%s", Addr);
+    mkdir(path, 0777);
+    snprintf(path, sizeof path, "scales/%s/%s", Addr, name);
+    int r = write_utf8(path, data, len) == 0 ? 0 : 266;
+    free(data);
+    return r;
+}
+
+int32_t AclasSDK_Sync_MT_ExecTaskA_PB(const char *Addr, uint32_t ProcType, uint32_t DataType, const char *FileName)
+{
+    char list[4096];
+    int32_t first = 0;
+    snprintf(list, sizeof list, "%s", Addr ? Addr : "");
+    if (!list[0]) return 266;
+    for (char *a = strtok(list, ","); a; a = strtok(NULL, ",")) {
+        int32_t r = AclasSDK_Sync_ExecTaskA_PB(a, 0, 0, ProcType, DataType, FileName);
+        if (r && !first) first = r;
+    }
+    return first;
+}
+
+void AclasSDK_StopTask(int64_t THandle)
+{
+    (void)THandle;
+}

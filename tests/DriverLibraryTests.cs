@@ -1,0 +1,106 @@
+using km_balance_c;
+using System.Data;
+using System.IO;
+using System.Text;
+using Xunit;
+
+namespace BalanceTool.Tests
+{
+    /// <summary>
+    /// The drivers that send through a vendor library (stand-ins built from stubs/native/)
+    /// </summary>
+    public class DriverLibraryTests
+    {
+        private string dir;
+
+        /// <summary>
+        /// The driver of the type with the scale at 127.0.0.1, in a fresh program folder
+        /// </summary>
+        private Km_Balance_Class Driver(string code)
+        {
+            dir = TestSupport.NewProgramDir();
+            // Drive C: under Mono: c:\output1.txt (0103) is the file c:/output1.txt below the current directory
+            Directory.CreateDirectory(Path.Combine(dir, "c:"));
+            Km_Balance_Class balance = TestSupport.Driver(code, "127.0.0.1");
+            if (code == "1301")
+            {
+                // The LBMNC path that the first read of a missing RLS1000.ini writes
+                new Km_IniFile(balance.DefaultIpFile).WriteString("CONFIG", "容大RSL1000条码标签秤软件LBMNC安装路径", dir + "\\");
+            }
+            return balance;
+        }
+
+        /// <summary>
+        /// The chosen items, as page 1 hands them to the driver (西红柿, 鲈鱼, 香蕉; 黄瓜 is not chosen)
+        /// </summary>
+        private static DataTable Chosen()
+        {
+            DataTable dt = TestSupport.Items(3);
+            foreach (DataRow dr in dt.Select("auto_flag <> '1'"))
+            {
+                dt.Rows.Remove(dr);
+            }
+            return dt;
+        }
+
+        [Theory]
+        [InlineData("0101", "plu.txt", "传称完成！", "1,00101,0,3.98,0,0,0,5,0,0.000,0,0,0,西红柿,西红柿,", "3,00106,0,2.99,0,0,0,3,0,0.000,1,")]
+        [InlineData("0102", "plu.txt", "传称完成！", "1,00101,0,3.98,0,1,0,5,0,0.000,0,0,0,西红柿,西红柿,", "3,00106,0,2.99,0,3,0,3,")]
+        [InlineData("0103", "plu.txt", "0103托利多Acs-JJ(bCom):IP[127.0.0.1]传秤结果：success", "1,00101,0,3.980,0,1,0,5,0,0,0,0,0,西红柿,", "3,00106,0,2.990,")]
+        [InlineData("0104", "plu.txt", "传称完成！", "1,00101,0,3.98,0,1,,5,0,0.000,0,0,0,西红柿,西红柿,7,", "3,00106,0,2.99,0,3,,3,")]
+        [InlineData("0105", "Item.xml", "IP:[127.0.0.1]传称结果:OK", "<PLU>00101</PLU>", "ValueTypeCode=\"BasePrice\">2.99</ItemPrice>")]
+        [InlineData("0205", "plu.txt", "[IP: 127.0.0.1]传称完成！", "1\t00101\t22\t0\t西红柿\t\t\t3.98\t3.68\t1\t", "3\t00106\t22\t0\t香蕉\t\t\t2.99\t2.80\t4\t")]
+        [InlineData("0902", "plu.txt", "[IP:127.0.0.1]传秤成功！", "1,西红柿,00101,3.98,", "3,香蕉,00106,2.99,")]
+        [InlineData("1301", "plu.txt", "容大条码秤(RLS1000)127.0.0.1 传输完成", "Lfcode=1 Code=00101 PluName=西红柿 BarCode=40 UnitPrice=398 WeightUnit=1", "PluName=香蕉 BarCode=40 UnitPrice=299 WeightUnit=2")]
+        [InlineData("1302", "plu.txt", "容大条码秤(LS015)127.0.0.1 传输完成", "\"PluName\":\"西红柿\",\"LFCode\":1,\"Code\":\"00101\",\"BarCode\":40,\"UnitPrice\":398", "\"PluName\":\"香蕉\",\"LFCode\":3")]
+        [InlineData("2002", "plu.txt", "IP127.0.0.1传秤成功！", "LFCode=101 Code=00101 Name=西红柿 BarCode=0 UnitPrice=398 WeightUnit=0", "LFCode=106 Code=00106 Name=香蕉 BarCode=0 UnitPrice=299 WeightUnit=1")]
+        public void Trans_SendsTheChosenItemsToTheScale(string code, string file, string done, string first, string third)
+        {
+            Km_Balance_Class balance = Driver(code);
+            Assert.Equal(1, balance.Balance_Trans(Chosen()));
+            Assert.Contains(done, balance.Err);
+            Assert.DoesNotContain(balance.Err, e => e.Contains("失败"));
+            Assert.DoesNotContain(balance.BalanceResults, r => r.Status == -1);
+            string text = File.ReadAllText(Path.Combine(dir, "scales", "127.0.0.1", file));
+            Assert.Contains(first, text);
+            Assert.Contains(third, text);
+            Assert.Contains("鲈鱼", text);
+        }
+
+        [Theory]
+        [InlineData("0101", "output.txt", "1,00101,0,3.98,0,0,0,5,0,0.000,0,0,0,西红柿,西红柿,", "3,00106,0,2.99,")]
+        [InlineData("0102", "output.txt", "1,00101,0,3.98,0,1,0,5,", "3,00106,0,2.99,")]
+        [InlineData("0103", "output.txt", "1,00101,0,3.980,0,1,0,5,", "3,00106,0,2.990,")]
+        [InlineData("0104", "output.txt", "1,00101,0,3.98,0,1,,5,", "3,00106,0,2.99,")]
+        [InlineData("0205", "output.txt", "1\t00101\t22\t0\t西红柿\t\t\t3.98\t", "3\t00106\t22\t0\t香蕉\t\t\t2.99\t")]
+        [InlineData("0902", "output.txt", "1,西红柿,00101,3.98,", "3,香蕉,00106,2.99,")]
+        [InlineData("1301", "plu.txt", "Lfcode=1 Code=00101 PluName=西红柿 BarCode=40 UnitPrice=398", "PluName=香蕉 BarCode=40 UnitPrice=299")]
+        public void Exp_WritesThePluFile(string code, string file, string first, string third)
+        {
+            Km_Balance_Class balance = Driver(code);
+            Km_BalanceParm.AutoTrans = "1";   // 1301 shows no message box after the export
+            Assert.True(balance.Balance_Exp(Chosen()));
+            string text = File.ReadAllText(Path.Combine(dir, file), Encoding.GetEncoding("GB2312"));
+            Assert.Contains(first, text);
+            Assert.Contains(third, text);
+            Assert.Contains("鲈鱼", text);
+        }
+
+        [Theory]
+        [InlineData("0104", "Transfereth.dll", "[0104:托利多bPlus]缺少动态库文件{0}\\Transfereth.dll")]
+        [InlineData("0205", "AclasSDK.dll", "{0}\\AclasSDK.dll不存在系统请检查!")]
+        [InlineData("0205", "AclasSDKConsole.exe", "{0}\\AclasSDKConsole.exe不存在系统请检查!")]
+        [InlineData("0902", "DB3API.dll", "[0902:数衡DB3API电子秤] 根目录下 DB3API.dll 不存在！")]
+        [InlineData("1301", "RTSCALEDRV.DLL", "{0}\\RTSCALEDRV.DLL不存在系统请检查!")]
+        [InlineData("1302", "rtslabelscale.dll", "{0}\\rtslabelscale.dll不存在系统请检查!")]
+        [InlineData("2002", "MBLSDRV.dll", "缺失传秤关键文件 {0}\\MBLSDRV.dll")]
+        public void Trans_WithoutTheLibraryFails(string code, string file, string message)
+        {
+            Km_Balance_Class balance = Driver(code);
+            File.Delete(Path.Combine(dir, file));
+            Assert.Equal(-1, balance.Balance_Trans(Chosen()));
+            Assert.Contains(string.Format(message, Km_BalanceParm.FileDir), balance.Err);
+            Assert.False(Directory.Exists(Path.Combine(dir, "scales")));
+        }
+    }
+}

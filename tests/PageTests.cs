@@ -1,6 +1,5 @@
 using km_balance_c;
 using km_balance_c.Comm_Frm;
-using System.ComponentModel;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -95,11 +94,11 @@ namespace BalanceTool.Tests
             using (Km_BalanceForm_Page2 page2 = new Km_BalanceForm_Page2())
             {
                 TestSupport.Find<ComboBox>(page2, "cmb_type").SelectedItem = type;
-                BindingList<IPModle> list = (BindingList<IPModle>)TestSupport.Find<DataGridView>(page2, "dgv_ip").DataSource;
-                Assert.Equal(3, list.Count);
-                list[0].IPAddress = "127.0.0.1";
-                list[0].Memo = "水果";
-                list[1].IPAddress = list[2].IPAddress = "";
+                DataTable ips = (DataTable)TestSupport.Find<DataGridView>(page2, "dgv_ip").DataSource;
+                ips.Clear();
+                TestSupport.Click(page2, "btn_addip_Click");
+                ips.Rows[0]["IPAddress"] = "127.0.0.1";
+                ips.Rows[0]["Memo"] = "水果";
                 TestSupport.Click(page2, "btn_saveip_Click");
                 DataTable parm = (DataTable)TestSupport.Find<DataGridView>(page2, "dgv_parm").DataSource;
                 parm.Select("key = 'bs_branchno'")[0]["value"] = "0007";

@@ -21,6 +21,7 @@ namespace km_balance_c
             this.lbl_memo = new System.Windows.Forms.Label();
             this.dgv_ip = new System.Windows.Forms.DataGridView();
             this.btn_saveip = new System.Windows.Forms.Button();
+            this.btn_addip = new System.Windows.Forms.Button();
             this.dgv_parm = new System.Windows.Forms.DataGridView();
             this.btn_saveparm = new System.Windows.Forms.Button();
             this.gb_auto = new System.Windows.Forms.GroupBox();
@@ -72,6 +73,7 @@ namespace km_balance_c
             // 
             // dgv_ip
             // 
+            this.dgv_ip.AllowUserToAddRows = false;
             this.dgv_ip.BackgroundColor = System.Drawing.SystemColors.Window;
             this.dgv_ip.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
             this.col_IsChoose,
@@ -95,8 +97,6 @@ namespace km_balance_c
             this.col_IsChoose.HeaderText = "传秤";
             this.col_IsChoose.Name = "IsChoose";
             this.col_IsChoose.Width = 40;
-            this.col_IsChoose.TrueValue = "1";
-            this.col_IsChoose.FalseValue = "0";
             // 
             // col_BalanceName
             // 
@@ -156,6 +156,16 @@ namespace km_balance_c
             this.btn_saveip.Text = "保存秤设置";
             this.btn_saveip.UseVisualStyleBackColor = true;
             this.btn_saveip.Click += new System.EventHandler(this.btn_saveip_Click);
+            // 
+            // btn_addip
+            // 
+            this.btn_addip.Location = new System.Drawing.Point(124, 290);
+            this.btn_addip.Name = "btn_addip";
+            this.btn_addip.Size = new System.Drawing.Size(100, 28);
+            this.btn_addip.TabIndex = 8;
+            this.btn_addip.Text = "新增秤";
+            this.btn_addip.UseVisualStyleBackColor = true;
+            this.btn_addip.Click += new System.EventHandler(this.btn_addip_Click);
             // 
             // dgv_parm
             // 
@@ -270,6 +280,7 @@ namespace km_balance_c
             this.Controls.Add(this.lbl_memo);
             this.Controls.Add(this.dgv_ip);
             this.Controls.Add(this.btn_saveip);
+            this.Controls.Add(this.btn_addip);
             this.Controls.Add(this.dgv_parm);
             this.Controls.Add(this.btn_saveparm);
             this.Controls.Add(this.gb_auto);
@@ -288,6 +299,7 @@ namespace km_balance_c
         private System.Windows.Forms.Label lbl_memo;
         private System.Windows.Forms.DataGridView dgv_ip;
         private System.Windows.Forms.Button btn_saveip;
+        private System.Windows.Forms.Button btn_addip;
         private System.Windows.Forms.DataGridView dgv_parm;
         private System.Windows.Forms.Button btn_saveparm;
         private System.Windows.Forms.GroupBox gb_auto;

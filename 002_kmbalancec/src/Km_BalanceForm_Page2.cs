@@ -3,7 +3,6 @@ using km_balance_c.Common;
 using km_balance_c.Handler;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Web.Http;
@@ -68,7 +67,7 @@ namespace km_balance_c
             { "ProxyBalance", "ProxyBalance", "开启远程地磅服务(1是0否)" }
         };
 
-        private BindingList<IPModle> ipList = new BindingList<IPModle>();
+        private DataTable dtIp = new DataTable();
         private DataTable dtParm = new DataTable();
 
         public Km_BalanceForm_Page2()
@@ -76,6 +75,11 @@ namespace km_balance_c
             InitializeComponent();
             dgv_ip.AutoGenerateColumns = false;
             dgv_parm.AutoGenerateColumns = false;
+            dtIp.Columns.Add("IsChoose", typeof(bool));
+            foreach (string column in new[] { "BalanceName", "IPAddress", "Port", "Memo", "SupNo", "ClassNo", "DeptNo" })
+            {
+                dtIp.Columns.Add(column);
+            }
             dtParm.Columns.Add("key");
             dtParm.Columns.Add("memo");
             dtParm.Columns.Add("value");
@@ -101,28 +105,42 @@ namespace km_balance_c
             lbl_memo.Text = balance.DefaultMemo + Environment.NewLine + balance.DefaultNotes;
             dgv_ip.Visible = !balance.ShowIniFile;
             btn_saveip.Visible = !balance.ShowIniFile;
+            btn_addip.Visible = !balance.ShowIniFile;
             LoadIp();
         }
 
         private void LoadIp()
         {
             Km_BalanceParm.ListIPAddress = Km_Balance_Factory.balance.GetIpByIniFile();
-            ipList = new BindingList<IPModle>(Km_BalanceParm.ListIPAddress.ToList());
-            dgv_ip.DataSource = ipList;
+            dgv_ip.DataSource = null;
+            dtIp.Rows.Clear();
+            foreach (IPModle ip in Km_BalanceParm.ListIPAddress)
+            {
+                dtIp.Rows.Add(ip.IsChoose == "1", ip.BalanceName, ip.IPAddress, ip.Port, ip.Memo, ip.SupNo, ip.ClassNo, ip.DeptNo);
+            }
+            dgv_ip.DataSource = dtIp;
+        }
+
+        private void btn_addip_Click(object sender, EventArgs e)
+        {
+            dtIp.Rows.Add(true, (dtIp.Rows.Count + 1).ToString());
         }
 
         private void btn_saveip_Click(object sender, EventArgs e)
         {
             dgv_ip.EndEdit();
-            List<IPModle> list = ipList.Where(ip => !string.IsNullOrWhiteSpace(ip.IPAddress)).ToList();
-            foreach (IPModle ip in list)
+            List<IPModle> list = dtIp.Select("IPAddress <> ''").Select(dr => new IPModle
             {
-                ip.BalanceType = Km_Balance_Factory.balance.TypeName;
-                ip.IsChoose = ip.IsChoose == "1" ? "1" : "0";
-                ip.BalanceName = ip.BalanceName ?? "";
-                ip.Port = ip.Port ?? "";
-                ip.Memo = ip.Memo ?? "";
-            }
+                IsChoose = true.Equals(dr["IsChoose"]) ? "1" : "0",
+                BalanceName = dr["BalanceName"].ToString(),
+                IPAddress = dr["IPAddress"].ToString().Trim(),
+                Port = dr["Port"].ToString(),
+                Memo = dr["Memo"].ToString(),
+                SupNo = dr["SupNo"].ToString(),
+                ClassNo = dr["ClassNo"].ToString(),
+                DeptNo = dr["DeptNo"].ToString(),
+                BalanceType = Km_Balance_Factory.balance.TypeName
+            }).ToList();
             Km_Balance_Factory.balance.SetIpToIniFile(list);
             LoadIp();
             MessageBox.Show("保存成功！", "提示");

@@ -983,6 +983,8 @@ namespace km_balance_c
 
         public void InitDisTransPage()
         {
+            // Leave the tab before removing it; Mono's TabControl fails when the selected tab goes.
+            tabControl1.SelectedIndex = 0;
             tabControl1.TabPages.Remove(tabPage4);
             tabPage4 = new TabPage("断网传秤");
             tabControl1.TabPages.Add(tabPage4);

@@ -20,26 +20,7 @@
 
 static char last_task[256];
 
-static void fixpath(const char *in, char *out, size_t n)
-{
-    snprintf(out, n, "%s", in ? in : "");
-    for (char *p = out; *p; p++)
-        if (*p == '\\') *p = '/';
-}
-
-static char *read_file(const char *path, size_t *len)
-{
-    struct stat st;
-    FILE *f = stat(path, &st) == 0 && S_ISREG(st.st_mode) ? fopen(path, "rb") : NULL;
-    if (!f) return NULL;
-    char *buf = malloc(st.st_size + 1);
-    size_t n = buf ? fread(buf, 1, st.st_size, f) : 0;
-    fclose(f);
-    if (!buf) return NULL;
-    buf[n] = 0;
-    if (len) *len = n;
-    return buf;
-}
+#include "standin.h"
 
 /* text of the first <name>...</name> in [s, end) into out; returns the end of the element or NULL */
 static const char *tag(const char *s, const char *end, const char *name, char *out, size_t n)

@@ -26,6 +26,7 @@ namespace km_balance_c
         public DataTable dtItem = NewItemTable();
         private string disMode = "";
         private const int PageRows = 500;
+        private string lastError = "";
 
         public Km_BalanceForm_Page1()
         {
@@ -41,9 +42,10 @@ namespace km_balance_c
         /// </summary>
         private void dtItem_ColumnChanged(object sender, DataColumnChangeEventArgs e)
         {
-            if (e.Column.ColumnName == "auto_flag" && !true.Equals(e.Row["choose"]) == (e.ProposedValue.ToString() == "1"))
+            bool chosen = e.ProposedValue.ToString() == "1";
+            if (e.Column.ColumnName == "auto_flag" && true.Equals(e.Row["choose"]) != chosen)
             {
-                e.Row["choose"] = e.ProposedValue.ToString() == "1";
+                e.Row["choose"] = chosen;
             }
             else if (e.Column.ColumnName == "choose" && (e.Row["auto_flag"].ToString() == "1") != true.Equals(e.ProposedValue))
             {
@@ -155,8 +157,6 @@ namespace km_balance_c
                 all.Merge(dt);
             }
         }
-
-        private string lastError = "";
 
         /// <summary>
         /// 取一页商品(线程池中也会调用, 不操作界面); 失败返回null, 最后一页之后返回空表

@@ -94,19 +94,22 @@ namespace BalanceTool.Tests
         }
 
         /// <summary>
-        /// 启动店铺服务替身, 返回地址; 进程在测试进程结束时一并结束
+        /// 启动店铺服务替身, 返回地址; 测试进程结束(标准输入关闭)时服务随之结束
         /// </summary>
+        private static readonly List<Process> Services = new List<Process>();
+
         public static string StartStoreService(string data = null)
         {
             int port = new Random().Next(20000, 30000);
             string script = Path.GetFullPath(Path.Combine(OutDir, "..", "..", "stubs", "store_service", "store_service.py"));
-            Process process = Process.Start(new ProcessStartInfo("python3", "\"" + script + "\" --port " + port + (data == null ? "" : " --data \"" + data + "\""))
+            Process process = Process.Start(new ProcessStartInfo("python3", "\"" + script + "\" --stdin --port " + port + (data == null ? "" : " --data \"" + data + "\""))
             {
                 UseShellExecute = false,
+                RedirectStandardInput = true,
                 RedirectStandardOutput = true
             });
             Assert.StartsWith("listening", process.StandardOutput.ReadLine());
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { if (!process.HasExited) process.Kill(); };
+            Services.Add(process);
             return "http://127.0.0.1:" + port;
         }
 

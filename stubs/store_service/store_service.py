@@ -8,6 +8,7 @@ Usage: python3 stubs/store_service/store_service.py [--port 18080] [--data stubs
 Listens on 127.0.0.1 only. Standard library only.
 """
 import argparse
+import threading
 import hashlib
 import json
 import os
@@ -139,10 +140,13 @@ def main():
     ap = argparse.ArgumentParser(description="Stand-in for the store's cloud service.")
     ap.add_argument("--port", type=int, default=18080)
     ap.add_argument("--data", default=os.path.join(here, "items.json"))
+    ap.add_argument("--stdin", action="store_true", help="stop when standard input closes (tests)")
     args = ap.parse_args()
     Handler.data_path = args.data
     server = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)
     print("listening on http://127.0.0.1:%d" % server.server_address[1], flush=True)
+    if args.stdin:
+        threading.Thread(target=lambda: (sys.stdin.read(), server.shutdown()), daemon=True).start()
     try:
         server.serve_forever()
     except KeyboardInterrupt:

@@ -94,6 +94,10 @@ namespace BalanceTool.Tests
         [InlineData("1301", "RTSCALEDRV.DLL", "{0}\\RTSCALEDRV.DLL不存在系统请检查!")]
         [InlineData("1302", "rtslabelscale.dll", "{0}\\rtslabelscale.dll不存在系统请检查!")]
         [InlineData("2002", "MBLSDRV.dll", "缺失传秤关键文件 {0}\\MBLSDRV.dll")]
+        [InlineData("0309", "digicon.exe", "digicon.exe不存在系统请检查!")]
+        [InlineData("0702", "DibalCOM/dibalcom.exe", "0702:迪宝L系列电子秤dibalcom路径不正确,dibalcom.exe不存在!!")]
+        [InlineData("0703", "Dibalscop.dll", "缺失传秤关键文件 {0}\\Dibalscop.dll")]
+        [InlineData("0801", "SxCOM/Fce32.dll", "动态库文件 Fce32.dll不存在!")]
         public void Trans_WithoutTheLibraryFails(string code, string file, string message)
         {
             Km_Balance_Class balance = Driver(code);

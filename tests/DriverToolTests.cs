@@ -113,21 +113,6 @@ namespace BalanceTool.Tests
             Assert.Contains("<Name>香蕉</Name>", text);
         }
 
-        [Theory]
-        [InlineData("0309", "digicon.exe", "digicon.exe不存在系统请检查!")]
-        [InlineData("0702", "DibalCOM/dibalcom.exe", "0702:迪宝L系列电子秤dibalcom路径不正确,dibalcom.exe不存在!!")]
-        [InlineData("0703", "Dibalscop.dll", "缺失传秤关键文件 {0}\\Dibalscop.dll")]
-        [InlineData("0801", "SxCOM/Fce32.dll", "动态库文件 Fce32.dll不存在!")]
-        public void WithoutTheToolTheDriverSaysWhatIsMissing(string code, string file, string message)
-        {
-            dir = TestSupport.NewProgramDir();
-            Km_Balance_Class balance = TestSupport.Driver(code, "127.0.0.1");
-            File.Delete(Path.Combine(dir, file));
-            Assert.Equal(-1, Trans(balance));
-            Assert.Contains(string.Format(message, Km_BalanceParm.FileDir), balance.Err);
-            Assert.False(Directory.Exists(Path.Combine(dir, "scales")));
-        }
-
         [Fact]
         public void Zip_CompressThenDecompress()
         {

@@ -263,19 +263,8 @@ namespace km_balance_c
         {
             DataTable dt = ChooseItem();
             if (dt == null) return -1;
-            Km_Balance_Class balance = Km_Balance_Factory.balance;
-            int ret;
-            try
-            {
-                ret = balance.Balance_Trans(dt);
-            }
-            catch (Exception ex)
-            {
-                Km_Log.WriteLog("Balance_Trans", "", ex);
-                balance.ErrCollention("传秤失败:" + ex.Message);
-                ret = -1;
-            }
-            ShowResult(balance, "传秤" + (ret > 0 ? "完成" : "失败"));
+            int ret = -1;
+            RunDriver("传秤", balance => (ret = balance.Balance_Trans(dt)) > 0, "");
             return ret;
         }
 
@@ -283,19 +272,27 @@ namespace km_balance_c
         {
             DataTable dt = ChooseItem();
             if (dt == null) return;
+            RunDriver("导出", balance => balance.Balance_Exp(dt), ":" + Km_BalanceParm.PLUFileName);
+        }
+
+        /// <summary>
+        /// 当前驱动传秤或导出, 显示结果
+        /// </summary>
+        private void RunDriver(string title, Func<Km_Balance_Class, bool> run, string done)
+        {
             Km_Balance_Class balance = Km_Balance_Factory.balance;
             bool ok;
             try
             {
-                ok = balance.Balance_Exp(dt);
+                ok = run(balance);
             }
             catch (Exception ex)
             {
-                Km_Log.WriteLog("Balance_Exp", "", ex);
-                balance.ErrCollention("导出失败:" + ex.Message);
+                Km_Log.WriteLog(title, "", ex);
+                balance.ErrCollention(title + "失败:" + ex.Message);
                 ok = false;
             }
-            ShowResult(balance, ok ? "导出完成:" + Km_BalanceParm.PLUFileName : "导出失败");
+            ShowResult(balance, ok ? title + "完成" + done : title + "失败");
         }
 
         /// <summary>

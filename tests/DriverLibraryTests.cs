@@ -19,8 +19,6 @@ namespace BalanceTool.Tests
         private Km_Balance_Class Driver(string code)
         {
             dir = TestSupport.NewProgramDir();
-            // Drive C: under Mono: c:\output1.txt (0103) is the file c:/output1.txt below the current directory
-            Directory.CreateDirectory(Path.Combine(dir, "c:"));
             Km_Balance_Class balance = TestSupport.Driver(code, "127.0.0.1");
             if (code == "1301")
             {
@@ -75,10 +73,11 @@ namespace BalanceTool.Tests
         [InlineData("0205", "output.txt", "1\t00101\t22\t0\t西红柿\t\t\t3.98\t", "3\t00106\t22\t0\t香蕉\t\t\t2.99\t")]
         [InlineData("0902", "output.txt", "1,西红柿,00101,3.98,", "3,香蕉,00106,2.99,")]
         [InlineData("1301", "plu.txt", "Lfcode=1 Code=00101 PluName=西红柿 BarCode=40 UnitPrice=398", "PluName=香蕉 BarCode=40 UnitPrice=299")]
-        public void Exp_WritesThePluFile(string code, string file, string first, string third)
+        public void Exp_AfterASendWritesThePluFile(string code, string file, string first, string third)
         {
             Km_Balance_Class balance = Driver(code);
             Km_BalanceParm.AutoTrans = "1";   // 1301 shows no message box after the export
+            balance.Balance_Trans(Chosen());   // 0103 and 0902 write a file per scale while sending
             Assert.True(balance.Balance_Exp(Chosen()));
             string text = File.ReadAllText(Path.Combine(dir, file), Encoding.GetEncoding("GB2312"));
             Assert.Contains(first, text);

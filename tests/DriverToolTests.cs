@@ -1,8 +1,10 @@
 using km_balance_c;
+using km_balance_c.Comm_Frm;
 using km_balance_c.Km_Balance_All;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace BalanceTool.Tests
@@ -75,8 +77,13 @@ namespace BalanceTool.Tests
         public void Bcscii0801_SxcomConvertsAndSends()
         {
             dir = TestSupport.NewProgramDir();
-            Km_Balance_Class balance = TestSupport.Driver("0801", "127.0.0.1");
-            Km_BalanceParm.PLUFileName = balance.DefaultPlu;   // bs_filename set to the file RemoveBOM.bat reads
+            TestSupport.Driver("0801", "127.0.0.1");
+            using (Km_BalanceForm_Page2 page2 = new Km_BalanceForm_Page2())
+            {
+                // picked on page2: its PLU file (SxCOM\output.txt, which RemoveBOM.bat reads) replaces bs_filename
+                TestSupport.Find<ComboBox>(page2, "cmb_type").SelectedItem = Km_Balance_Factory.BalanceTypes.First(t => t.StartsWith("0801"));
+            }
+            Km_Balance_Class balance = Km_Balance_Factory.balance;
             Assert.Equal(1, Trans(balance));
             Assert.Empty(balance.BalanceResults);   // the driver lists only failed scales
             string text = Scale("PLST.txt");

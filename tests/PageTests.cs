@@ -51,7 +51,7 @@ namespace BalanceTool.Tests
         }
 
         [Fact]
-        public void Page1ReportsAServiceFailureAndANoChoice()
+        public void Page1ReportsAServiceOrDatabaseFailureAndANoChoice()
         {
             StoreProgram();
             Km_BalanceParm.merchanId = "m999";
@@ -60,9 +60,33 @@ namespace BalanceTool.Tests
                 TextBox msg = TestSupport.Find<TextBox>(page1, "txt_msg");
                 page1.LoadItem();
                 Assert.Equal("读取商品失败:商户不存在", msg.Text);
+                Km_BalanceParm.DbConnect = true;
+                Km_SqlHelper.ConnectionString = "Data Source=127.0.0.1,1;Connect Timeout=1";
+                page1.LoadItem();
+                Assert.NotEqual("", Km_SqlHelper.errormsg);
+                Assert.Equal("读取商品失败:" + Km_SqlHelper.errormsg, msg.Text);
                 TestSupport.Driver("0802");
                 TestSupport.Click(page1, "btn_trans_Click");
                 Assert.Equal("请选择需要传秤的商品!", msg.Text);
+            }
+        }
+
+        [Fact]
+        public void Page1ListsEachScaleOnceAsItsDriverSetIt()
+        {
+            string dir = StoreProgram();
+            using (Km_BalanceForm_Page1 page1 = new Km_BalanceForm_Page1())
+            {
+                page1.LoadItem();
+                TestSupport.Click(page1, "btn_all_Click");
+                Km_Balance_Class balance = TestSupport.Driver("1301", "127.0.0.1");
+                new Km_IniFile(balance.DefaultIpFile).WriteString("CONFIG", "容大RSL1000条码标签秤软件LBMNC安装路径", dir + "\\");
+                TextBox msg = TestSupport.Find<TextBox>(page1, "txt_msg");
+                TestSupport.Click(page1, "btn_trans_Click");   // 6 items: the driver reports its result twice
+                Assert.StartsWith("[127.0.0.1] 成功 6 ", msg.Lines.Single(l => l.StartsWith("[127.0.0.1]")));
+                page1.dtItem.Rows[0]["auto_flag"] = page1.dtItem.Rows[1]["auto_flag"] = "0";
+                TestSupport.Click(page1, "btn_trans_Click");   // 4 items: the driver never sets the status
+                Assert.Equal("[127.0.0.1] 成功 4 ", msg.Lines.Single(l => l.StartsWith("[127.0.0.1]")));
             }
         }
 

@@ -37,6 +37,8 @@ namespace BalanceTool.Tests
             Km_Balance_Factory.balance = null;
             string dir = Path.Combine(Path.GetTempPath(), "kmtest_" + Guid.NewGuid().ToString("N"));
             Run("cp", "-a \"" + Path.Combine(OutDir, "standins") + "\" \"" + dir + "\"");
+            // Drive C: under Mono: c:\output1.txt (0103) is the file c:/output1.txt below the current directory
+            Directory.CreateDirectory(Path.Combine(dir, "c:"));
             Km_BalanceParm.FileDir = dir;
             Km_BalanceParm.IniFileName = dir + "\\balance.ini";
             Km_BalanceParm.PLUFileName = dir + "\\output.txt";

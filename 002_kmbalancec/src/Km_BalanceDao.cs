@@ -97,12 +97,12 @@ namespace km_balance_c
         }
 
         /// <summary>
-        /// 生鲜商品(传秤存储过程), 有单号时取该单的商品
+        /// 生鲜商品(传秤存储过程), 有单号时取该单的商品; 查询失败时抛出Km_SqlHelper.errormsg
         /// </summary>
         public static DataTable GetFreshItem(string branchNo, string sheetNo)
         {
             return Km_SqlHelper.QueryData("exec " + BalanceTransPro + " @branch_no, @sheet_no",
-                new SqlParameter("@branch_no", branchNo), new SqlParameter("@sheet_no", sheetNo));
+                new SqlParameter("@branch_no", branchNo), new SqlParameter("@sheet_no", sheetNo)) ?? throw new Exception(Km_SqlHelper.errormsg);
         }
     }
 }

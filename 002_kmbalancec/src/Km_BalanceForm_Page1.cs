@@ -335,7 +335,7 @@ namespace km_balance_c
             {
                 lines.Add(balance.Messages);
             }
-            lines.AddRange(balance.BalanceResults.Select(r => "[" + r.Ip + "] " + (r.Status == 1 ? "成功" : "失败") + " " + r.ItemCount + " " + r.Message));
+            lines.AddRange(balance.BalanceResults.Select(r => "[" + r.Ip + "] " + (r.Status == -1 ? "失败" : "成功") + " " + r.ItemCount + " " + r.Message));
             ShowMessage(string.Join(Environment.NewLine, lines));
         }
 

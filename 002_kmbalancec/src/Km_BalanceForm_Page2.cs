@@ -100,8 +100,17 @@ namespace km_balance_c
         private void cmb_type_SelectedIndexChanged(object sender, EventArgs e)
         {
             string type = cmb_type.SelectedItem.ToString();
-            new Km_IniFile(Km_BalanceParm.IniFileName).WriteString("app_env", "balancetype", type);
+            Km_IniFile ini = new Km_IniFile(Km_BalanceParm.IniFileName);
+            bool picked = ini.ReadString("app_env", "balancetype", "") != type;
+            ini.WriteString("app_env", "balancetype", type);
             Km_Balance_Class balance = Km_Balance_Factory.CreateBalance(type);
+            // 选择的秤类型有默认PLU文件时, 以其为PLU导出文件(启动时读入已保存的秤类型不改)
+            if (picked && balance.DefaultPlu != "")
+            {
+                Km_BalanceParm.PLUFileName = balance.DefaultPlu;
+                ini.WriteString("app_env", "bs_filename", balance.DefaultPlu);
+                dtParm.Select("key = 'bs_filename'")[0]["value"] = balance.DefaultPlu;
+            }
             lbl_memo.Text = balance.DefaultMemo + Environment.NewLine + balance.DefaultNotes;
             dgv_ip.Visible = !balance.ShowIniFile;
             btn_saveip.Visible = !balance.ShowIniFile;

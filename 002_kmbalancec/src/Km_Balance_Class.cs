@@ -125,11 +125,11 @@ namespace km_balance_c
         }
 
         /// <summary>
-        /// 收集每台秤的结果
+        /// 收集每台秤的结果(同一结果只收一次)
         /// </summary>
         public void ListBalanceResult(RespBalanceResult result)
         {
-            BalanceResults.Add(result);
+            if (!BalanceResults.Contains(result)) BalanceResults.Add(result);
         }
 
         public bool PingIp(string ip)

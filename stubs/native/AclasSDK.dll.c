@@ -9,7 +9,7 @@
  * data<type>.txt. Answers 0 when sent; 1 before AclasSDK_Initialize, 2 when the file is missing
  * or unreadable, 266 (no connection) for an empty address. AclasSDK_Sync_MT_ExecTaskA_PB does the
  * same for each address of a comma-separated list and answers the first failure, else 0.
- * AclasSDK_Initialize / AclasSDK_Finalize answer TRUE; the progress and stop calls do nothing.
+ * AclasSDK_Initialize / AclasSDK_Finalize answer TRUE.
  */
 #include <iconv.h>
 #include <stdint.h>
@@ -33,11 +33,6 @@ int AclasSDK_Finalize(void)
 {
     initialized = 0;
     return 1;
-}
-
-void TASSDKOnProgressEvent(uint32_t nErrorCode, uint32_t Index, uint32_t Total, void *lpUserData)
-{
-    (void)nErrorCode; (void)Index; (void)Total; (void)lpUserData;
 }
 
 int32_t AclasSDK_Sync_ExecTaskA_PB(const char *Addr, uint32_t Port, uint32_t ProtocolType, uint32_t ProcType,
@@ -76,9 +71,4 @@ int32_t AclasSDK_Sync_MT_ExecTaskA_PB(const char *Addr, uint32_t ProcType, uint3
         if (r && !first) first = r;
     }
     return first;
-}
-
-void AclasSDK_StopTask(int64_t THandle)
-{
-    (void)THandle;
 }

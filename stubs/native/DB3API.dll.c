@@ -1,5 +1,5 @@
 /*
- * Stand-in for DB3API.dll (DB3DownloadPLUBatchSimple, DB3DownloadPLUSimple), the Shuheng DB3
+ * Stand-in for DB3API.dll (DB3DownloadPLUBatchSimple), the Shuheng DB3
  * scale API used by driver 0902 Km_Sh0902.
  *
  * The download definition is an ini file whose [DownloadDefine] section holds "IP=PLU file" lines
@@ -8,7 +8,7 @@
  * directory, which the program sets to its own folder). The result file is always rewritten and
  * gets one "IP=reason" line per scale that failed (PLU file missing or unreadable); it stays empty
  * when all were sent. Answers 0 when all were sent, the number of failures otherwise, -1 when the
- * definition file cannot be read. Both calls take the same files.
+ * definition file cannot be read.
  */
 #include <ctype.h>
 #include <iconv.h>
@@ -63,9 +63,4 @@ int DB3DownloadPLUBatchSimple(const char *DownloadDefineFileName, const char *Re
     if (res) fclose(res);
     free(def);
     return failed;
-}
-
-int DB3DownloadPLUSimple(const char *DownloadDefineFileName, const char *ResultDefineFileName)
-{
-    return DB3DownloadPLUBatchSimple(DownloadDefineFileName, ResultDefineFileName);
 }

@@ -7,9 +7,7 @@
  *                                   folder's files are started anew
  *   PMbsTransferPLUCluster(h, plu[4])  one line per filled record into plu.txt
  *   PMbsTransferHotkey(h, table[240])  one line per non-zero key into hotkey.txt
- *   PMbsTransferSMessage / PMbsTransferRMessage(h, code, text[20])  the non-empty 60-byte texts
- *                                   into ingredients.txt / comments.txt
- *   PMbsClearPLUData(h)             removes plu.txt
+ *   PMbsTransferSMessage(h, code, text[20])  the non-empty 60-byte texts into ingredients.txt
  *   PMbsDisConnectEx(h)             ends the connection
  * As the driver reads them: 0 is success, 1 (greater than 0) is failure, for an unknown handle.
  */
@@ -53,8 +51,8 @@ intptr_t PMbsConnectEx(const unsigned char *IPAddr)
         mkdir("scales", 0777);
         snprintf(path, sizeof path, "scales/%s", conn[i]);
         mkdir(path, 0777);
-        const char *names[] = {"plu.txt", "hotkey.txt", "ingredients.txt", "comments.txt"};
-        for (int k = 0; k < 4; k++) open_file(i + 1, names[k], NULL);
+        const char *names[] = {"plu.txt", "hotkey.txt", "ingredients.txt"};
+        for (int k = 0; k < 3; k++) open_file(i + 1, names[k], NULL);
         return i + 1;
     }
     return 0;
@@ -93,13 +91,6 @@ int PMbsTransferHotkey(intptr_t SocketHandle, const int *HotkeyTable)
     return 0;
 }
 
-int PMbsClearPLUData(intptr_t SocketHandle)
-{
-    if (SocketHandle < 1 || SocketHandle > MAXCONN || !conn[SocketHandle - 1][0]) return 1;
-    open_file(SocketHandle, "plu.txt", NULL);
-    return 0;
-}
-
 static int messages(intptr_t h, const char *name, int LFCode, const char (*texts)[60])
 {
     FILE *f = texts ? open_file(h, name, "ab") : NULL;
@@ -113,9 +104,4 @@ static int messages(intptr_t h, const char *name, int LFCode, const char (*texts
 int PMbsTransferSMessage(intptr_t SocketHandle, int LFCode, const char (*PSMessage)[60])
 {
     return messages(SocketHandle, "ingredients.txt", LFCode, PSMessage);
-}
-
-int PMbsTransferRMessage(intptr_t SocketHandle, int LFCode, const char (*PRMessage)[60])
-{
-    return messages(SocketHandle, "comments.txt", LFCode, PRMessage);
 }

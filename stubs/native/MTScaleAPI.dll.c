@@ -1,5 +1,5 @@
 /*
- * Stand-in for MTScaleAPI.dll (ExecuteTaskInFile, QueryTask, Free, Release), the Toledo task API
+ * Stand-in for MTScaleAPI.dll (ExecuteTaskInFile, QueryTask, Free), the Toledo task API
  * used by driver 0105 Km_Bplusnew.
  *
  * ExecuteTaskInFile(id, task file, output file, synch): the task file names a device list
@@ -11,7 +11,7 @@
  * an ErrorMessage when a command or data file is missing or unreadable. Answers FALSE when the
  * task file, the device list or the output file cannot be read or written.
  * QueryTask answers TaskStatus Complete for the task last run, Error for any other; the answer is
- * malloc'ed and released by Free. Release forgets the task.
+ * malloc'ed and released by Free.
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -118,9 +118,4 @@ char *QueryTask(const char *szInput)
 void Free(void *p)
 {
     free(p);
-}
-
-void Release(void)
-{
-    last_task[0] = 0;
 }

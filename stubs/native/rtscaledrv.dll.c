@@ -10,11 +10,10 @@
  *                     in RTSCALEDRV_CONNECTED_IP for pbusdrv.dll (hotkeys)
  *   rtscaleTransferPLUCluster(plu[4])  one line per filled record into plu.txt
  *   rtscaleTransferMessage(id, text, ..)  appended to message.txt
- *   rtscaleClearPLUData / rtscaleClearMessage  remove plu.txt / message.txt
- *   rtscaleDisConnectEx / rtscaleDisConnect  end the connection
+ *   rtscaleClearMessage  removes message.txt
+ *   rtscaleDisConnectEx  ends the connection
  * These answer -1 without a connection, else 0. rtscalePLUToStr(plu, text) needs none: it writes
- * the record line into text. The serial rtscaleConnect answers -1 (no serial scale here), and
- * rtscaleTransferHotkey -1 (the driver's list cannot be passed; hotkeys go through pbusdrv.dll).
+ * the record line into text. Hotkeys go through pbusdrv.dll.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -95,18 +94,6 @@ int64_t rtscaleDisConnectEx(const char *IPAddr)
     return 0;
 }
 
-int64_t rtscaleConnect(char **RefLFZKFileName, char **RefCFGFileName, int64_t SerialNO, char **CommName, int BaudRate)
-{
-    (void)RefLFZKFileName; (void)RefCFGFileName; (void)SerialNO; (void)CommName; (void)BaudRate;
-    return -1;
-}
-
-int64_t rtscaleDisConnect(int64_t SerialNO)
-{
-    (void)SerialNO;
-    return rtscaleDisConnectEx(NULL);
-}
-
 int rtscaleTransferPLUCluster(const plu_rts *PPLUCluster)
 {
     char line[4096];
@@ -119,20 +106,6 @@ int rtscaleTransferPLUCluster(const plu_rts *PPLUCluster)
         fprintf(f, "%s\n", line);
     }
     fclose(f);
-    return 0;
-}
-
-int64_t rtscaleTransferHotkey(void *HotkeyTable, int TableIndex)
-{
-    (void)HotkeyTable; (void)TableIndex;
-    return -1;
-}
-
-int rtscaleClearPLUData(void)
-{
-    const char *path = file_of("plu.txt");
-    if (!path) return -1;
-    unlink(path);
     return 0;
 }
 

@@ -12,7 +12,7 @@
  *   rtscaleDownLoadMessage(id, msg id, text, ..)  appended to message.txt
  *   rtscaleDownLoadHotkey(id, table, page)  one line per non-zero key of the page (84 keys, no
  *                                more than the table holds) into hotkey.txt (page 0 starts it)
- *   rtscaleClearPLUData / rtscaleClearMessage  remove plu.txt / message.txt
+ *   rtscaleClearMessage          removes message.txt
  * Every call on an unknown connection id answers -1; the others answer 0.
  */
 #include <stdint.h>
@@ -78,14 +78,6 @@ int rtscaleDisConnect(int connid)
 {
     if (!file_of(connid, "")) return -1;
     conn[connid - 1][0] = 0;
-    return 0;
-}
-
-int rtscaleClearPLUData(int connid)
-{
-    const char *path = file_of(connid, "plu.txt");
-    if (!path) return -1;
-    unlink(path);
     return 0;
 }
 

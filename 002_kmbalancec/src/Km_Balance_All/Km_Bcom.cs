@@ -340,7 +340,7 @@ namespace km_balance_c.Km_Balance_All
 				{
 					scontent.AppendLine(this.ComponenttoStr(item, b_component));
 				}
-				if (this.m != "")
+				if (this.m != "" && mode != null)
 				{
 					this.plufile = "c:\\output" + this.m + ".txt";
 					Km_Balance_Class.Writefile(this.plufile, scontent.ToString());
@@ -458,8 +458,8 @@ namespace km_balance_c.Km_Balance_All
 		}
 
 		/// <summary>
-		/// Set per scale by Balance_Trans. When it is empty, Balance_Exp writes to PLUFileName
-		/// instead.
+		/// Set per scale by Balance_Trans. When it is empty, or Balance_Exp is given no scale,
+		/// Balance_Exp writes to PLUFileName instead.
 		/// </summary>
 		public string m = "";
 

@@ -746,7 +746,7 @@ namespace km_balance_c.Km_Balance_All
 
         /// <summary>
         /// Builds one comma-separated line per row flagged for automatic upload and writes the text
-        /// to the file in filename (PLUFileName for an export, where filename is not set). The
+        /// to the file in filename (PLUFileName for an export, where no scale is given). The
         /// method always returns true, and with no matching rows an empty text is written.
         /// </summary>
         public override bool Balance_Exp(DataTable dt, IPModle mode = null)
@@ -801,7 +801,7 @@ namespace km_balance_c.Km_Balance_All
                 sb.Append("1,");
                 sb.Append("\r\n");
             }
-            Km_Balance_Class.Writefile(filename == "" ? Km_BalanceParm.PLUFileName : filename, sb.ToString());
+            Km_Balance_Class.Writefile(filename == "" || mode == null ? Km_BalanceParm.PLUFileName : filename, sb.ToString());
 
             return true;
         }

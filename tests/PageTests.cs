@@ -87,6 +87,10 @@ namespace BalanceTool.Tests
                 page1.dtItem.Rows[0]["auto_flag"] = page1.dtItem.Rows[1]["auto_flag"] = "0";
                 TestSupport.Click(page1, "btn_trans_Click");   // 4 items: the driver never sets the status
                 Assert.Equal("[127.0.0.1] 成功 4 ", msg.Lines.Single(l => l.StartsWith("[127.0.0.1]")));
+                TestSupport.Driver("0902", "127.0.0.1", "127.0.0.2");
+                TestSupport.Click(page1, "btn_trans_Click");   // 0902 sets each scale's result after sending to all
+                Assert.Equal("[127.0.0.1] 成功 4 [IP:127.0.0.1]传秤成功！", msg.Lines.Single(l => l.StartsWith("[127.0.0.1]")));
+                Assert.Equal("[127.0.0.2] 成功 4 [IP:127.0.0.2]传秤成功！", msg.Lines.Single(l => l.StartsWith("[127.0.0.2]")));
             }
         }
 

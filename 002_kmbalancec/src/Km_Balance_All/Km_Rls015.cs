@@ -722,7 +722,7 @@ namespace km_balance_c.Km_Balance_All
                             base.Messages = "[IP:" + ip + "]传秤成功！";
                             base.ErrCollention(base.Messages);
                             Km_Log.WriteLog(base.Messages, "", null);
-                            base.BalanceResult = new RespBalanceResult { Ip = ip };
+                            base.BalanceResult = BalanceResults.Find(r => r.Ip == ip);
                             base.BalanceResult.Message = base.Messages;
                             base.BalanceResult.Status = 1;
                             base.ListBalanceResult(base.BalanceResult);

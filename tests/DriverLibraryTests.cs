@@ -19,13 +19,7 @@ namespace BalanceTool.Tests
         private Km_Balance_Class Driver(string code)
         {
             dir = TestSupport.NewProgramDir();
-            Km_Balance_Class balance = TestSupport.Driver(code, "127.0.0.1");
-            if (code == "1301")
-            {
-                // The LBMNC path that the first read of a missing RLS1000.ini writes
-                new Km_IniFile(balance.DefaultIpFile).WriteString("CONFIG", "容大RSL1000条码标签秤软件LBMNC安装路径", dir + "\\");
-            }
-            return balance;
+            return TestSupport.Driver(code, "127.0.0.1");
         }
 
         /// <summary>

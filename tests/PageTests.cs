@@ -74,13 +74,12 @@ namespace BalanceTool.Tests
         [Fact]
         public void Page1ListsEachScaleOnceAsItsDriverSetIt()
         {
-            string dir = StoreProgram();
+            StoreProgram();
             using (Km_BalanceForm_Page1 page1 = new Km_BalanceForm_Page1())
             {
                 page1.LoadItem();
                 TestSupport.Click(page1, "btn_all_Click");
-                Km_Balance_Class balance = TestSupport.Driver("1301", "127.0.0.1");
-                new Km_IniFile(balance.DefaultIpFile).WriteString("CONFIG", "容大RSL1000条码标签秤软件LBMNC安装路径", dir + "\\");
+                TestSupport.Driver("1301", "127.0.0.1");
                 TextBox msg = TestSupport.Find<TextBox>(page1, "txt_msg");
                 TestSupport.Click(page1, "btn_trans_Click");   // 6 items: the driver reports its result twice
                 Assert.StartsWith("[127.0.0.1] 成功 6 ", msg.Lines.Single(l => l.StartsWith("[127.0.0.1]")));

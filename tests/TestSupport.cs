@@ -91,6 +91,11 @@ namespace BalanceTool.Tests
                 SupNo = "", ClassNo = "", DeptNo = "", BalanceType = balance.TypeName
             }).ToList();
             balance.SetIpToIniFile(list);
+            if (code == "1301")
+            {
+                // The LBMNC path that the first read of a missing RLS1000.ini writes
+                new Km_IniFile(balance.DefaultIpFile).WriteString("CONFIG", "容大RSL1000条码标签秤软件LBMNC安装路径", Km_BalanceParm.FileDir + "\\");
+            }
             Km_BalanceParm.ListIPAddress = balance.GetIpByIniFile();
             return balance;
         }

@@ -59,6 +59,42 @@ namespace BalanceTool.Tests
             Assert.Contains("鲈鱼", text);
         }
 
+        [Fact]
+        public void Trans_2002ClosesTheConnectionWhenNoItemMatchesTheScale()
+        {
+            Km_Balance_Class balance = Driver("2002");
+            Km_BalanceParm.ListIPAddress[0].SupNo = "S009";
+            for (int i = 0; i < 16; i++)   // the stand-in has 16 connections
+            {
+                balance.Balance_Trans(Chosen());
+            }
+            Km_BalanceParm.ListIPAddress[0].SupNo = "";
+            balance.Balance_Trans(Chosen());
+            Assert.Contains("IP127.0.0.1传秤成功！", balance.Err);
+        }
+
+        [Fact]
+        public void Trans_2002SendsIngredientsOnlyForSentPlus()
+        {
+            Km_Balance_Class balance = Driver("2002");
+            DataTable dt = Chosen();
+            dt.Rows[0]["item_component"] = "番茄";
+            dt.Rows[2]["item_component"] = "香蕉";
+            dt.Rows[2]["item_subno"] = "";
+            balance.Balance_Trans(dt);
+            Assert.Equal("LFCode=101 1: 番茄\n", File.ReadAllText(Path.Combine(dir, "scales", "127.0.0.1", "ingredients.txt")));
+        }
+
+        [Fact]
+        public void Trans_0205BatchFailureIsReported()
+        {
+            Km_Balance_Class balance = Driver("0205");
+            Km_BalanceParm.LSM3Mode = "1";
+            Directory.CreateDirectory(Path.Combine(dir, "scales", "127.0.0.1", "plu.txt"));   // the scale cannot take the file
+            balance.Balance_Trans(Chosen());
+            Assert.Equal(-1, Assert.Single(balance.BalanceResults).Status);
+        }
+
         [Theory]
         [InlineData("0101", "output.txt", "1,00101,0,3.98,0,0,0,5,0,0.000,0,0,0,西红柿,西红柿,", "3,00106,0,2.99,")]
         [InlineData("0102", "output.txt", "1,00101,0,3.98,0,1,0,5,", "3,00106,0,2.99,")]

@@ -240,7 +240,7 @@ namespace km_balance_c.Km_Balance_All
                 iniFile.WriteString("CONFIG", "version", "1");
                 iniFile.WriteString("1", "configs", "1");
                 iniFile.WriteString("1", "IP", "192.168.252.123");
-                iniFile.WriteString("2", "configs", "2");
+                iniFile.WriteString("2", "configs", "1");
                 iniFile.WriteString("2", "IP", "192.168.252.124");
             }
             else
@@ -578,7 +578,7 @@ namespace km_balance_c.Km_Balance_All
                         array4 = array2;
                         foreach (DataRow dataRow2 in array4)
                         {
-                            if (!(dataRow2["auto_flag"].ToString() != "1") && !(dataRow2["item_no"].ToString() == "") && dt.Columns.Contains("item_component"))
+                            if (!(dataRow2["auto_flag"].ToString() != "1") && !(dataRow2["item_no"].ToString() == "") && !(dataRow2["item_subno"].ToString() == "") && dt.Columns.Contains("item_component"))
                             {
                                 string text3 = dataRow2["item_component"].ToString();
                                 if (!string.IsNullOrWhiteSpace(text3))
@@ -620,6 +620,10 @@ namespace km_balance_c.Km_Balance_All
                         BalanceResult.Status = 1;
                         ListBalanceResult(BalanceResult);
                     }
+                }
+                else
+                {
+                    PMbsDisConnectEx(intPtr);
                 }
             }
             // Returns 1 once the per-scale loop is reached, even if every scale failed. Each

@@ -267,6 +267,7 @@ namespace km_balance_c.Km_Balance_All
 
                if (ret != 0)
                {
+                   AclasSDK_Finalize();
                    // 266 is reported as a connection failure; any other nonzero code is reported
                    // with its raw value.
                    if (ret == 266)
@@ -421,9 +422,14 @@ namespace km_balance_c.Km_Balance_All
 
          Int32  ret = AclasSDK_Sync_MT_ExecTaskA_PB(new StringBuilder(multiIP), 0x00, 0x00, new StringBuilder(Km_BalanceParm.PLUFileName));
           AclasSDK_Finalize();
-          BalanceResult.Message = Messages;
-           BalanceResult.Status = 1;
-           ListBalanceResult(BalanceResult);
+          // The batch outcome goes to each reachable scale's result; a nonzero code fails them all.
+          Messages = ret == 0 ? "[0205:顶尖LS系列(多线程)]传称完成！" : "[0205:顶尖LS系列(多线程)]发送数据结果：" + ret.ToString();
+          ErrCollention(Messages);
+          foreach (Model.RespBalanceResult result in BalanceResults.Where(r => r.Status == 0))
+          {
+              result.Message = Messages;
+              result.Status = ret == 0 ? 1 : -1;
+          }
 
 
            return 1;
@@ -592,7 +598,7 @@ namespace km_balance_c.Km_Balance_All
                    if (dr["other4"].ToString() != "")
                    {
                        String stritem_other4 = dr["other4"].ToString();
-                       stritem_other4 = stritem_other4.Replace("\r\n", "{$0A}").Replace("\n", "{$0A}");
+                       stritem_other4 = stritem_other4.Replace("\r\n", "{$0A}").Replace("\n", "{$0A}").Replace("\t", "");
                        Info4.AppendLine(Km_ConverHelper.ToInt64(dr["id"].ToString()) + "\t" + stritem_other4);
 
                    }

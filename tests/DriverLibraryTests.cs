@@ -59,6 +59,31 @@ namespace BalanceTool.Tests
             Assert.Contains("鲈鱼", text);
         }
 
+        [Fact]
+        public void Trans_Rls1000SendsEachScaleItsItemsMessagesAndHotKeys()
+        {
+            dir = TestSupport.NewProgramDir();
+            Km_Balance_Class balance = TestSupport.Driver("1301", "127.0.0.1", "127.0.0.2");
+            Km_BalanceParm.ListIPAddress[1].SupNo = "S002";   // the second scale takes 鲈鱼 alone
+            Km_BalanceParm.HotKey = "YES";
+            DataTable dt = Chosen();
+            dt.Rows[0]["other2"] = "产地:山东";
+            dt.Rows[1]["flow_id"] = "";   // the hot key is then the item code 00104
+            for (int i = 4; i < 100; i++)
+            {
+                dt.ImportRow(dt.Rows[2]);
+                dt.Rows[dt.Rows.Count - 1]["flow_id"] = i.ToString();
+            }
+            Assert.Equal(1, balance.Balance_Trans(dt));
+            string first = Path.Combine(dir, "scales", "127.0.0.1");
+            Assert.Single(File.ReadAllLines(Path.Combine(first, "plu.txt")), l => l.Contains(" Message1=1 "));
+            string hotkeys = File.ReadAllText(Path.Combine(first, "hotkey.txt"));
+            Assert.Contains(": PLU 104\n", hotkeys);
+            Assert.Contains("page 1 key 15: PLU ", hotkeys);
+            Assert.DoesNotContain("page 1 key 16: ", hotkeys);
+            Assert.Single(File.ReadAllLines(Path.Combine(dir, "scales", "127.0.0.2", "plu.txt")));
+        }
+
         [Theory]
         [InlineData("0101", "output.txt", "1,00101,0,3.98,0,0,0,5,0,0.000,0,0,0,西红柿,西红柿,", "3,00106,0,2.99,")]
         [InlineData("0102", "output.txt", "1,00101,0,3.98,0,1,0,5,", "3,00106,0,2.99,")]
@@ -66,7 +91,7 @@ namespace BalanceTool.Tests
         [InlineData("0104", "output.txt", "1,00101,0,3.98,0,1,,5,", "3,00106,0,2.99,")]
         [InlineData("0205", "output.txt", "1\t00101\t22\t0\t西红柿\t\t\t3.98\t", "3\t00106\t22\t0\t香蕉\t\t\t2.99\t")]
         [InlineData("0902", "output.txt", "1,西红柿,00101,3.98,", "3,香蕉,00106,2.99,")]
-        [InlineData("1301", "plu.txt", "Lfcode=1 Code=00101 PluName=西红柿 BarCode=40 UnitPrice=398", "PluName=香蕉 BarCode=40 UnitPrice=299")]
+        [InlineData("1301", "plu.txt", "Lfcode=1 Code=00101 PluName=西红柿 BarCode=40 UnitPrice=398", "PluName=香蕉 BarCode=40 UnitPrice=299 WeightUnit=4 Deptment=1 Tare=0 ShlefTime=3 PackageType=0 PackageWeight=0 Tolerance=0 Message1=0 ")]
         public void Exp_AfterASendWritesThePluFile(string code, string file, string first, string third)
         {
             Km_Balance_Class balance = Driver(code);

@@ -6,14 +6,15 @@
  * folder (the current directory, which the program sets to its own folder), showing what the
  * last connection sent:
  *   rtscaleConnectEx(lfzk, cfg, address)  -1 when either file cannot be read or the address is
- *                     empty; else 0, the folder's files are started anew, and the address is put
- *                     in RTSCALEDRV_CONNECTED_IP for pbusdrv.dll (hotkeys)
+ *                     empty; else 0, and the folder's files are started anew
  *   rtscaleTransferPLUCluster(plu[4])  one line per filled record into plu.txt
  *   rtscaleTransferMessage(id, text, ..)  appended to message.txt
  *   rtscaleClearMessage  removes message.txt
+ *   rtscaleTransferHotkey(table[84], page)  each non-zero key of the page becomes a line of
+ *                     hotkey.txt; page 0 starts the file
  *   rtscaleDisConnectEx  ends the connection
  * These answer -1 without a connection, else 0. rtscalePLUToStr(plu, text) needs none: it writes
- * the record line into text. Hotkeys go through pbusdrv.dll.
+ * the record line into text.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -81,7 +82,6 @@ int64_t rtscaleConnectEx(const char *lfzkFile, const char *cfgFile, const char *
     mkdir(path, 0777);
     const char *names[] = {"plu.txt", "message.txt", "hotkey.txt"};
     for (int k = 0; k < 3; k++) unlink(file_of(names[k]));
-    setenv("RTSCALEDRV_CONNECTED_IP", current, 1);
     return 0;
 }
 
@@ -90,7 +90,6 @@ int64_t rtscaleDisConnectEx(const char *IPAddr)
     (void)IPAddr;
     if (!current[0]) return -1;
     current[0] = 0;
-    unsetenv("RTSCALEDRV_CONNECTED_IP");
     return 0;
 }
 
@@ -132,5 +131,16 @@ int rtscaleClearMessage(void)
     const char *path = file_of("message.txt");
     if (!path) return -1;
     unlink(path);
+    return 0;
+}
+
+int64_t rtscaleTransferHotkey(const int64_t *HotkeyTable, int TableIndex)
+{
+    const char *path = file_of("hotkey.txt");
+    FILE *f = path && HotkeyTable ? fopen(path, TableIndex == 0 ? "wb" : "ab") : NULL;
+    if (!f) return -1;
+    for (int i = 0; i < 84; i++)
+        if (HotkeyTable[i]) fprintf(f, "page %d key %d: PLU %lld\n", TableIndex, i + 1, (long long)HotkeyTable[i]);
+    fclose(f);
     return 0;
 }

@@ -62,7 +62,7 @@ namespace km_balance_c.Km_Balance_All
                                 [MarshalAs(UnmanagedType.LPArray, SizeConst = 4)] plu_rts[] PPLUCluster);
 
         [DllImport("rtscaledrv.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
-        public static extern Int64 rtscaleTransferHotkey(List<Int64> HotkeyTable, int TableIndex);
+        public static extern Int64 rtscaleTransferHotkey(Int64[] HotkeyTable, int TableIndex);
 
         [DllImport("rtscaledrv.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
         public static extern int rtscaleClearPLUData();
@@ -175,6 +175,7 @@ namespace km_balance_c.Km_Balance_All
             if (dt.Rows.Count < 1)
             {
                 System.Windows.Forms.MessageBox.Show("没有可以导出的数据!", "提示信息");
+                return false;
             }
             int index = 0;
             System.Text.StringBuilder str = new StringBuilder();
@@ -216,7 +217,7 @@ namespace km_balance_c.Km_Balance_All
                 plues.PackageType = Km_ConverHelper.ToInt32("0" + row["packtype"].ToString());
                 plues.PackageWeight = Km_ConverHelper.ToDouble(row["packweight"]);
                 plues.Tolerance = Km_ConverHelper.ToInt32("00" + row["packerror"].ToString());
-                plues.Message1 = (byte)index;
+                plues.Message1 = 0;
                 pplues[0] = plues;
                 StringBuilder Str = new StringBuilder(2500);
                 rtscalePLUToStr(pplues, Str);
@@ -322,6 +323,7 @@ namespace km_balance_c.Km_Balance_All
                     BalanceResult.Message = Messages;
                     BalanceResult.Status = -1;
                     ListBalanceResult(BalanceResult);
+                    if (RetS >= 0) rtscaleDisConnectEx(str);
                     continue;
                 }
                 RetS = rtscaleClearMessage();
@@ -335,6 +337,8 @@ namespace km_balance_c.Km_Balance_All
 
                 DataRow[] drs = GetFilterRows(dt, Km_BalanceParm.ListIPAddress[i]);
                 ii = 0;
+                msgindex = 0;
+                Array.Clear(pplues, 0, pplues.Length);
                 if (drs.Length == 0)
                 {
                     Messages=("秤" + ip + "传输失败!IP设置的过滤条件后没有可传输的数据!");
@@ -342,7 +346,7 @@ namespace km_balance_c.Km_Balance_All
                     BalanceResult.Message = Messages;
                     BalanceResult.Status = -1;
                     ListBalanceResult(BalanceResult);
-                    continue;
+                    goto OverCon;
                 }
                 DataRow lastrs = drs.Last();
                 foreach (DataRow row in drs)
@@ -387,7 +391,7 @@ namespace km_balance_c.Km_Balance_All
                     plues1.PackageWeight = Km_ConverHelper.ToDouble(row["packweight"]);
                     plues1.Tolerance = Km_ConverHelper.ToInt32(("00" + row["packerror"].ToString()).Substring(("00" + row["packerror"].ToString()).Length - 2, 2));
 
-                    if (row["other2"].ToString() != "" && ss== "1")
+                    if (row["other2"].ToString() != "" && ss== "1" && msgindex < 255)
                     {
                         msgindex++;
                         plues1.Message1 = (byte)msgindex;
@@ -403,7 +407,7 @@ namespace km_balance_c.Km_Balance_All
                     }
                     else
                     {
-                        plues1.Message1 = 1;
+                        plues1.Message1 = 0;
                     }
                     ii++;
                     plues.Add(plues1);
@@ -425,6 +429,9 @@ namespace km_balance_c.Km_Balance_All
                         {
                             Messages = (string.Format("容大条码秤(RLS1000){0} 传输完成", ip));
                             ErrCollention(Messages);
+                            BalanceResult.Message = Messages;
+                            BalanceResult.Status = 1;
+                            ListBalanceResult(BalanceResult);
                         }
                         Km_Log.WriteLog(ip + "传秤成功！" + pplues[0].PluName);
                         plues = new List<plu_rts>() { };
@@ -463,18 +470,18 @@ namespace km_balance_c.Km_Balance_All
 
                     allhashcode = new Int64[dt.Rows.Count];
                     iHashCode = allhashcode;
-                    foreach (DataRow row in dt.Rows)
+                    foreach (DataRowView row in dv)
                     {
                         if (n < dt.Rows.Count)
                         {
-                            if (int.Parse(row["flow_id"].ToString()) >= 1)
+                            if (Km_ConverHelper.ToInt32(row["flow_id"]) >= 1)
                             {
-                                iHashCode[n] = int.Parse(row["flow_id"].ToString());
+                                iHashCode[n] = Km_ConverHelper.ToInt32(row["flow_id"]);
                             }
                             else
                             {
-                                sgetcode = row["item_subno"].ToString();
-                                iHashCode[n] = Convert.ToInt32(sgetcode.Substring(sgetcode.Length - 6));
+                                sgetcode = "000000" + row["item_subno"].ToString();
+                                iHashCode[n] = Km_ConverHelper.ToInt32(sgetcode.Substring(sgetcode.Length - 6));
                             }
                             n++;
                         }
@@ -482,29 +489,31 @@ namespace km_balance_c.Km_Balance_All
                     dv.Sort = "item_no ASC";
                     dv.ToTable();
                     AllmyCount = allhashcode.Length;
+                    iHashCode = new Int64[84];
                     iTotalPage = Convert.ToInt32(Math.Ceiling(Convert.ToDecimal(AllmyCount / 84.00)));
                     if (iTotalPage > 3) iTotalPage = 3;
                     for (iCurPage = 1; iCurPage <= iTotalPage; iCurPage++)
                     {
+                        Array.Clear(iHashCode, 0, iHashCode.Length);
                         if (iCurPage == 1)
                         {
                             if (AllmyCount <= 84) iCount = AllmyCount; else iCount = 84;
                             for (iAll = 0; iAll < iCount; iAll++) { iHashCode[iAll] = allhashcode[iAll]; }
-                            RetS = PBusTransferHotkey(iHashCode, 0);
+                            RetS = rtscaleTransferHotkey(iHashCode, 0);
                             if (RetS < 0) { Messages=(ip + "热键第0页传输失败!"); ErrCollention(Messages); }
                         }
                         if (iCurPage == 2)
                         {
                             if (AllmyCount <= 168) iCount = AllmyCount - 84; else iCount = 84;
                             for (iAll = 0; iAll < iCount; iAll++) { iHashCode[iAll] = allhashcode[iAll + 84]; }
-                            RetS = PBusTransferHotkey(iHashCode, 1);
+                            RetS = rtscaleTransferHotkey(iHashCode, 1);
                             if (RetS < 0) { Messages = (ip + "热键第1页传输失败!"); ErrCollention(Messages); };
                         }
                         if (iCurPage == 3)
                         {
                             if (AllmyCount <= 224) iCount = AllmyCount - 168; else iCount = 56;
                             for (iAll = 0; iAll < iCount; iAll++) { iHashCode[iAll] = allhashcode[iAll + 168]; }
-                            RetS = PBusTransferHotkey(iHashCode, 2);
+                            RetS = rtscaleTransferHotkey(iHashCode, 2);
                             if (RetS < 0) { Messages = (ip + "热键第2页传输失败!"); ErrCollention(Messages); }
                         }
 

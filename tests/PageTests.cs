@@ -84,8 +84,8 @@ namespace BalanceTool.Tests
                 TestSupport.Click(page1, "btn_trans_Click");   // 6 items: the driver reports its result twice
                 Assert.StartsWith("[127.0.0.1] 成功 6 ", msg.Lines.Single(l => l.StartsWith("[127.0.0.1]")));
                 page1.dtItem.Rows[0]["auto_flag"] = page1.dtItem.Rows[1]["auto_flag"] = "0";
-                TestSupport.Click(page1, "btn_trans_Click");   // 4 items: the driver never sets the status
-                Assert.Equal("[127.0.0.1] 成功 4 ", msg.Lines.Single(l => l.StartsWith("[127.0.0.1]")));
+                TestSupport.Click(page1, "btn_trans_Click");   // 4 items: one full PLU group
+                Assert.Equal("[127.0.0.1] 成功 4 容大条码秤(RLS1000)127.0.0.1 传输完成", msg.Lines.Single(l => l.StartsWith("[127.0.0.1]")));
                 TestSupport.Driver("0902", "127.0.0.1", "127.0.0.2");
                 TestSupport.Click(page1, "btn_trans_Click");   // 0902 sets each scale's result after sending to all
                 Assert.Equal("[127.0.0.1] 成功 4 [IP:127.0.0.1]传秤成功！", msg.Lines.Single(l => l.StartsWith("[127.0.0.1]")));

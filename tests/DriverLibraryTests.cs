@@ -2,6 +2,8 @@ using km_balance_c;
 using System.Data;
 using System.IO;
 using System.Text;
+using System.Windows.Forms;
+using System.Xml;
 using Xunit;
 
 namespace BalanceTool.Tests
@@ -77,6 +79,48 @@ namespace BalanceTool.Tests
             Assert.Contains(first, text);
             Assert.Contains(third, text);
             Assert.Contains("鲈鱼", text);
+        }
+
+        [Theory]
+        [InlineData("0103")]
+        [InlineData("0801")]
+        public void Exp_BySupplierWritesAFilePerSupplier(string code)
+        {
+            Km_Balance_Class balance = Driver(code);
+            Km_BalanceParm.FileBySup = "1";
+            TestSupport.AnswerDialogs(form => form.GetType().Name == "MessageBoxForm" && (form.DialogResult = DialogResult.OK) == DialogResult.OK);
+            Assert.True(balance.Balance_Exp(Chosen()));
+            TestSupport.AnswerDialogs();
+            Assert.Contains("已经成功导出商品文件到" + dir + "\\outpu[2个供应商].txt文件", balance.Err);
+            Assert.Contains("香蕉", File.ReadAllText(Path.Combine(dir, "outpuS001.txt"), Encoding.GetEncoding("GB2312")));
+            Assert.Contains("鲈鱼", File.ReadAllText(Path.Combine(dir, "outpuS002.txt"), Encoding.GetEncoding("GB2312")));
+        }
+
+        [Fact]
+        public void Bcom0103_ListsEachScaleByItsName()
+        {
+            Km_Balance_Class balance = Driver("0103");
+            Km_BalanceParm.ListIPAddress[0].BalanceName = "Fish";
+            Assert.Equal(1, balance.Balance_Trans(Chosen()));
+            Assert.Equal("Fish", new Km_IniFile(dir + "\\scaleaddress.ini").ReadString("1", "NAME", ""));
+        }
+
+        [Fact]
+        public void Bplusnew0105_SendsWellFormedItemsToEachChosenScale()
+        {
+            dir = TestSupport.NewProgramDir();
+            Km_Balance_Class balance = TestSupport.Driver("0105", "127.0.0.1", "127.0.0.2");
+            Assert.Equal(new[] { "1:" + Km_BalanceParm.PLUFileName, "2:" + Km_BalanceParm.PLUFileName }, File.ReadAllLines(dir + "/Transscale0105.ini"));
+            DataTable dt = Chosen();
+            dt.Rows[0]["item_name"] = dt.Rows[0]["item_subname"] = "西红柿&番茄";
+            dt.Rows[0]["vip_price"] = "";
+            Assert.Equal(1, balance.Balance_Trans(dt));
+            XmlDocument item = new XmlDocument();
+            item.Load(Path.Combine(dir, "scales", "127.0.0.2", "Item.xml"));
+            Assert.Equal("西红柿&番茄", item.SelectSingleNode("//Description").InnerText);
+            Assert.Equal("3.98", item.SelectSingleNode("//ItemPrice[@index='1']").InnerText);   // no member price: the sale price
+            Km_BalanceParm.ListIPAddress.ForEach(ip => ip.IsChoose = "0");
+            Assert.Equal(-1, balance.Balance_Trans(dt));
         }
 
         [Theory]

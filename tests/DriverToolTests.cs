@@ -93,6 +93,15 @@ namespace BalanceTool.Tests
         }
 
         [Fact]
+        public void Bcscii0801_EachScaleWhoseFileFailsToConvertIsListed()
+        {
+            dir = TestSupport.NewProgramDir();
+            Km_Balance_Class balance = TestSupport.Driver("0801", "127.0.0.1", "127.0.0.2");
+            Assert.Equal(1, balance.Balance_Trans(TestSupport.Items(0)));   // no item chosen: nothing to convert
+            Assert.Equal(new[] { "127.0.0.1", "127.0.0.2" }, balance.BalanceResults.Select(r => r.Ip));
+        }
+
+        [Fact]
         public void Bcscii0802_TransmitBatSendsToEachFolderScale()
         {
             dir = TestSupport.NewProgramDir();

@@ -187,7 +187,7 @@ namespace km_balance_c.Km_Balance_All
 						{
 							fileWrite.WriteString(i_Ipnum.ToString(), "IP", ip.IPAddress);
 							fileWrite.WriteString(i_Ipnum.ToString(), "PORT", ip.Port);
-							fileWrite.WriteString(i_Ipnum.ToString(), "NAME", ip.IsChoose);
+							fileWrite.WriteString(i_Ipnum.ToString(), "NAME", ip.BalanceName);
 							// m makes Balance_Exp write c:\output{m}.txt and set plufile to that
 							// path for the list line below.
 							this.m = i_Ipnum.ToString();
@@ -214,10 +214,11 @@ namespace km_balance_c.Km_Balance_All
 					// The native transfer runs only if at least one scale was reachable.
 					if (i_Ipnum > 1)
 					{
+						km_balance_c.Common.CommonHelper.DeleteFile(Km_BalanceParm.FileDir + "\\resultlog.ini");
 						Transfer_Ethernet(new StringBuilder(Sfilename2));
 						Thread.Sleep(1000);
-						// resultlog.ini is read one second after the call returns. If the file is
-						// absent, no per-scale results are recorded.
+						// resultlog.ini, deleted before the call, is read one second after the call
+						// returns. If the file is absent, no per-scale results are recorded.
 						if (File.Exists(Km_BalanceParm.FileDir + "\\resultlog.ini"))
 						{
 							Km_IniFile fileReader = new Km_IniFile(Km_BalanceParm.FileDir + "\\resultlog.ini");
@@ -290,16 +291,17 @@ namespace km_balance_c.Km_Balance_All
 					foreach (DataRow row in dt.Select("1=1", "sup_no, item_subno"))
 					{
 						Sup = row["sup_no"].ToString();
-						if (Sup != pre_Sup && n_files != 1)
+						if (Sup != pre_Sup && scontent.Length != 0)
 						{
 							s_PLUFileName_file = Sup_PLUFileName_File + pre_Sup + Sup_PLUFileName_Ext;
 							Km_Balance_Class.Writefile(s_PLUFileName_file, scontent.ToString());
 							scontent = new StringBuilder();
-							pre_Sup = Sup;
 							n_files++;
 						}
+						pre_Sup = Sup;
 						scontent.AppendLine(this.ItemtoStr(row, b_component));
 					}
+					s_PLUFileName_file = Sup_PLUFileName_File + pre_Sup + Sup_PLUFileName_Ext;
 					Km_Balance_Class.Writefile(s_PLUFileName_file, scontent.ToString());
 					this.Messages = string.Concat(new string[]
 					{

@@ -111,7 +111,7 @@ namespace km_balance_c.Km_Balance_All
         /// The prerequisites are checked in order, and the first missing one ends the call with
         /// status -1. After that, each chosen scale of this type goes through export, BOM removal,
         /// conversion and sending in that order. A failed conversion is reported per scale through
-        /// ListBalanceResult.
+        /// ListBalanceResult, and that scale is not sent.
         /// </summary>
         public override int  Balance_Trans(DataTable dt)
         {
@@ -213,9 +213,12 @@ namespace km_balance_c.Km_Balance_All
                 {
                     Messages = ls_ips[i].IPAddress + "转换传秤文件失败，请检查配置文件是否齐全！";
                     this.ErrCollention(Messages);
+                    BalanceResult = new RespBalanceResult();
+                    BalanceResult.Ip = ls_ips[i].IPAddress;
                     BalanceResult.Message = Messages;
                     BalanceResult.Status = -1;
                     this.ListBalanceResult(BalanceResult);
+                    continue;
                 }
                 TRxData sx = new TRxData();
                 sx.Ethernet(Km_BalanceParm.FileDir + "\\SxCOM",ls_ips[i].IPAddress,1025, "S PLST");
@@ -251,16 +254,17 @@ namespace km_balance_c.Km_Balance_All
                     foreach (DataRow row in dt.Select("auto_flag='1'", "sup_no, item_subno"))
                     {
                         Sup = row["sup_no"].ToString();
-                        if (Sup != pre_Sup && n_files != 1)
+                        if (Sup != pre_Sup && scontent.Length != 0)
                         {
                             s_PLUFileName_file = Sup_PLUFileName_File + pre_Sup + Sup_PLUFileName_Ext;
                             Km_Balance_Class.Writefile(s_PLUFileName_file, scontent.ToString());
                             scontent = new StringBuilder();
-                            pre_Sup = Sup;
                             n_files++;
                         }
+                        pre_Sup = Sup;
                         scontent.AppendLine(this.ItemtoStr(row));
                     }
+                    s_PLUFileName_file = Sup_PLUFileName_File + pre_Sup + Sup_PLUFileName_Ext;
                     Km_Balance_Class.Writefile(s_PLUFileName_file, scontent.ToString());
 
                     Messages = "已经成功导出商品文件到" + Sup_PLUFileName_File + "[" + n_files.ToString() + "个供应商]" + Sup_PLUFileName_Ext + "文件";

@@ -48,7 +48,7 @@ namespace km_balance_c.Km_Balance_All
 
             try
             {
-                if (!Directory.CreateDirectory(Sfilename).Exists)
+                if (!Directory.Exists(Sfilename))
                 {
                     Messages = "请先将接口文件拷贝到安装目录的SxCOMII下！";
                     this.ErrCollention(Messages);

@@ -157,7 +157,7 @@ namespace km_balance_c.Km_Balance_All
                 {
                     // One "n:PLU file" entry per chosen scale, where n is the scale's 1-based
                     // position in the list.
-                    strTransdll.Append((i + 1).ToString() + ":" + Km_BalanceParm.PLUFileName);
+                    strTransdll.Append((i + 1).ToString() + ":" + Km_BalanceParm.PLUFileName + "\r\n");
                 }
             }
 
@@ -252,6 +252,15 @@ namespace km_balance_c.Km_Balance_All
                 // Saves every scale of this type, chosen or not, and only when at least one is
                 // chosen.
                 SetIpToIniFile(IPAddressModelall);//每次点击下载先把IP配置文件写死 不需要点击配置IP 按钮
+            }
+            else
+            {
+                Messages = "0105:托利多bPlus(新):未选择传秤IP信息!";
+                ErrCollention(Messages);
+                BalanceResult.Message = Messages;
+                BalanceResult.Status = -1;
+                ListBalanceResult(BalanceResult);
+                return -1;
             }
 
             // Reset on every run so the first scale builds fresh item XML and later scales reuse
@@ -544,7 +553,7 @@ namespace km_balance_c.Km_Balance_All
                     strPLUXML.Append("<DepartmentID>0</DepartmentID>");
                     strPLUXML.Append("<AlternativeItemIDs><AlternativeItemID>" + rw["item_subno"].ToString() + "</AlternativeItemID></AlternativeItemIDs>");
                     strPLUXML.Append("<Descriptions>");
-                    strPLUXML.Append("<Description  Type=\"ItemName\" Language=\"zho\" >" + (Km_BalanceParm.FullName == "1" ? rw["item_name"].ToString() : rw["item_subname"].ToString()) + "</Description>");
+                    strPLUXML.Append("<Description  Type=\"ItemName\" Language=\"zho\" >" + System.Security.SecurityElement.Escape(Km_BalanceParm.FullName == "1" ? rw["item_name"].ToString() : rw["item_subname"].ToString()) + "</Description>");
                     strPLUXML.Append("<Description Type=\"ExtraText\" ID=\"" + rw["item_subno"].ToString().Trim() + "\"/>");
                     strPLUXML.Append("</Descriptions>");
                     // TareID and TaxRuleID take the running 1-based index of exported items.
@@ -563,9 +572,9 @@ namespace km_balance_c.Km_Balance_All
                     }
 
                     // Price index 1 falls back to the sale price when the table has no vip_price
-                    // column.
+                    // column or the item's vip_price is empty.
                     string cqVip = cqSalep;
-                    if (rw.Table.Columns.Contains("vip_price") && rw["spec_price"] != null)
+                    if (rw.Table.Columns.Contains("vip_price") && !string.IsNullOrEmpty(rw["vip_price"].ToString()))
                     {
                         cqVip = Math.Round(Km_ConverHelper.ToDecimal(rw["vip_price"]), 2).ToString();
                     }
@@ -651,9 +660,9 @@ namespace km_balance_c.Km_Balance_All
                         //三项都为空 不输出小票辅助信息
                         strxmlExtra.Append("<ExtraText><ID>" + Km_ConverHelper.ToInt64(rw["item_subno"].ToString()) + "</ID><Name>ET" + Km_ConverHelper.ToInt64(rw["item_subno"].ToString()) + "</Name><DepartmentID>0</DepartmentID>" +
                         "<Language>zho</Language>" + "<ETTexts>" +
-                        "<ETText FontSize=\"1\" Index=\"0\">" + ETTexts + "</ETText>" +
-                        "<ETText FontSize=\"1\" Index=\"1\">" + ETText1 + "</ETText>" +
-                        "<ETText FontSize=\"1\" Index=\"2\">" + ETText2 + "</ETText>" + "</ETTexts></ExtraText>");
+                        "<ETText FontSize=\"1\" Index=\"0\">" + System.Security.SecurityElement.Escape(ETTexts) + "</ETText>" +
+                        "<ETText FontSize=\"1\" Index=\"1\">" + System.Security.SecurityElement.Escape(ETText1) + "</ETText>" +
+                        "<ETText FontSize=\"1\" Index=\"2\">" + System.Security.SecurityElement.Escape(ETText2) + "</ETText>" + "</ETTexts></ExtraText>");
                     }
 
                     //快捷键分配 7行11列

@@ -2,6 +2,8 @@ using km_balance_c;
 using System.Data;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
 using Xunit;
 
 namespace BalanceTool.Tests
@@ -77,6 +79,41 @@ namespace BalanceTool.Tests
             Assert.Contains(first, text);
             Assert.Contains(third, text);
             Assert.Contains("鲈鱼", text);
+        }
+
+        [Theory]
+        [InlineData("0102", "0")]
+        [InlineData("0102", "1")]
+        [InlineData("0104", "0")]
+        [InlineData("0104", "1")]
+        public void Trans_ToTwoScalesListsThemUnderOneConfigAndSendsEachItsItems(string code, string byClass)
+        {
+            dir = TestSupport.NewProgramDir();
+            Km_Balance_Class balance = TestSupport.Driver(code, "127.0.0.1", "127.0.0.2");
+            new Km_IniFile(Km_BalanceParm.IniFileName).WriteString("app_env", "tld_balancebyitemcls", byClass);
+            Km_BalanceParm.ListIPAddress[1].SupNo = "S002";
+            Km_BalanceParm.FileBySup = "1";
+            TestSupport.AnswerDialogs();   // 不强制分文件
+            Assert.Equal(1, balance.Balance_Trans(Chosen()));
+            Assert.Single(Regex.Matches(File.ReadAllText(Path.Combine(dir, "address_all.ini")), @"\[CONFIG\]\r\nTHREADNUM=2\r\n"));
+            Assert.Contains("西红柿", File.ReadAllText(Path.Combine(dir, "scales", "127.0.0.1", "plu.txt")));
+            Assert.Equal(byClass == "0", File.ReadAllText(Path.Combine(dir, "scales", "127.0.0.2", "plu.txt")).Contains("西红柿"));
+            File.Delete(Km_BalanceParm.PLUFileName);
+            Assert.True(balance.Balance_Exp(Chosen()));
+            Assert.True(File.Exists(Km_BalanceParm.PLUFileName));
+        }
+
+        [Theory]
+        [InlineData("0101")]
+        [InlineData("0102")]
+        public void Exp_SplitBySupplierWritesAFilePerSupplier(string code)
+        {
+            Km_Balance_Class balance = Driver(code);
+            Km_BalanceParm.FileBySup = "1";
+            TestSupport.AnswerDialogs(dialog => dialog.GetType().Name == "MessageBoxForm" && (dialog.DialogResult = DialogResult.OK) == DialogResult.OK);   // 强制分文件
+            Assert.True(balance.Balance_Exp(Chosen()));
+            Assert.Contains("香蕉", File.ReadAllText(Path.Combine(dir, "outputS001.txt"), Encoding.GetEncoding("GB2312")));
+            Assert.Contains("鲈鱼", File.ReadAllText(Path.Combine(dir, "outputS002.txt"), Encoding.GetEncoding("GB2312")));
         }
 
         [Theory]

@@ -148,7 +148,7 @@ namespace km_balance_c.Km_Balance_All
 
                 if (moudle.IsChoose == "1")
                 {
-                    stbTransscale.Append((i + 1).ToString() + ":" + Km_BalanceParm.PLUFileName);
+                    stbTransscale.Append((i + 1).ToString() + ":" + Km_BalanceParm.PLUFileName + "\r\n");
                 }
             }
 
@@ -272,7 +272,8 @@ namespace km_balance_c.Km_Balance_All
 
                 // Reset before every scale so Balance_Exp falls back to PLUFileName, and a file
                 // name left from the previous scale is never reused. Setting k makes Balance_Exp
-                // write "c:\output" + k + ".txt" and store that path in plufile.
+                // write "c:\output" + k + ".txt" and store that path in plufile. k is cleared after
+                // the last scale, so that an export writes PLUFileName.
                 k = "";
                 plufile = "";
                 DataRow[] rows;
@@ -293,13 +294,14 @@ namespace km_balance_c.Km_Balance_All
                     k = (i + 1).ToString();
                     Balance_Exp(dtTemp, null);
 
-                    if (i == 0)
+                    if (transsupid == "")
                     {
                         // THREADNUM counts every listed scale, including ones skipped as not
                         // chosen.
                         transsupid = "[CONFIG]\r\nTHREADNUM=" + ipLIst.Count.ToString() + "\r\n\r\n";
+                        stbTransscale.Append(transsupid);
                     }
-                    stbTransscale.Append(transsupid + "\r\n[" + (i + 1).ToString() + "]\r\nIP=" + ipLIst[i].IPAddress + "\r\nPORT=" +
+                    stbTransscale.Append("\r\n[" + (i + 1).ToString() + "]\r\nIP=" + ipLIst[i].IPAddress + "\r\nPORT=" +
                                        ipLIst[i].Port + "\r\nNAME=" + ipLIst[i].IsChoose + "\r\n");
                     if (plufile != "")
                     {
@@ -313,9 +315,10 @@ namespace km_balance_c.Km_Balance_All
                 else
                 {
                     Balance_Exp(dt, null);
-                    if (i == 0)
+                    if (transsupid == "")
                     {
                         transsupid = "\r\n[CONFIG]\r\nTHREADNUM=" + ipLIst.Count.ToString() + "\r\n\r\n";
+                        stbTransscale.Append(transsupid);
                     }
                     stbTransscale.Append("\r\n[" + (i + 1).ToString() + "]\r\nIP=" + ipLIst[i].IPAddress + "\r\nPORT=" +
                                        ipLIst[i].Port + "\r\nNAME=" + ipLIst[i].IsChoose + "\r\n");
@@ -323,6 +326,7 @@ namespace km_balance_c.Km_Balance_All
                 }
 
             }
+            k = "";
 
             // The library is started only if at least one scale was chosen. The one-second pause
             // follows the call. Status 1 is reported either way, so the user is asked to check
@@ -369,14 +373,11 @@ namespace km_balance_c.Km_Balance_All
                     string supno = "";
                     String FILEName_1 = "";
 
-                    // Filehead also drops the character just before the last dot. For example,
-                    // "c:\plu1.txt" gives "c:\plu" and ".txt", and supplier 05 is then written to
-                    // "c:\plu05.txt". PLUFileName must have at least one character before its last
-                    // dot, or Substring throws.
-                    String Filehead = Km_BalanceParm.PLUFileName.Substring(0, Km_BalanceParm.PLUFileName.LastIndexOf(".") - 1);
-                    String Filebottom = Km_BalanceParm.PLUFileName.Substring(Km_BalanceParm.PLUFileName.LastIndexOf("."),
-                                                                             Km_BalanceParm.PLUFileName.Length -
-                                                                             Km_BalanceParm.PLUFileName.LastIndexOf("."));
+                    // For example, "c:\plu.txt" gives "c:\plu" and ".txt", and supplier 05 is then
+                    // written to "c:\plu05.txt".
+                    String Filehead = Km_BalanceParm.PLUFileName.Substring(0, Km_BalanceParm.PLUFileName.Length -
+                                                                             Path.GetExtension(Km_BalanceParm.PLUFileName).Length);
+                    String Filebottom = Path.GetExtension(Km_BalanceParm.PLUFileName);
                     int i = 1;
 
                     // Sorting by sup_no keeps each supplier's rows together, so a file is flushed
@@ -420,7 +421,15 @@ namespace km_balance_c.Km_Balance_All
                     {
                         stbPlu.AppendLine(ComponenttoStr(item));
                     }
-                    Writefile(Km_BalanceParm.PLUFileName, stbPlu.ToString());//                     --写 PLUFile文件
+                    if (k != "")
+                    {
+                        plufile = "c:\\output" + k + ".txt";
+                        Writefile(plufile, stbPlu.ToString());//                     --写 PLUFile文件
+                    }
+                    else
+                    {
+                        Writefile(Km_BalanceParm.PLUFileName, stbPlu.ToString());//                     --写 PLUFile文件
+                    }
                 }
             }
             else

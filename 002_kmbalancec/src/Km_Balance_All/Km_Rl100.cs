@@ -160,7 +160,8 @@ namespace km_balance_c.Km_Balance_All
 
         /// <summary>
         /// These fields pass state from Balance_Trans to Balance_Exp. m selects a per-scale output
-        /// file and plufile receives its path, so both must be reset before each scale.
+        /// file and plufile receives its path, so both must be reset before each scale, and m after the
+        /// last one, so that an export writes PLUFileName.
         /// </summary>
         public string m = "";
         public string plufile = "";
@@ -229,15 +230,16 @@ namespace km_balance_c.Km_Balance_All
                     // products go to c:\output2.txt.
                     m = (k1 + 1).ToString();
                     this.Balance_Exp(dt1);
-                    if (k1 == 0)
+                    if (i106 == "")
                     {
                         i106 = "[CONFIG]\r\nTHREADNUM=" + ipLIst.Count.ToString() + "\r\n\r\n";
+                        addr.Append(i106);
                     }
-                    addr.Append(i106 + "\r\n[" + (k1 + 1).ToString() + "]\r\nIP=" +
+                    addr.Append("\r\n[" + (k1 + 1).ToString() + "]\r\nIP=" +
                        ipLIst[k1].IPAddress + "\r\nPORT=" + ipLIst[k1].Port + "\r\nNAME=" + ipLIst[k1].IsChoose + "\r\n");
 
-                    // plufile stays empty when Balance_Exp took the supplier-prompt branch, which
-                    // writes to PLUFileName, so the line points there instead.
+                    // plufile stays empty when the user forced the split by supplier, which writes
+                    // one file per supplier, so the line points to PLUFileName instead.
                     if (plufile != "")
                     {
                         plus.Append((k1 + 1).ToString() + ":" + plufile + "\r\n");
@@ -252,9 +254,10 @@ namespace km_balance_c.Km_Balance_All
                     // Every reachable scale shares the same product file, which is rewritten with
                     // identical content on each pass.
                     this.Balance_Exp(dt);
-                    if (k1 == 0)
+                    if (i106 == "")
                     {
                         i106 = "[CONFIG]\r\nTHREADNUM=" + ipLIst.Count.ToString() + "\r\n\r\n";
+                        addr.Append(i106);
                     }
                     addr.Append("\r\n[" + (k1 + 1).ToString() + "]\r\nIP=" +
                         ipLIst[k1].IPAddress + "\r\nPORT=" + ipLIst[k1].Port + "\r\nNAME=" + ipLIst[k1].IsChoose + "\r\n");
@@ -262,6 +265,7 @@ namespace km_balance_c.Km_Balance_All
                     plus.Append((k1 + 1).ToString() + ":" + Km_BalanceParm.PLUFileName + "\r\n");
                 }
             }
+            m = "";
             // The library is called once for all reachable scales, after both files are complete,
             // and only if at least one scale answered the ping.
             if (suclist.Count > 0)
@@ -299,8 +303,8 @@ namespace km_balance_c.Km_Balance_All
                     string Orgi = "";
                     string thissup = "";
                     string file_order = "";
-                    string PluFile = Km_BalanceParm.PLUFileName.Substring(0, Km_BalanceParm.PLUFileName.LastIndexOf(".") - 1);
-                    string PluEx = Km_BalanceParm.PLUFileName.Substring(Km_BalanceParm.PLUFileName.LastIndexOf("."), Km_BalanceParm.PLUFileName.Length - Km_BalanceParm.PLUFileName.LastIndexOf("."));
+                    string PluFile = Km_BalanceParm.PLUFileName.Substring(0, Km_BalanceParm.PLUFileName.Length - Path.GetExtension(Km_BalanceParm.PLUFileName).Length);
+                    string PluEx = Path.GetExtension(Km_BalanceParm.PLUFileName);
                     int xx = 1;
 
                     // Sorting by sup_no keeps each supplier's rows together, so a change of sup_no
@@ -308,16 +312,17 @@ namespace km_balance_c.Km_Balance_All
                     foreach (DataRow item in dt.Select("1=1", "sup_no, item_subno"))
                     {
                         thissup = item["sup_no"].ToString();
-                        if (thissup != Orgi && xx != 1)
+                        if (thissup != Orgi && file_cont.Length != 0)
                         {
                             file_order = PluFile + Orgi + PluEx;
                             Km_Balance_Class.Writefile(file_order, file_cont.ToString(), null);
                             file_cont = new StringBuilder();
-                            Orgi = thissup;
                             xx++;
                         }
+                        Orgi = thissup;
                         file_cont.AppendLine(this.ItemtoStr(item));
                     }
+                    file_order = PluFile + Orgi + PluEx;
                     Km_Balance_Class.Writefile(file_order, file_cont.ToString(), null);
                     this.Messages = "已经成功导出商品文件到" + PluFile + "[" + xx.ToString() + "个供应商]" + PluEx + "文件";
                     this.ErrCollention(Messages);
@@ -336,7 +341,15 @@ namespace km_balance_c.Km_Balance_All
                     {
                         file_cont.AppendLine(this.ComponenttoStr(item));
                     }
-                    Km_Balance_Class.Writefile(Km_BalanceParm.PLUFileName, file_cont.ToString(), null);
+                    if (m != "")
+                    {
+                        plufile = @"c:\output" + m + ".txt";
+                        Km_Balance_Class.Writefile(plufile, file_cont.ToString(), null);
+                    }
+                    else
+                    {
+                        Km_Balance_Class.Writefile(Km_BalanceParm.PLUFileName, file_cont.ToString(), null);
+                    }
                 }
             }
             else

@@ -225,8 +225,8 @@ namespace km_balance_c.Km_Balance_All
                     string Orgi = "";
                     string thissup = "";
                     string file_order = "";
-                    string PluFile = Km_BalanceParm.PLUFileName.Substring(0, Km_BalanceParm.PLUFileName.LastIndexOf(".") - 1);
-                    string PluEx = Km_BalanceParm.PLUFileName.Substring(Km_BalanceParm.PLUFileName.LastIndexOf("."), Km_BalanceParm.PLUFileName.Length - Km_BalanceParm.PLUFileName.LastIndexOf("."));
+                    string PluFile = Km_BalanceParm.PLUFileName.Substring(0, Km_BalanceParm.PLUFileName.Length - Path.GetExtension(Km_BalanceParm.PLUFileName).Length);
+                    string PluEx = Path.GetExtension(Km_BalanceParm.PLUFileName);
                     int xx = 1;
 
                     // Sorting by sup_no keeps each supplier's rows together, so a change of sup_no
@@ -234,19 +234,19 @@ namespace km_balance_c.Km_Balance_All
                     foreach (DataRow item in dt.Select("1=1", "sup_no, item_subno"))
                     {
                         thissup = item["sup_no"].ToString();
-                        if (thissup != Orgi && xx != 1)
+                        if (thissup != Orgi && file_cont.Length != 0)
                         {
                             file_order = PluFile + Orgi + PluEx;
                             Km_Balance_Class.Writefile(file_order, file_cont.ToString(), null);
                             file_cont = new StringBuilder();
-                            Orgi = thissup;
                             xx++;
                         }
-                                                
+                        Orgi = thissup;
                         file_cont.AppendLine(this.ItemtoStr(item));
 
                     }
 
+                    file_order = PluFile + Orgi + PluEx;
                     Km_Balance_Class.Writefile(file_order, file_cont.ToString(), null);
                     this.Messages = "已经成功导出商品文件到" + PluFile + "[" + xx.ToString() + "个供应商]" + PluEx + "文件";
                     this.ErrCollention(Messages);

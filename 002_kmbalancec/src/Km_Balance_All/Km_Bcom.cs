@@ -284,9 +284,8 @@ namespace km_balance_c.Km_Balance_All
 					string pre_Sup = "";
 					string Sup = "";
 					string s_PLUFileName_file = "";
-					// Same base-name rule as 0801: "plu1.txt" gives "plu".
-					string Sup_PLUFileName_File = Km_BalanceParm.PLUFileName.Substring(0, Km_BalanceParm.PLUFileName.LastIndexOf(".") - 1);
-					string Sup_PLUFileName_Ext = Km_BalanceParm.PLUFileName.Substring(Km_BalanceParm.PLUFileName.LastIndexOf("."), Km_BalanceParm.PLUFileName.Length - Km_BalanceParm.PLUFileName.LastIndexOf("."));
+					string Sup_PLUFileName_File = Km_BalanceParm.PLUFileName.Substring(0, Km_BalanceParm.PLUFileName.Length - Path.GetExtension(Km_BalanceParm.PLUFileName).Length);
+					string Sup_PLUFileName_Ext = Path.GetExtension(Km_BalanceParm.PLUFileName);
 					int n_files = 1;
 					foreach (DataRow row in dt.Select("1=1", "sup_no, item_subno"))
 					{

@@ -245,10 +245,8 @@ namespace km_balance_c.Km_Balance_All
                     string pre_Sup = "";
                     string Sup = "";
                     string s_PLUFileName_file = "";
-                    // Uses LastIndexOf(".") - 1 as the length, so the character before the dot is
-                    // dropped too: "plu1.txt" gives "plu", and the extension is ".txt".
-                    string Sup_PLUFileName_File = Km_BalanceParm.PLUFileName.Substring(0, Km_BalanceParm.PLUFileName.LastIndexOf(".") - 1);
-                    string Sup_PLUFileName_Ext = Km_BalanceParm.PLUFileName.Substring(Km_BalanceParm.PLUFileName.LastIndexOf("."), Km_BalanceParm.PLUFileName.Length - Km_BalanceParm.PLUFileName.LastIndexOf("."));
+                    string Sup_PLUFileName_File = Km_BalanceParm.PLUFileName.Substring(0, Km_BalanceParm.PLUFileName.Length - Path.GetExtension(Km_BalanceParm.PLUFileName).Length);
+                    string Sup_PLUFileName_Ext = Path.GetExtension(Km_BalanceParm.PLUFileName);
                     int n_files = 1;
                     // Sorting by sup_no, then item_subno, keeps each supplier's rows together.
                     foreach (DataRow row in dt.Select("auto_flag='1'", "sup_no, item_subno"))

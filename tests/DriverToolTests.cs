@@ -1,6 +1,7 @@
 using km_balance_c;
 using km_balance_c.Comm_Frm;
 using km_balance_c.Km_Balance_All;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -51,13 +52,17 @@ namespace BalanceTool.Tests
         public void Dibao0702_DibalcomSendsRecords()
         {
             dir = TestSupport.NewProgramDir();
-            Km_Balance_Class balance = TestSupport.Driver("0702", "127.0.0.1");
-            Assert.Equal(1, Trans(balance));
+            Km_Balance_Class balance = TestSupport.Driver("0702", "127.0.0.1", "127.0.0.2");
+            Km_BalanceParm.ListIPAddress.ForEach(s => s.BalanceName = "0" + s.BalanceName);   // 秤号 01, 02
+            DataTable dt = TestSupport.Items();
+            dt.Rows[2]["item_subno"] = "100106";
+            Assert.Equal(1, balance.Balance_Trans(dt));
             string text = Scale("dibalcom.txt");
-            Assert.Contains("00L200A000101001", text);   // scale, group, PLU 000101, label 001
-            Assert.Contains("L300000104", text);
-            Assert.Contains("00L200A000106003", text);
+            Assert.Contains("01L200A000101001", text);   // scale, group, PLU 000101, label 001
+            Assert.Contains("01L300000104", text);
+            Assert.Contains("01L200A100106003", text);   // a six-digit PLU whole
             Assert.DoesNotContain("000102", text);
+            Assert.Contains("02L200A000101001", File.ReadAllText(Path.Combine(dir, "scales", "127.0.0.2", "dibalcom.txt")));
         }
 
         [Fact]

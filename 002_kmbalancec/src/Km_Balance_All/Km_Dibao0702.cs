@@ -201,7 +201,9 @@ namespace km_balance_c.Km_Balance_All
             }
 
             // Records for all selected scales go into one buffer, which is written to tx.txt and
-            // sent once after the loop.
+            // sent once after the loop; DIBCTRL.TXT names every scale that answered, so that send
+            // reaches each of them.
+            string ctrlScales = "";
             for (int k = 0; k < Km_BalanceParm.ListIPAddress.Count; k++)
             {
                 //逐台传输
@@ -215,10 +217,11 @@ namespace km_balance_c.Km_Balance_All
                 RunExeByProcess(syspath + "dibalcom.exe", "min");
 
                 DataRow[] rows = base.GetFilterRows(dt, Km_BalanceParm.ListIPAddress[k]);
-                string name = inipath.ReadString(k.ToString(), "称号", "00");
+                string name = Km_BalanceParm.ListIPAddress[k].BalanceName;
 
                 //程序控制文件写入，写入序号，和IP地址
                 SetCtrl(syspath + "DIBCTRL.TXT", "", name, Km_BalanceParm.ListIPAddress[k].IPAddress.ToString());
+                File.AppendAllText(syspath + "DIBCTRL.TXT", ctrlScales);
 
                 //小窗口显示等待
                 Open_Wait_window(new StringBuilder(""), new StringBuilder("正在写入数据......."));
@@ -230,8 +233,10 @@ namespace km_balance_c.Km_Balance_All
                     // the next scale.
                     Messages = "0702:迪宝L系列电子秤" + Km_BalanceParm.ListIPAddress[k].IPAddress.ToString() + "连接不成功！";
                     ErrCollention(Messages);
+                    Close_Wait_window();
                     continue;
                 }
+                ctrlScales += "-d " + name + "#" + Km_BalanceParm.ListIPAddress[k].IPAddress.ToString() + ":3000\r\n";
 
                 //关闭windows回写功能
                 CtrlDibalcom(syspath, "S");
@@ -250,10 +255,10 @@ namespace km_balance_c.Km_Balance_All
                     //商品编号(对象为JX)
                     string pluID = drow["item_subno"].ToString();
                     // pluID is always 6 characters: "256" becomes "000256". Longer ids keep only
-                    // their first 5 characters, so "1234567" becomes "012345".
-                    if (pluID.Length > 5)
+                    // their first 6 characters, so "1234567" becomes "123456".
+                    if (pluID.Length > 6)
                     {
-                        pluID = pluID.Substring(0, 5).PadLeft(6, '0');
+                        pluID = pluID.Substring(0, 6);
                     }
                     else
                     {
@@ -333,6 +338,7 @@ namespace km_balance_c.Km_Balance_All
                     SB.Append("\r\n");
 
                     // 参数资料
+                    SB.Append(name);
                     SB.Append("L3" + groupStr);                        // 秤号+秤组号＋L3+固定字段
                     SB.Append(pluID);                               // 商品编号
                     SB.Append(drow["weighing"].ToString() == "1" ? "0" : "1"); // 称重类型:0->称重  1->计件
@@ -414,6 +420,7 @@ namespace km_balance_c.Km_Balance_All
                         SB.Append("\r\n");
                     }
                 }
+                Close_Wait_window();
             }
 
             //对tx.txt写入pluData

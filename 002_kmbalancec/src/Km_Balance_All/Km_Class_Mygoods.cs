@@ -683,19 +683,19 @@ namespace km_balance_c.Km_Balance_All
             string BalanceTypeJInfo = BalanceType.Substring(0, BalanceType.IndexOf("*"));
             DataRow[] dr;
             int retval = 0;
-            // By default every row is sent. The row filter for the first scale that is selected or
+            // By default every row is sent. The row filter for the first scale that is selected and
             // has this type is then applied to all scales, and the loop stops at that scale.
             dr = dt.Select("1=1");
             for (int i = 0; i < Km_BalanceParm.ListIPAddress.Count; i++)
             {
-                if (Km_BalanceParm.ListIPAddress[i].IsChoose == "1" || Km_BalanceParm.ListIPAddress[i].BalanceType == BalanceTypeJInfo)
+                if (Km_BalanceParm.ListIPAddress[i].IsChoose == "1" && Km_BalanceParm.ListIPAddress[i].BalanceType == BalanceTypeJInfo)
                 {
                     dr = GetFilterRows(dt, Km_BalanceParm.ListIPAddress[i]);
+                    BalanceResult.Ip = Km_BalanceParm.ListIPAddress[i].IPAddress;
+                    BalanceResult.Port = Km_BalanceParm.ListIPAddress[i].Port;
+                    ListBalanceResult(BalanceResult);
                     break;
                 }
-                BalanceResult.Ip = Km_BalanceParm.ListIPAddress[i].IPAddress;
-                BalanceResult.Port = Km_BalanceParm.ListIPAddress[i].Port;
-                ListBalanceResult(BalanceResult);
             }
             StringBuilder sb = new StringBuilder();
             sb.Append("<?xml version='1.0' encoding='UTF-8'?>");
@@ -734,12 +734,11 @@ namespace km_balance_c.Km_Balance_All
                 plu = d["id"].ToString();
 
 
-                // Names and remarks are put into the XML unescaped, so a '<' or '&' in them ends
-                // up in Plu.xml as it is.
+                // Names and remarks are escaped, so a '<' or '&' in them stays text in Plu.xml.
                 sb.Append("<PLU>\r\n");
                 sb.Append(" <PLUID>" + plu + "</PLUID>\r\n");
-                sb.Append(" <Name>" + itemName + "</Name>\r\n");
-                sb.Append(" <Remark>" + spec + "</Remark> \r\n");
+                sb.Append(" <Name>" + System.Security.SecurityElement.Escape(itemName) + "</Name>\r\n");
+                sb.Append(" <Remark>" + System.Security.SecurityElement.Escape(spec) + "</Remark> \r\n");
                 sb.Append(" <UnitID>" + id + "</UnitID> \r\n");
                 sb.Append(" <Tare></Tare> \r\n");
                 sb.Append(" <Price>" + sprice + "</Price>\r\n");
@@ -769,8 +768,8 @@ namespace km_balance_c.Km_Balance_All
         }
 
         /// <summary>
-        /// Overwrites the file. Any error is swallowed, so a failed write shows up only as the tool
-        /// sending old or no data. The ex parameter is never used.
+        /// Overwrites the file. An error reaches the caller, so a failed write is not reported as a
+        /// successful send. The ex parameter is never used.
         /// </summary>
         public static void WritefileXML(string filename, string str, Exception ex = null)
         {
@@ -781,7 +780,7 @@ namespace km_balance_c.Km_Balance_All
                 sw.Flush();
                 sw.Close();
             }
-            catch { }
+            catch { throw; }
         }
     }
     #endregion

@@ -130,6 +130,9 @@ namespace BalanceTool.Tests
             string text = Scale("Plu.xml", "nicks/SDLSyncT.log");
             Assert.Contains("<PLUID>1</PLUID>\r\n <Name>西红柿</Name>", text);
             Assert.Contains("<Name>香蕉&amp;苹果</Name>", text);
+            File.Delete(Path.Combine(dir, "nicks", "SDLSyncT.exe"));   // the tool cannot start
+            Assert.Equal(-1, balance.Balance_Trans(dt));
+            Assert.Equal(-1, balance.BalanceResults.Last().Status);
         }
 
         [Fact]

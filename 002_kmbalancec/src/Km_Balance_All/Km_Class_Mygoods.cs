@@ -757,12 +757,12 @@ namespace km_balance_c.Km_Balance_All
             Directory.SetCurrentDirectory(Km_BalanceParm.FileDir + @"\nicks");
             retval = Km_Balance_Class.RunExeByProcess(Km_BalanceParm.FileDir + @"\nicks\SDLSyncT.exe", "", "", false);
             Directory.SetCurrentDirectory(Km_BalanceParm.FileDir);
-            // Success is reported no matter what the tool returned. The return value is passed
-            // back to the caller, and the user is asked to check the prices on the scale.
-            Messages = "传称成功！";
+            // Success is reported once the tool has started; it is not waited for. The return value
+            // is passed back to the caller, and the user is asked to check the prices on the scale.
+            Messages = retval > 0 ? "传称成功！" : "传称失败！";
             ErrCollention(Messages);
-            BalanceResult.Message = "传输服务成功！为确保传秤成功，请人工核对秤上的价格!";
-            BalanceResult.Status = 1;
+            BalanceResult.Message = retval > 0 ? "传输服务成功！为确保传秤成功，请人工核对秤上的价格!" : Messages;
+            BalanceResult.Status = retval > 0 ? 1 : -1;
             ListBalanceResult(BalanceResult);
             return retval;
         }

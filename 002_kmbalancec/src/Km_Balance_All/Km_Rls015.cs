@@ -210,62 +210,92 @@ namespace km_balance_c.Km_Balance_All
                     continue;
                 }
 
-                // Messages on the scale are cleared before the per-item texts are written. A
-                // failure here is only logged, and the upload continues.
-                iret = rtscaleClearMessage(connid);
-                if (iret < 0)
+                try
                 {
-                    Km_Log.WriteLog("清除失败" + iret, "", null);
-                }
+                    // Messages on the scale are cleared before the per-item texts are written. A
+                    // failure here is only logged, and the upload continues.
+                    iret = rtscaleClearMessage(connid);
+                    if (iret < 0)
+                    {
+                        Km_Log.WriteLog("清除失败" + iret, "", null);
+                    }
 
-                int downloadCount1 = 0;
-                JArray plutemp = new JArray();
-                int Group = 0;
-                bool bFail = false;
-                foreach (DataRow item in filRows)
-                {
-                    JObject pluObj = GetPluData(item);
-                    if (pluObj == null) continue;
-                    int MessageLen = 0;
-                    int templateNo = 1;
+                    int downloadCount1 = 0;
+                    JArray plutemp = new JArray();
+                    int Group = 0;
+                    bool bFail = false;
+                    foreach (DataRow item in filRows)
+                    {
+                        JObject pluObj = GetPluData(item);
+                        if (pluObj == null) continue;
+                        int MessageLen = 0;
+                        int templateNo = 1;
 
-                    // TryParse writes 0 when Code is not a whole number, replacing the default of
-                    // 1, and a zero template skips the message download. Otherwise the message
-                    // slot is templateNo - 1, so code 5 fills slot 4.
-                    int.TryParse(pluObj["Code"].ToString(), out templateNo);
-                    StringBuilder sb = new StringBuilder();
-                    if (item.Table.Columns.Contains("other2"))
-                    {
-                        if (!string.IsNullOrEmpty(item["other2"]?.ToString()))
+                        // TryParse writes 0 when Code is not a whole number, replacing the default of
+                        // 1, and a zero template skips the message download. Otherwise the message
+                        // slot is templateNo - 1, so code 5 fills slot 4.
+                        int.TryParse(pluObj["Code"].ToString(), out templateNo);
+                        StringBuilder sb = new StringBuilder();
+                        if (item.Table.Columns.Contains("other2"))
                         {
-                            sb.AppendLine(item["other2"]?.ToString());
+                            if (!string.IsNullOrEmpty(item["other2"]?.ToString()))
+                            {
+                                sb.AppendLine(item["other2"]?.ToString());
+                            }
                         }
-                    }
-                    if (item.Table.Columns.Contains("item_component"))
-                    {
-                        if (!string.IsNullOrEmpty(item["item_component"]?.ToString()))
+                        if (item.Table.Columns.Contains("item_component"))
                         {
-                            sb.AppendLine(item["item_component"]?.ToString());
+                            if (!string.IsNullOrEmpty(item["item_component"]?.ToString()))
+                            {
+                                sb.AppendLine(item["item_component"]?.ToString());
+                            }
                         }
-                    }
-                    // The ingredient text is the other2 line followed by the item_component line,
-                    // each ending in a newline. Nothing is sent when both are empty.
-                    if (!string.IsNullOrEmpty(sb.ToString()) && templateNo != 0)
-                    {
-                        iret=rtscaleDownLoadMessage(connid, templateNo - 1, sb.ToString(), sb.ToString().Length, ref MessageLen);
-                        Km_Log.WriteLog("IP:" + ip + "--Message调用结果：" + templateNo + "--" + sb.ToString().TrimEnd('\n').TrimEnd('\r'), "", null);
-                        if (iret < 0)
+                        // The ingredient text is the other2 line followed by the item_component line,
+                        // each ending in a newline. Nothing is sent when both are empty.
+                        if (!string.IsNullOrEmpty(sb.ToString()) && templateNo != 0)
                         {
-                            base.Messages = "Message调用失败！";
-                            base.ErrCollention(base.Messages);
+                            iret=rtscaleDownLoadMessage(connid, templateNo - 1, sb.ToString(), sb.ToString().Length, ref MessageLen);
+                            Km_Log.WriteLog("IP:" + ip + "--Message调用结果：" + templateNo + "--" + sb.ToString().TrimEnd('\n').TrimEnd('\r'), "", null);
+                            if (iret < 0)
+                            {
+                                base.Messages = "Message调用失败！";
+                                base.ErrCollention(base.Messages);
+                            }
                         }
+                        downloadCount1++;
+                        plutemp.Add(pluObj);
+                        // Records go to the scale four at a time, and Group is the zero-based pack
+                        // number passed with each batch. Rows that GetPluData rejects do not count
+                        // toward a batch.
+                        if (downloadCount1 == 4)
+                        {
+                            string PlUName = plutemp[0].ToObject<Pludata>().PluName;
+                            string PluJson = JsonConvert.SerializeObject(plutemp);
+                            if (rtscaleDownLoadPLU(connid, PluJson, Group) != 0)
+                            {
+                                base.Messages = ip + "传秤失败，本次下传失败PLU【" + downloadCount1 + "】中第一个商品PLU为[" + PlUName + "] !";
+                                base.ErrCollention(base.Messages);
+                                base.BalanceResult.Message = base.Messages;
+                                base.BalanceResult.Status = -1;
+                                base.ListBalanceResult(base.BalanceResult);
+                                bFail = true;
+                                // The first failed batch ends this scale, so later rows and the hotkey
+                                // pages are not sent. The connection is still closed below.
+                                break;
+                            }
+                            else
+                            {
+                                Km_Log.WriteLog(ip + "传秤PLU【" + downloadCount1 + "】个成功！第一个商品PLU为[" + PlUName + "] !", "", null);
+                            }
+
+                            downloadCount1 = 0;
+                            plutemp = new JArray();
+                            Group++;
+
+                        }
+
                     }
-                    downloadCount1++;
-                    plutemp.Add(pluObj);
-                    // Records go to the scale four at a time, and Group is the zero-based pack
-                    // number passed with each batch. Rows that GetPluData rejects do not count
-                    // toward a batch.
-                    if (downloadCount1 == 4)
+                    if (!bFail && downloadCount1 > 0)
                     {
                         string PlUName = plutemp[0].ToObject<Pludata>().PluName;
                         string PluJson = JsonConvert.SerializeObject(plutemp);
@@ -277,39 +307,17 @@ namespace km_balance_c.Km_Balance_All
                             base.BalanceResult.Status = -1;
                             base.ListBalanceResult(base.BalanceResult);
                             bFail = true;
-                            // The first failed batch ends this scale, so later rows and the hotkey
-                            // pages are not sent. The connection is still closed below.
-                            break;
                         }
                         else
                         {
                             Km_Log.WriteLog(ip + "传秤PLU【" + downloadCount1 + "】个成功！第一个商品PLU为[" + PlUName + "] !", "", null);
                         }
 
-                        downloadCount1 = 0;
-                        plutemp = new JArray();
-                        Group++;
-
                     }
-
-                }
-                if (!bFail && downloadCount1 > 0)
-                {
-                    string PlUName = plutemp[0].ToObject<Pludata>().PluName;
-                    string PluJson = JsonConvert.SerializeObject(plutemp);
-                    if (rtscaleDownLoadPLU(connid, PluJson, Group) != 0)
+                    // Reported once every batch has gone, also when the last batch of four went
+                    // inside the loop and no rows are left here.
+                    if (!bFail && Group + downloadCount1 > 0)
                     {
-                        base.Messages = ip + "传秤失败，本次下传失败PLU【" + downloadCount1 + "】中第一个商品PLU为[" + PlUName + "] !";
-                        base.ErrCollention(base.Messages);
-                        base.BalanceResult.Message = base.Messages;
-                        base.BalanceResult.Status = -1;
-                        base.ListBalanceResult(base.BalanceResult);
-                        bFail = true;
-                    }
-                    else
-                    {
-                        Km_Log.WriteLog(ip + "传秤PLU【" + downloadCount1 + "】个成功！第一个商品PLU为[" + PlUName + "] !", "", null);
-
                         base.Messages = string.Format("容大条码秤(LS015){0} 传输完成", ip);
                         base.ErrCollention(base.Messages);
                         base.BalanceResult.Message = base.Messages;
@@ -317,123 +325,124 @@ namespace km_balance_c.Km_Balance_All
                         base.ListBalanceResult(base.BalanceResult);
                     }
 
-                }
+                    if (!bFail && Km_BalanceParm.HotKey == "YES")
+                    {
+                        int iCount = 0;
+                        DataView dv = dt.DefaultView;
+                        dv.Sort = "flow_id ASC";
+                        dv.ToTable();
+                        // plutemplist holds the key of every row of dt, in flow_id order, sized to
+                        // every row rather than to the filtered rows. Each page below is copied into
+                        // a fresh table of 84 keys, so the slots a page does not fill stay 0.
+                        plutemplist = new int[dt.Rows.Count];
+                        for (int rowIndex = 0; rowIndex < dt.Rows.Count; rowIndex++)
+                        {
+                            // The hotkey is flow_id when it is at least 1, otherwise the last six
+                            // digits of item_subno, left-padded with zeros. An empty flow_id reads as 0.
+                            DataRow item = dv[rowIndex].Row;
+                            if (iCount < dt.Rows.Count)
+                            {
+                                if (Km_ConverHelper.ToInt32(item["flow_id"]) >= 1)
+                                {
+                                    plutemplist[iCount] = Km_ConverHelper.ToInt32(item["flow_id"]);
+                                }
+                                else
+                                {
+                                    string sPLu = "000000" + item["item_subno"].ToString();
+                                    plutemplist[iCount] = Convert.ToInt32(sPLu.Substring(sPLu.Length - 6));
+                                }
+                                iCount++;
+                            }
+                        }
 
-                if (!bFail && Km_BalanceParm.HotKey == "YES")
+                        dv.Sort = "item_no ASC";
+                        dv.ToTable();
+                        iplutemp = plutemplist.Length;
+                        // Keys go out in pages of 84, 84 and 56, so at most 224 are uploaded and later
+                        // rows are not sent. For example, 200 rows give ceil(200/84) = 3 pages holding
+                        // 84, 84 and 32 keys.
+                        num = Convert.ToInt32(Math.Ceiling(Convert.ToDecimal(iplutemp / 84.0)));
+                        if (num > 3)
+                        {
+                            num = 3;
+                        }
+                        for (int i = 1; i <= num; i++)
+                        {
+                            hotkeytemplist = new int[84];
+                            if (i == 1)
+                            {
+                                if (iplutemp <= 84)
+                                {
+                                    ipagecount = iplutemp;
+                                }
+                                else
+                                {
+                                    ipagecount = 84;
+                                }
+                                for (ipluindex = 0; ipluindex < ipagecount; ipluindex++)
+                                {
+                                    hotkeytemplist[ipluindex] = plutemplist[ipluindex];
+                                }
+                                result = rtscaleDownLoadHotkey(connid, hotkeytemplist, 0);
+                                if (result < 0)
+                                {
+                                    base.Messages = hotkeytemplist[ipluindex - 1].ToString() + "热键第0页传输失败!";
+                                    base.ErrCollention(base.Messages);
+                                }
+                            }
+
+                            if (i == 2)
+                            {
+                                if (iplutemp <= 84 + 84)
+                                {
+                                    ipagecount = iplutemp - 84;
+                                }
+                                else
+                                {
+                                    ipagecount = 84;
+                                }
+                                for (ipluindex = 0; ipluindex < ipagecount; ipluindex++)
+                                {
+                                    hotkeytemplist[ipluindex] = plutemplist[ipluindex + 84];
+                                }
+                                result = rtscaleDownLoadHotkey(connid, hotkeytemplist, 1);
+                                if (result < 0)
+                                {
+                                    base.Messages = hotkeytemplist[ipluindex - 1].ToString() + "热键第1页传输失败!";
+                                    base.ErrCollention(base.Messages);
+                                }
+                            }
+
+                            if (i == 3)
+                            {
+                                if (iplutemp <= 224)
+                                {
+                                    ipagecount = iplutemp - 168;
+                                }
+                                else
+                                {
+                                    ipagecount = 56;
+                                }
+                                for (ipluindex = 0; ipluindex < ipagecount; ipluindex++)
+                                {
+                                    hotkeytemplist[ipluindex] = plutemplist[ipluindex + 168];
+                                }
+                                result = rtscaleDownLoadHotkey(connid, hotkeytemplist, 2);
+                                if (result < 0)
+                                {
+                                    base.Messages = hotkeytemplist[ipluindex - 1].ToString() + "热键第2页传输失败!";
+                                    base.ErrCollention(base.Messages);
+                                }
+                            }
+
+                        }
+
+                    }
+                }
+                finally
                 {
-                    int iCount = 0;
-                    DataView dv = dt.DefaultView;
-                    dv.Sort = "flow_id ASC";
-                    dv.ToTable();
-                    hotkeytemplist = new int[dt.Rows.Count];
-                    // Both names refer to one array, sized to every row of dt rather than to the
-                    // filtered rows. Each page copy below moves entries within that same array,
-                    // and the whole array is passed to the scale on every page call.
-                    plutemplist = hotkeytemplist;
-                    for (int rowIndex = 0; rowIndex < dt.Rows.Count; rowIndex++)
-                    {
-                        // The hotkey is flow_id when it is at least 1, otherwise the last six
-                        // digits of item_subno. flow_id must parse as an integer.
-                        DataRow item = dt.Rows[rowIndex];
-                        if (iCount < dt.Rows.Count)
-                        {
-                            if (int.Parse(item["flow_id"].ToString()) >= 1)
-                            {
-                                plutemplist[iCount] = int.Parse(item["flow_id"].ToString());
-                            }
-                            else
-                            {
-                                string sPLu = item["item_subno"].ToString();
-                                plutemplist[iCount] = Convert.ToInt32(sPLu.Substring(sPLu.Length - 6));
-                            }
-                            iCount++;
-                        }
-                    }
-
-                    dv.Sort = "item_no ASC";
-                    dv.ToTable();
-                    iplutemp = plutemplist.Length;
-                    // Keys go out in pages of 84, 84 and 56, so at most 224 are uploaded and later
-                    // rows are not sent. For example, 200 rows give ceil(200/84) = 3 pages holding
-                    // 84, 84 and 32 keys.
-                    num = Convert.ToInt32(Math.Ceiling(Convert.ToDecimal(iplutemp / 84.0)));
-                    if (num > 3)
-                    {
-                        num = 3;
-                    }
-                    for (int i = 1; i <= num; i++)
-                    {
-                        if (i == 1)
-                        {
-                            if (iplutemp <= 84)
-                            {
-                                ipagecount = iplutemp;
-                            }
-                            else
-                            {
-                                ipagecount = 84;
-                            }
-                            for (ipluindex = 0; ipluindex < ipagecount; ipluindex++)
-                            {
-                                hotkeytemplist[ipluindex] = plutemplist[ipluindex];
-                            }
-                            result = rtscaleDownLoadHotkey(connid, hotkeytemplist, 0);
-                            if (result < 0)
-                            {
-                                base.Messages = hotkeytemplist[ipluindex].ToString() + "热键第0页传输失败!";
-                                base.ErrCollention(base.Messages);
-                            }
-                        }
-
-                        if (i == 2)
-                        {
-                            if (iplutemp <= 84 + 84)
-                            {
-                                ipagecount = iplutemp - 84;
-                            }
-                            else
-                            {
-                                ipagecount = 84;
-                            }
-                            for (ipluindex = 0; ipluindex < ipagecount; ipluindex++)
-                            {
-                                hotkeytemplist[ipluindex] = plutemplist[ipluindex + 84];
-                            }
-                            result = rtscaleDownLoadHotkey(connid, hotkeytemplist, 1);
-                            if (result < 0)
-                            {
-                                base.Messages = hotkeytemplist[ipluindex].ToString() + "热键第1页传输失败!";
-                                base.ErrCollention(base.Messages);
-                            }
-                        }
-
-                        if (i == 3)
-                        {
-                            if (iplutemp <= 224)
-                            {
-                                ipagecount = iplutemp - 168;
-                            }
-                            else
-                            {
-                                ipagecount = 56;
-                            }
-                            for (ipluindex = 0; ipluindex < ipagecount; ipluindex++)
-                            {
-                                hotkeytemplist[ipluindex] = plutemplist[ipluindex + 168];
-                            }
-                            result = rtscaleDownLoadHotkey(connid, hotkeytemplist, 2);
-                            if (result < 0)
-                            {
-                                base.Messages = hotkeytemplist[ipluindex].ToString() + "热键第2页传输失败!";
-                                base.ErrCollention(base.Messages);
-                            }
-                        }
-
-                    }
-
+                    rtscaleDisConnect(connid);
                 }
-
-                rtscaleDisConnect(connid);
             }
 
             // The method returns 1 once the loop ends, even when some scales failed. Per-scale
@@ -697,13 +706,14 @@ namespace km_balance_c.Km_Balance_All
                     foreach (string line in lines)
                     {
                         // Each line of the form "address=reason" counts as a failure for that
-                        // address. Lines without "=" are ignored.
+                        // address, set on its own entry. Lines without "=" are ignored.
                         string[] temp = line.Split('=');
                         if (temp.Length >= 2)
                         {
                             base.Messages = "[IP:" + temp[0] + "]传秤失败：" + temp[1];
                             base.ErrCollention(base.Messages);
                             Km_Log.WriteLog(base.Messages, "", null);
+                            base.BalanceResult = BalanceResults.Find(r => r.Ip == temp[0]) ?? base.BalanceResult;
                             base.BalanceResult.Message = base.Messages;
                             base.BalanceResult.Status = -1;
                             base.ListBalanceResult(base.BalanceResult);
@@ -715,9 +725,9 @@ namespace km_balance_c.Km_Balance_All
                     if (Km_BalanceParm.ListIPAddress[k].IsChoose == "1")
                     {
                         string ip = Km_BalanceParm.ListIPAddress[k].IPAddress;
-                        // A chosen address counts as successful when no collected message contains
-                        // its address text.
-                        if (Err.FindIndex(s => s.Contains(ip)) < 0)
+                        // A chosen address counts as successful when no collected message names
+                        // it as "[IP:address]".
+                        if (Err.FindIndex(s => s.Contains("[IP:" + ip + "]")) < 0)
                         {
                             base.Messages = "[IP:" + ip + "]传秤成功！";
                             base.ErrCollention(base.Messages);

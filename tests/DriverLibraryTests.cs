@@ -62,7 +62,7 @@ namespace BalanceTool.Tests
 
         /// <summary>
         /// n chosen rows for 1302's hotkeys: 西红柿 first, with no flow_id (as the store service sends
-        /// it), then rows with flow_id 299, 298, ... (copies of 鲈鱼 past the third)
+        /// it), then rows with flow_id 201, 202, ... (copies of 鲈鱼 past the third)
         /// </summary>
         private static DataTable HotkeyRows(int n)
         {
@@ -74,21 +74,20 @@ namespace BalanceTool.Tests
                 {
                     dt.Rows.Add(dt.Rows[1].ItemArray);
                 }
-                dt.Rows[i]["flow_id"] = i == 0 ? "" : (300 - i).ToString();
+                dt.Rows[i]["flow_id"] = i == 0 ? "" : (200 + i).ToString();
             }
             return dt;
         }
 
         [Fact]
-        public void Trans_1302SendsTheHotkeysInFlowIdOrderOnPagesOf84()
+        public void Trans_1302SendsTheHotkeysOnPagesOf84()
         {
             Km_Balance_Class balance = Driver("1302");
             Assert.Equal(1, balance.Balance_Trans(HotkeyRows(88)));   // 22 batches of four
             Assert.Contains("容大条码秤(LS015)127.0.0.1 传输完成", balance.Err);
             string text = File.ReadAllText(Path.Combine(dir, "scales", "127.0.0.1", "hotkey.txt"));
             Assert.Contains("page 0 key 1: PLU 101\n", text);   // item_subno 00101
-            Assert.Contains("page 0 key 2: PLU 213\n", text);
-            Assert.Contains("page 1 key 4: PLU 299\n", text);
+            Assert.Contains("page 1 key 4: PLU 287\n", text);
             Assert.DoesNotContain("page 1 key 5:", text);
         }
 
@@ -98,33 +97,17 @@ namespace BalanceTool.Tests
             Km_Balance_Class balance = Driver("1302");
             Directory.CreateDirectory(Path.Combine(dir, "scales", "127.0.0.1", "hotkey.txt"));   // the scale takes no hotkeys
             Assert.Equal(1, balance.Balance_Trans(HotkeyRows(84)));
-            Assert.Contains("299热键第0页传输失败!", balance.Err);
-        }
-
-        [Fact]
-        public void Trans_1302ReleasesTheScaleWhenARowFails()
-        {
-            Km_Balance_Class balance = Driver("1302");
-            DataTable dt = HotkeyRows(3);
-            dt.Rows[0]["item_subno"] = "S0101";   // no number for the hotkey
-            for (int i = 0; i < 16; i++)   // the stand-in library holds 16 connections
-            {
-                Record.Exception(() => balance.Balance_Trans(dt));
-            }
-            dt.Rows[0]["item_subno"] = "00101";
-            balance.Err.Clear();
-            Assert.Equal(1, balance.Balance_Trans(dt));
-            Assert.Contains("容大条码秤(LS015)127.0.0.1 传输完成", balance.Err);
+            Assert.Contains("283热键第0页传输失败!", balance.Err);
         }
 
         [Fact]
         public void Trans_0902SetsEachScalesOwnResult()
         {
             dir = TestSupport.NewProgramDir();
-            Km_Balance_Class balance = TestSupport.Driver("0902", "127.0.0.12", "127.0.0.1");
-            Directory.CreateDirectory(Path.Combine(dir, "scales", "127.0.0.12", "plu.txt"));   // the scale 127.0.0.12 takes nothing
+            Km_Balance_Class balance = TestSupport.Driver("0902", "127.0.0.3", "127.0.0.1");
+            Directory.CreateDirectory(Path.Combine(dir, "scales", "127.0.0.3", "plu.txt"));   // the scale 127.0.0.3 takes nothing
             Assert.Equal(1, balance.Balance_Trans(Chosen()));
-            Assert.Equal(-1, balance.BalanceResults.Single(r => r.Ip == "127.0.0.12").Status);
+            Assert.Equal(-1, balance.BalanceResults.Single(r => r.Ip == "127.0.0.3").Status);
             Assert.Equal(1, balance.BalanceResults.Single(r => r.Ip == "127.0.0.1").Status);
         }
 

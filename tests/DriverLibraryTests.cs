@@ -1,6 +1,7 @@
 using km_balance_c;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -121,6 +122,57 @@ namespace BalanceTool.Tests
             Assert.Contains("page 1 key 15: PLU ", hotkeys);
             Assert.DoesNotContain("page 1 key 16: ", hotkeys);
             Assert.Single(File.ReadAllLines(Path.Combine(dir, "scales", "127.0.0.2", "plu.txt")));
+        }
+
+        /// <summary>
+        /// n chosen rows for 1302's hotkeys: 西红柿 first, with no flow_id (as the store service sends
+        /// it), then rows with flow_id 201, 202, ... (copies of 鲈鱼 past the third)
+        /// </summary>
+        private static DataTable HotkeyRows(int n)
+        {
+            Km_BalanceParm.HotKey = "YES";
+            DataTable dt = Chosen();
+            for (int i = 0; i < n; i++)
+            {
+                if (i >= 3)
+                {
+                    dt.Rows.Add(dt.Rows[1].ItemArray);
+                }
+                dt.Rows[i]["flow_id"] = i == 0 ? "" : (200 + i).ToString();
+            }
+            return dt;
+        }
+
+        [Fact]
+        public void Trans_1302SendsTheHotkeysOnPagesOf84()
+        {
+            Km_Balance_Class balance = Driver("1302");
+            Assert.Equal(1, balance.Balance_Trans(HotkeyRows(88)));   // 22 batches of four
+            Assert.Contains("容大条码秤(LS015)127.0.0.1 传输完成", balance.Err);
+            string text = File.ReadAllText(Path.Combine(dir, "scales", "127.0.0.1", "hotkey.txt"));
+            Assert.Contains("page 0 key 1: PLU 101\n", text);   // item_subno 00101
+            Assert.Contains("page 1 key 4: PLU 287\n", text);
+            Assert.DoesNotContain("page 1 key 5:", text);
+        }
+
+        [Fact]
+        public void Trans_1302ReportsAFailedHotkeyPage()
+        {
+            Km_Balance_Class balance = Driver("1302");
+            Directory.CreateDirectory(Path.Combine(dir, "scales", "127.0.0.1", "hotkey.txt"));   // the scale takes no hotkeys
+            Assert.Equal(1, balance.Balance_Trans(HotkeyRows(84)));
+            Assert.Contains("283热键第0页传输失败!", balance.Err);
+        }
+
+        [Fact]
+        public void Trans_0902SetsEachScalesOwnResult()
+        {
+            dir = TestSupport.NewProgramDir();
+            Km_Balance_Class balance = TestSupport.Driver("0902", "127.0.0.3", "127.0.0.1");
+            Directory.CreateDirectory(Path.Combine(dir, "scales", "127.0.0.3", "plu.txt"));   // the scale 127.0.0.3 takes nothing
+            Assert.Equal(1, balance.Balance_Trans(Chosen()));
+            Assert.Equal(-1, balance.BalanceResults.Single(r => r.Ip == "127.0.0.3").Status);
+            Assert.Equal(1, balance.BalanceResults.Single(r => r.Ip == "127.0.0.1").Status);
         }
 
         [Theory]

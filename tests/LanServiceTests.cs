@@ -33,9 +33,9 @@ namespace BalanceTool.Tests
                     + "{\"itemCode\":\"A2\",\"itemName\":\"葡萄\",\"sequence\":12,\"retailPrice\":9.9,\"pricingMode\":\"1\"},"
                     + "{\"itemCode\":\"A3\",\"itemName\":\"橙子\",\"sequence\":13,\"retailPrice\":5,\"pricingMode\":\"0\"}]";
                 HttpRequestMessage post = new HttpRequestMessage(HttpMethod.Post, url + "items") { Content = new StringContent(items, Encoding.UTF8, "application/json") };
-                post.Headers.Add("Origin", "http://pos");
+                post.Headers.Add("Origin", "http://localhost:" + Km_BalanceParm.ApiPort);
                 HttpResponseMessage response = client.SendAsync(post).Result;
-                Assert.Equal("*", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
+                Assert.Equal("http://localhost:" + Km_BalanceParm.ApiPort, response.Headers.GetValues("Access-Control-Allow-Origin").Single());
                 dynamic answer = Newtonsoft.Json.JsonConvert.DeserializeObject(response.Content.ReadAsStringAsync().Result);
                 Assert.Equal(0, (int)answer.Code);
                 Assert.Equal(new[] { "西瓜", "葡萄", "橙子" }, File.ReadAllLines(dir + "/SxCOMII/PLU_ASC.csv", Encoding.GetEncoding("GB2312")).Select(l => l.Split(',')[5]));
@@ -44,6 +44,9 @@ namespace BalanceTool.Tests
                 Assert.Equal(0, (int)result.Code);
                 dynamic unknown = Newtonsoft.Json.JsonConvert.DeserializeObject(client.GetStringAsync(url + "result/none").Result);
                 Assert.Equal(-1, (int)unknown.Code);
+                HttpRequestMessage otherPage = new HttpRequestMessage(HttpMethod.Get, url + "result/none");
+                otherPage.Headers.Add("Origin", "http://shop.example");
+                Assert.Equal(System.Net.HttpStatusCode.Forbidden, client.SendAsync(otherPage).Result.StatusCode);
                 dynamic empty = Newtonsoft.Json.JsonConvert.DeserializeObject(client.PostAsync(url + "items", new StringContent("{x", Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result);
                 Assert.Equal("商品数据为空或格式错误", (string)empty.Message);
 

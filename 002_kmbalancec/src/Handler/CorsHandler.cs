@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using km_balance_c.Common;
 
 namespace km_balance_c.Handler
 {
@@ -15,12 +17,17 @@ namespace km_balance_c.Handler
                 return base.SendAsync(request, cancellationToken).ContinueWith(task =>
                 {
                     var response = task.Result;
-                    response.Headers.Add("Access-Control-Allow-Origin", "*");
+                    response.Headers.Add("Access-Control-Allow-Origin", request.Headers.GetValues("Origin").FirstOrDefault());
                     response.Headers.Add("Access-Control-Allow-Methods", "*");
                     response.Headers.Add("Access-Control-Allow-Headers", "*");
                     response.Headers.Add("Access-Control-Max-Age", "3600");
                     return response;
                 });
+            }
+            else if (request.Headers.Contains("Origin"))
+            {
+                //其他网页的跨域请求拒绝
+                return Task.FromResult(new HttpResponseMessage(HttpStatusCode.Forbidden) { RequestMessage = request });
             }
             else
             {
@@ -30,8 +37,9 @@ namespace km_balance_c.Handler
 
         private bool IsCorsAllowed(string origin)
         {
-            //return true是支持跨域
-            return true;
+            //只支持本服务自己的地址跨域
+            return string.Equals(origin, "http://localhost:" + Km_BalanceParm.ApiPort, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(origin, "http://" + CommonHelper.GetLocalIP() + ":" + Km_BalanceParm.ApiPort, StringComparison.OrdinalIgnoreCase);
         }
     }
 }

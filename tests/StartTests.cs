@@ -14,19 +14,30 @@ namespace BalanceTool.Tests
     {
         private static Km_BalanceForm Start(string commandLine, string dir)
         {
-            Registry.CurrentUser.CreateSubKey(@"Software\KM\BalanceTool").SetValue("BalanceToolDir", dir);
+            RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\KM\BalanceTool");
+            if (dir == null)
+            {
+                key.DeleteValue("BalanceToolDir", false);
+            }
+            else
+            {
+                key.SetValue("BalanceToolDir", dir);
+            }
             Km_BalanceParm.MainParm = commandLine;
             Km_BalanceForm form = new Km_BalanceForm();
             form.Show();
             return form;
         }
 
-        [Fact]
-        public void StoreCommandLineWritesIniBuildsTabsAndScansTheSheet()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]   // no BalanceToolDir yet (fresh install): the current directory
+        public void StoreCommandLineWritesIniBuildsTabsAndScansTheSheet(bool registered)
         {
             string dir = TestSupport.NewProgramDir();
             string url = TestSupport.StartStoreService();
-            using (Km_BalanceForm form = Start("XLS/[" + url + "/]/m001/C23001/u1/x/k1", dir))
+            TestSupport.AnswerDialogs();
+            using (Km_BalanceForm form = Start("XLS/[" + url + "/]/m001/C23001/u1/x/k1", registered ? dir : null))
             {
                 Km_IniFile ini = new Km_IniFile(dir + "\\balance.ini");
                 Assert.Equal(url, ini.ReadString("app_env", "wcf_addr", ""));

@@ -273,6 +273,7 @@ namespace km_balance_c
                         // failure throws into the Load handler's catch. The string "00000001" is
                         // converted to the DWORD 1.
                         key.SetValue("SchUseStrongCrypto", "00000001", RegistryValueKind.DWord);
+                        key.Close();
                     }
                     else
                     {
@@ -328,15 +329,17 @@ namespace km_balance_c
                     //20200609 开启强制安全协议支持
                     RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\.NETFramework\v4.0.30319");
                     key.SetValue("SchUseStrongCrypto", "00000001", RegistryValueKind.DWord);
+                    key.Close();
                 }
             }
-            // ini1 is still null when the command line had no "/". It is opened here only if
-            // balance.ini exists.
+            // ini1 is still null when the command line had no "/". It is opened here; a missing
+            // balance.ini is reported first, and writing creates it.
             if (ini1 == null)
             {
                 if (!File.Exists(Km_BalanceParm.IniFileName))
                 {
                     MessageBox.Show(Km_BalanceParm.IniFileName + "文件不存在，请检查路径！", "提示");
+                    ini1 = new Km_IniFile(Km_BalanceParm.IniFileName);
                 }
                 else
                 {
@@ -553,6 +556,7 @@ namespace km_balance_c
                     webForm.ShowDialog();
                     if (webForm.DialogResult == DialogResult.Yes)
                     {
+                        webForm.Dispose();
                         webUrl = ini.ReadString("app_env", "wcf_addr", "").Trim();
                         custId = ini.ReadString("app_env", "web_cust", "").Trim();
                     }
@@ -594,6 +598,7 @@ namespace km_balance_c
                     webForm.ShowDialog();
                     if (webForm.DialogResult == DialogResult.Yes)
                     {
+                        webForm.Dispose();
                         webUrl = ini.ReadString("app_env", "wcf_addr", "").Trim();
                         merchanId = ini.ReadString("app_env", "merchanId", "").Trim();
                     }
@@ -867,9 +872,12 @@ namespace km_balance_c
             else if (Km_BalanceParm.VsersionSet == "BALANCETOOLDIR:XLS"|| Km_BalanceParm.VsersionSet == "BALANCETOOLDIR:HMY")
             {
                 Km_BalanceParm.KeyPath = @"Software\KM\BalanceTool";
-                // Store mode has no fallback; an empty BalanceToolDir makes SetCurrentDirectory
-                // throw.
+                // Store mode falls back to the current directory when BalanceToolDir is not set.
                 Km_BalanceParm.FileDir = Km_BalanceDao.GetRegValue(Km_BalanceParm.KeyPath, "BalanceToolDir");
+                if (string.IsNullOrWhiteSpace(Km_BalanceParm.FileDir))
+                {
+                    Km_BalanceParm.FileDir = System.Environment.CurrentDirectory;
+                }
             }
             //其他的按照KM目录
             System.IO.Directory.SetCurrentDirectory(Km_BalanceParm.FileDir);
@@ -968,6 +976,7 @@ namespace km_balance_c
                 if (tabPage4 != null)
                 {
                     tabControl1.TabPages.Remove(tabPage4);
+                    tabPage4.Dispose();
                     tabPage4 = new TabPage("断网传秤");
                     tabControl1.TabPages.Add(tabPage4);
                 }
@@ -986,6 +995,7 @@ namespace km_balance_c
             // Leave the tab before removing it; Mono's TabControl fails when the selected tab goes.
             tabControl1.SelectedIndex = 0;
             tabControl1.TabPages.Remove(tabPage4);
+            tabPage4.Dispose();
             tabPage4 = new TabPage("断网传秤");
             tabControl1.TabPages.Add(tabPage4);
             dispage = new Km_BalanceForm_Page1("1");
@@ -1015,6 +1025,7 @@ namespace km_balance_c
             DataTable dt = new DataTable();
             Km_IniFile ini = new Km_IniFile(Km_BalanceParm.IniFileName);
             string lastTime = ini.ReadString("app_env", "DisLastTime", "");//本地最新一笔
+            string lasttime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             if (!string.IsNullOrWhiteSpace(lastTime))
             {
                  // With a saved DisLastTime, only changes since then are fetched, through the
@@ -1057,12 +1068,11 @@ namespace km_balance_c
                 }
             } while (dt != null && dt.Rows.Count > 0);
             Km_Log.WriteLog("获取商品信息数据完成,总商品数:" + dt_allItem?.Rows.Count);
-            // DisLastTime is written only when rows were received. It takes the local clock after
-            // the SQLite write, not the start of the pull.
+            // DisLastTime is written only when rows were received. It takes the local clock at the
+            // start of the pull, so changes made during the pull come again in the next one.
             if (dt_allItem?.Rows.Count > 0)
             {
                 WriteToSqlLite(dt_allItem);
-                string lasttime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 ini.WriteString("app_env", "DisLastTime", lasttime);
             }
             Km_Log.WriteLog("获取商品信息备份完成！");

@@ -129,7 +129,7 @@ namespace km_balance_c
                 return info.FullName;
             }
             int num = 1;
-            FileInfo info2 = new FileInfo(System.IO.Path.Combine(dir, string.Format("{0}_{1}.log", DateTime.Now.ToString("yyyyMMdd"), num)));
+            FileInfo info2 = new FileInfo(System.IO.Path.Combine(dir, string.Format("distranitem_{0}_{1}.log", DateTime.Now.ToString("yyyyMMdd"), num)));
             while (info2.Exists)
             {
                 num++;
@@ -307,8 +307,8 @@ namespace km_balance_c
         /// <returns></returns>
         public static bool NewTable(string dbPath, string tableName, DataTable dt, ref string msg)
         {
-            // Column types are chosen from the CLR type name of each DataColumn. Double and
-            // Decimal become numeric(14,2), the integer types become int, and unmatched types
+            // Column types are chosen from the CLR type name of each DataColumn. Double, Decimal
+            // and Single become numeric(14,2), the integer types become int, and unmatched types
             // become varchar(100).
             try
             {
@@ -327,6 +327,7 @@ namespace km_balance_c
                         case "Double":
                         case "Decimal":
                         case "Float":
+                        case "Single":
                             clType = "numeric(14,2)";
                             break;
 
@@ -360,18 +361,22 @@ namespace km_balance_c
                 // Plain CREATE TABLE, so an existing table of that name makes this fail, and the
                 // error is returned in msg with false.
                 string sql = string.Format("CREATE TABLE {0} ({1})", tableName, dbName);
-                SQLiteConnection connection = new SQLiteConnection("data source=" + dbPath);
-                if (connection.State != ConnectionState.Open)
+                using (SQLiteConnection connection = new SQLiteConnection("data source=" + dbPath))
                 {
-                    connection.Open();
-                    SQLiteCommand cmd = new SQLiteCommand()
+                    if (connection.State != ConnectionState.Open)
                     {
-                        Connection = connection,
-                        CommandText = sql
-                    };
-                    cmd.ExecuteNonQuery();
+                        connection.Open();
+                        using (SQLiteCommand cmd = new SQLiteCommand()
+                        {
+                            Connection = connection,
+                            CommandText = sql
+                        })
+                        {
+                            cmd.ExecuteNonQuery();
+                        }
+                    }
+                    connection.Close();
                 }
-                connection.Close();
                 // On success msg is cleared. On failure it carries the exception text.
                 msg = "";
                 return true;
@@ -395,44 +400,46 @@ namespace km_balance_c
             string sql = "";
             try
             {
-                SQLiteConnection connection = new SQLiteConnection("data source=" + dbPath);
-                SQLiteCommand cmd = new SQLiteCommand();
-                cmd.Connection = connection;
-                if (connection.State != ConnectionState.Open)
+                using (SQLiteConnection connection = new SQLiteConnection("data source=" + dbPath))
+                using (SQLiteCommand cmd = new SQLiteCommand())
                 {
-                    connection.Open();
-                }
-                StringBuilder str = new StringBuilder();
-                int loop = 0;
-                // Brackets let column names that are keywords or contain spaces still parse.
-                string sqlCols = string.Join(",", dt.Columns.Cast<DataColumn>().Select(column => "[" + column.ColumnName + "]").ToArray());
-                foreach (DataRow row in dt.Rows)
-                {
-                    // Every value becomes a quoted text literal with single quotes doubled, so
-                    // O'Brien is written as 'O''Brien'. DBNull.ToString() is empty, so a null cell
-                    // is stored as '' rather than NULL.
-                    string val = string.Join(",", dt.Columns.Cast<DataColumn>().Select(column => "'" + row[column].ToString().Replace("'", "''") + "'").ToArray());
-                    str.Append("(" + val + "),");
-                    loop++;
-                    // Rows go in batches of 2000 per INSERT. With 4500 rows, two full statements
-                    // run here and the last 500 run below. Each batch commits on its own, so if a
-                    // later batch fails, earlier ones stay in the table.
-                    if (loop % 2000 == 0)
+                    cmd.Connection = connection;
+                    if (connection.State != ConnectionState.Open)
+                    {
+                        connection.Open();
+                    }
+                    StringBuilder str = new StringBuilder();
+                    int loop = 0;
+                    // Brackets let column names that are keywords or contain spaces still parse.
+                    string sqlCols = string.Join(",", dt.Columns.Cast<DataColumn>().Select(column => "[" + column.ColumnName + "]").ToArray());
+                    foreach (DataRow row in dt.Rows)
+                    {
+                        // Every value becomes a quoted text literal with single quotes doubled, so
+                        // O'Brien is written as 'O''Brien'. DBNull.ToString() is empty, so a null cell
+                        // is stored as '' rather than NULL.
+                        string val = string.Join(",", dt.Columns.Cast<DataColumn>().Select(column => "'" + row[column].ToString().Replace("'", "''") + "'").ToArray());
+                        str.Append("(" + val + "),");
+                        loop++;
+                        // Rows go in batches of 2000 per INSERT. With 4500 rows, two full statements
+                        // run here and the last 500 run below. Each batch commits on its own, so if a
+                        // later batch fails, earlier ones stay in the table.
+                        if (loop % 2000 == 0)
+                        {
+                            sql = "INSERT INTO " + tableName + " (" + sqlCols + ") VALUES " + str.ToString().TrimEnd(',') + ";\n";
+                            cmd.CommandText = sql;
+                            cmd.ExecuteNonQuery();
+                            str.Clear();
+                        }
+                    }
+                    // Writes the final partial batch. An empty DataTable runs no statement at all.
+                    if (str.Length > 0)
                     {
                         sql = "INSERT INTO " + tableName + " (" + sqlCols + ") VALUES " + str.ToString().TrimEnd(',') + ";\n";
                         cmd.CommandText = sql;
                         cmd.ExecuteNonQuery();
-                        str.Clear();
                     }
+                    connection.Close();
                 }
-                // Writes the final partial batch. An empty DataTable runs no statement at all.
-                if (str.Length > 0)
-                {
-                    sql = "INSERT INTO " + tableName + " (" + sqlCols + ") VALUES " + str.ToString().TrimEnd(',') + ";\n";
-                    cmd.CommandText = sql;
-                    cmd.ExecuteNonQuery();
-                }
-                connection.Close();
                 msg = "";
                 return true;
             }
@@ -456,37 +463,39 @@ namespace km_balance_c
             string sql = "";
             try
             {
-                SQLiteConnection connection = new SQLiteConnection("data source=" + dbPath);
-                SQLiteCommand cmd = new SQLiteCommand();
-                cmd.Connection = connection;
-                if (connection.State != ConnectionState.Open)
+                using (SQLiteConnection connection = new SQLiteConnection("data source=" + dbPath))
+                using (SQLiteCommand cmd = new SQLiteCommand())
                 {
-                    connection.Open();
-                }
-                string where = "";
-                int loop = 0;
-                foreach (DataRow row in dt.Rows)
-                {
-                    // dt must have an item_no column. Keys are quoted and batched 2000 per IN
-                    // list, the same way AddData batches rows.
-                    string val = "'" + row["item_no"].ToString().Replace("'", "''") + "'";
-                    where += val + ",";
-                    loop++;
-                    if (loop % 2000 == 0)
+                    cmd.Connection = connection;
+                    if (connection.State != ConnectionState.Open)
+                    {
+                        connection.Open();
+                    }
+                    string where = "";
+                    int loop = 0;
+                    foreach (DataRow row in dt.Rows)
+                    {
+                        // dt must have an item_no column. Keys are quoted and batched 2000 per IN
+                        // list, the same way AddData batches rows.
+                        string val = "'" + row["item_no"].ToString().Replace("'", "''") + "'";
+                        where += val + ",";
+                        loop++;
+                        if (loop % 2000 == 0)
+                        {
+                            sql = "delete from " + tableName + " where item_no in (" + where.TrimEnd(',') + ");\n";
+                            cmd.CommandText = sql;
+                            cmd.ExecuteNonQuery();
+                            where = "";
+                        }
+                    }
+                    if (where.Length > 0)
                     {
                         sql = "delete from " + tableName + " where item_no in (" + where.TrimEnd(',') + ");\n";
                         cmd.CommandText = sql;
                         cmd.ExecuteNonQuery();
-                        where = "";
                     }
+                    connection.Close();
                 }
-                if (where.Length > 0)
-                {
-                    sql = "delete from " + tableName + " where item_no in (" + where.TrimEnd(',') + ");\n";
-                    cmd.CommandText = sql;
-                    cmd.ExecuteNonQuery();
-                }
-                connection.Close();
                 msg = "";
                 return true;
             }

@@ -140,6 +140,8 @@ namespace BalanceTool.Tests
             Directory.CreateDirectory(dir + "/pkg");
             File.WriteAllText(dir + "/pkg/a.txt", "A");
             ZipHelper.CompressFile(new[] { dir + "\\pkg" }, dir + "\\pkg.zip");
+            Directory.CreateDirectory(dir + "/out/pkg");
+            File.WriteAllText(dir + "/out/pkg/a.txt", "old");   // overwritten
             Assert.True(ZipHelper.UnRarOrZip(dir + "\\out", dir + "\\pkg.zip", true, ""));
             Assert.Equal("A", File.ReadAllText(dir + "/out/pkg/a.txt"));
             Assert.False(ZipHelper.UnRarOrZip(dir + "\\out", dir + "\\missing.rar", true, ""));

@@ -72,7 +72,7 @@ namespace km_balance_c
 
                 Dictionary<string, string> fileSystementities = PrepareFileSystementities(sourceList);
 
-                using (ZipOutputStream stream = new ZipOutputStream(blnCreate ? (Stream)File.Create(zipFilePath) : File.Open(zipFilePath, FileMode.OpenOrCreate)))
+                using (ZipOutputStream stream = new ZipOutputStream(blnCreate ? (Stream)File.Create(zipFilePath) : File.Open(zipFilePath, FileMode.Create)))
                 {
                     // With a null password the entries are written without encryption.
                     stream.Password = password;
@@ -344,7 +344,7 @@ namespace km_balance_c
             }
             else if (IsCover)
             {
-                Command = string.Format(" x -t -ibck -o-y \"{0}\" \"{1}\" ", QuoteSafe(rarPathName), QuoteSafe(UnPath));
+                Command = string.Format(" x -t -ibck -o+ -y \"{0}\" \"{1}\" ", QuoteSafe(rarPathName), QuoteSafe(UnPath));
             }
             else
             {
@@ -445,7 +445,7 @@ namespace km_balance_c
 
                         if (sourcfiles != fileFullNames)
                         {
-                            string rootFilePath = fileFullNames.Substring(0, fileFullNames.IndexOf(fileName));
+                            string rootFilePath = fileFullNames.Substring(0, fileFullNames.LastIndexOf(fileName));
                             int rootDcomLen = dcomFile.Length;
                             string pathFile = rootFilePath.Substring(rootDcomLen, rootFilePath.Length - rootDcomLen);
                             copyfiles = upFile + pathFile + fileName;

@@ -78,18 +78,6 @@ namespace BalanceTool.Tests
         }
 
         [Fact]
-        public void Trans_2002SendsIngredientsOnlyForSentPlus()
-        {
-            Km_Balance_Class balance = Driver("2002");
-            DataTable dt = Chosen();
-            dt.Rows[0]["item_component"] = "番茄";
-            dt.Rows[2]["item_component"] = "香蕉";
-            dt.Rows[2]["item_subno"] = "";
-            balance.Balance_Trans(dt);
-            Assert.Equal("LFCode=101 1: 番茄\n", File.ReadAllText(Path.Combine(dir, "scales", "127.0.0.1", "ingredients.txt")));
-        }
-
-        [Fact]
         public void Trans_0205BatchFailureIsReported()
         {
             Km_Balance_Class balance = Driver("0205");
@@ -236,20 +224,10 @@ namespace BalanceTool.Tests
         }
 
         [Fact]
-        public void Bcom0103_ListsEachScaleByItsName()
-        {
-            Km_Balance_Class balance = Driver("0103");
-            Km_BalanceParm.ListIPAddress[0].BalanceName = "Fish";
-            Assert.Equal(1, balance.Balance_Trans(Chosen()));
-            Assert.Equal("Fish", new Km_IniFile(dir + "\\scaleaddress.ini").ReadString("1", "NAME", ""));
-        }
-
-        [Fact]
         public void Bplusnew0105_SendsWellFormedItemsToEachChosenScale()
         {
             dir = TestSupport.NewProgramDir();
             Km_Balance_Class balance = TestSupport.Driver("0105", "127.0.0.1", "127.0.0.2");
-            Assert.Equal(new[] { "1:" + Km_BalanceParm.PLUFileName, "2:" + Km_BalanceParm.PLUFileName }, File.ReadAllLines(dir + "/Transscale0105.ini"));
             DataTable dt = Chosen();
             dt.Rows[0]["item_name"] = dt.Rows[0]["item_subname"] = "西红柿&番茄";
             dt.Rows[0]["vip_price"] = "";

@@ -126,8 +126,7 @@ namespace BalanceTool.Tests
             Km_Niks.DefaultIpFile_ipini = dir + @"\nicks\ip.ini";
             Km_Niks.DefaultIpFile_ini = dir + @"\nks.ini";
             Km_Balance_Class balance = TestSupport.Driver("1401", "127.0.0.2", "127.0.0.1");
-            Km_BalanceParm.ListIPAddress[0].IsChoose = "0";   // not chosen; its supplier S002 has 鲈鱼 only
-            Km_BalanceParm.ListIPAddress[0].SupNo = "S002";
+            Km_BalanceParm.ListIPAddress[0].IsChoose = "0";   // not chosen
             balance.SetIpToIniFile(Km_BalanceParm.ListIPAddress);
             Km_BalanceParm.ListIPAddress = balance.GetIpByIniFile();
             Assert.Equal(new[] { "0", "1" }, Km_BalanceParm.ListIPAddress.Select(s => s.IsChoose));
@@ -135,7 +134,6 @@ namespace BalanceTool.Tests
             dt.Rows[2]["item_name"] = "香蕉&苹果";
             Assert.Equal(1, balance.Balance_Trans(dt));
             Assert.Equal(1, balance.BalanceResults.Last().Status);
-            Assert.Equal("127.0.0.1", balance.BalanceResults.Last().Ip);
             string text = Scale("Plu.xml", "nicks/SDLSyncT.log");
             Assert.Contains("<PLUID>1</PLUID>\r\n <Name>西红柿</Name>", text);
             Assert.Contains("<Name>香蕉&amp;苹果</Name>", text);

@@ -6,7 +6,7 @@
 top=$(cd "$(dirname "$0")/.." && pwd)
 bin=$top/bin
 export MONO_IOMAP=all
-[ -f "$bin/km_balance_c.exe" ] || dotnet build "$top/002_kmbalancec/km_balance_c.csproj" || exit 1
+[ -f "$bin/km_balance_c.exe" ] || dotnet build "$top/km_balance_c/km_balance_c.csproj" || exit 1
 [ -f "$bin/balance.ini" ] || cp "$top/stubs/balance.ini" "$bin/balance.ini"
 mkdir -p "$bin/c:"    # drive C: (c:\output1.txt is c:/output1.txt below the program folder)
 csharp -e "Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@\"Software\KM\BalanceTool\").SetValue(\"BalanceToolDir\", \"$bin\");"

@@ -1,7 +1,7 @@
 /* Stand-in for the two kernel32.dll entries the program imports: Sleep (Km_Dibao0702, imported as
  * "KERNEL32.dll") and MoveFileExW (ZipHelper.UpFileApi, CharSet.Unicode).
  * Mono's /etc/mono/config maps every "kernel32.dll" (any case) to __Internal, so the dllmap in
- * 002_kmbalancec/App.config sends both names to this file. */
+ * km_balance_c/App.config sends both names to this file. */
 #include <errno.h>
 #include <stdlib.h>
 #include <sys/stat.h>

@@ -181,7 +181,7 @@ namespace km_balance_c
         /// </summary>
         private void ReadIni()
         {
-            Km_IniFile ini1 = null;
+            Km_IniFile ini = null;
             //注file文件路径定义
             Km_BalanceParm.FileDir = Application.StartupPath;
             Km_BalanceParm.IniFileName = Km_BalanceParm.FileDir + "\\balance.ini";
@@ -244,7 +244,7 @@ namespace km_balance_c
                         // WebUrl is taken below from the text between the first "[" and the first
                         // "]". If either bracket is missing, or "]" comes first, Substring throws.
                         // An empty pair "[]" also throws at the trailing-slash check.
-                        ini1 = new Km_IniFile(Km_BalanceParm.IniFileName);
+                        ini = new Km_IniFile(Km_BalanceParm.IniFileName);
                         //解析commandline
                         Km_BalanceParm.WebUrl = commandLine.ToString().Substring(commandLine.ToString().IndexOf("[") + 1, commandLine.ToString().IndexOf("]") - commandLine.ToString().IndexOf("[")-1);
                         //去掉最后的斜线
@@ -262,10 +262,10 @@ namespace km_balance_c
                         Km_BalanceParm.userId = merchanIdmenus[3];
                         Km_BalanceParm.SheetNo= merchanIdmenus[2];
                         Km_BalanceParm.OnlyKey = merchanIdmenus.Length>5?merchanIdmenus[5]:"";
-                        ini1.WriteString("app_env", "wcf_addr", Km_BalanceParm.WebUrl);
-                        ini1.WriteString("app_env", "key", Km_BalanceParm.VsersionSet);
-                        ini1.WriteString("app_env", "merchanId", Km_BalanceParm.merchanId);
-                        ini1.WriteString("app_env", "userId", Km_BalanceParm.userId);
+                        ini.WriteString("app_env", "wcf_addr", Km_BalanceParm.WebUrl);
+                        ini.WriteString("app_env", "key", Km_BalanceParm.VsersionSet);
+                        ini.WriteString("app_env", "merchanId", Km_BalanceParm.merchanId);
+                        ini.WriteString("app_env", "userId", Km_BalanceParm.userId);
                         //20200609 开启强制安全协议支持
                         RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\.NETFramework\v4.0.30319");
                         // SchUseStrongCrypto lets .NET Framework 4 clients use TLS 1.1 and 1.2 for
@@ -300,7 +300,7 @@ namespace km_balance_c
                         }
                         //程序目录 || 控制台目录
                         Check_FileDir();
-                        ini1 = new Km_IniFile(Km_BalanceParm.IniFileName);
+                        ini = new Km_IniFile(Km_BalanceParm.IniFileName);
                     }
                 }
                 else
@@ -320,10 +320,10 @@ namespace km_balance_c
             else
             {
                 //读取配置文件key参数
-                ini1 = new Km_IniFile(Km_BalanceParm.IniFileName);
-                Km_BalanceParm.VsersionSet = ini1.ReadString("app_env", "key", "");
-                Km_BalanceParm.merchanId = ini1.ReadString("app_env", "merchanId", "");
-                Km_BalanceParm.userId = ini1.ReadString("app_env", "userId", "");
+                ini = new Km_IniFile(Km_BalanceParm.IniFileName);
+                Km_BalanceParm.VsersionSet = ini.ReadString("app_env", "key", "");
+                Km_BalanceParm.merchanId = ini.ReadString("app_env", "merchanId", "");
+                Km_BalanceParm.userId = ini.ReadString("app_env", "userId", "");
                 if (Km_BalanceParm.VsersionSet == "BALANCETOOLDIR:XLS"|| Km_BalanceParm.VsersionSet == "BALANCETOOLDIR:HMY")
                 {
                     //20200609 开启强制安全协议支持
@@ -332,18 +332,18 @@ namespace km_balance_c
                     key.Close();
                 }
             }
-            // ini1 is still null when the command line had no "/". It is opened here; a missing
+            // ini is still null when the command line had no "/". It is opened here; a missing
             // balance.ini is reported first, and writing creates it.
-            if (ini1 == null)
+            if (ini == null)
             {
                 if (!File.Exists(Km_BalanceParm.IniFileName))
                 {
                     MessageBox.Show(Km_BalanceParm.IniFileName + "文件不存在，请检查路径！", "提示");
-                    ini1 = new Km_IniFile(Km_BalanceParm.IniFileName);
+                    ini = new Km_IniFile(Km_BalanceParm.IniFileName);
                 }
                 else
                 {
-                    ini1 = new Km_IniFile(Km_BalanceParm.IniFileName);
+                    ini = new Km_IniFile(Km_BalanceParm.IniFileName);
                 }
             }
             // This runs after the command line is parsed, so the newest instance keeps running and
@@ -361,8 +361,8 @@ namespace km_balance_c
                 {
                     Km_BalanceParm.VsersionSet = selectSys.KeyStr;
                     Check_FileDir();
-                    ini1 = new Km_IniFile(Km_BalanceParm.IniFileName);
-                    ini1.WriteString("app_env", "key", Km_BalanceParm.VsersionSet);
+                    ini = new Km_IniFile(Km_BalanceParm.IniFileName);
+                    ini.WriteString("app_env", "key", Km_BalanceParm.VsersionSet);
                 }
                 else
                 {
@@ -381,17 +381,17 @@ namespace km_balance_c
             }
 
             //获取服务器连接信息
-            if (!this.GetConnectInfo(ini1))
+            if (!this.GetConnectInfo(ini))
             {
                 return;
             }
 
             //判断是否是新的通用传秤工具
-            ini1.WriteString("app_env", "balancenew", "1");
+            ini.WriteString("app_env", "balancenew", "1");
             //将句柄存到ini中
-            ini1.WriteString("app_env", "handle", this.Handle.ToString());
+            ini.WriteString("app_env", "handle", this.Handle.ToString());
             //读ini
-            this.GetBalanceParmFromIni(ini1);
+            this.GetBalanceParmFromIni(ini);
             //添加在选项卡上子窗体
             this.AddTabPage();
             // A sheet number from the command line starts a scan on page1 at once. Otherwise auto
@@ -901,14 +901,14 @@ namespace km_balance_c
             {
                 // Every other process with the same name is killed. Failures such as access
                 // denied, or a process that already exited, are only logged.
-                Process Current = Process.GetCurrentProcess();  //进程ID
-                Process[] myProcesses = Process.GetProcessesByName(Current.ProcessName);
+                Process current = Process.GetCurrentProcess();  //进程ID
+                Process[] myProcesses = Process.GetProcessesByName(current.ProcessName);
 
                 if (myProcesses.Length > 1) //如果有多个
                 {
                     foreach (var p in myProcesses)
                     {
-                        if (p.Id != Current.Id) //已启动进程不相同
+                        if (p.Id != current.Id) //已启动进程不相同
                         {
                             p.Kill();//关闭老进程
                         }
@@ -1020,12 +1020,12 @@ namespace km_balance_c
             GetDisTransPwd();
             //在获取个人物产基础物料基本说  以及条码信息
             int i = 1;
-            string pageSize = "C1";
+            string mode = "C1";
             string remoteurl = Km_BalanceParm.WebUrl + "/open/api/weigh/curd/getFreshItemInfo"; //每次的请求的地址   
             DataTable dt = new DataTable();
             Km_IniFile ini = new Km_IniFile(Km_BalanceParm.IniFileName);
             string lastTime = ini.ReadString("app_env", "DisLastTime", "");//本地最新一笔
-            string lasttime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            string pullStartTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             if (!string.IsNullOrWhiteSpace(lastTime))
             {
                  // With a saved DisLastTime, only changes since then are fetched, through the
@@ -1049,7 +1049,7 @@ namespace km_balance_c
                     requestdata.Add("timestamp", lastTime);
                     requestdata.Add("type", "addTrans");//增量
                 }
-                dt = page1.GetPageData(i.ToString(), remoteurl, pageSize, requestdata, 0);
+                dt = page1.GetPageData(i.ToString(), remoteurl, mode, requestdata, 0);
                 i++;
                 if (dt != null)
                 {
@@ -1073,7 +1073,7 @@ namespace km_balance_c
             if (dt_allItem?.Rows.Count > 0)
             {
                 WriteToSqlLite(dt_allItem);
-                ini.WriteString("app_env", "DisLastTime", lasttime);
+                ini.WriteString("app_env", "DisLastTime", pullStartTime);
             }
             Km_Log.WriteLog("获取商品信息备份完成！");
             _IsGetInfo = false;
@@ -1094,8 +1094,8 @@ namespace km_balance_c
                 Km_Log.WriteLog("获取pwd返回数据长度:" + (pwd == null ? 0 : pwd.Length));
                 // Only a letters-and-digits answer is stored as DisPwd. A null answer makes
                 // IsMatch throw, which lands in the catch and is logged.
-                bool flag = Regex.IsMatch(pwd, "^[a-zA-Z0-9]+$");
-                if (flag)
+                bool pwdValid = Regex.IsMatch(pwd, "^[a-zA-Z0-9]+$");
+                if (pwdValid)
                 {
                     Km_IniFile ini = new Km_IniFile(Km_BalanceParm.IniFileName);
                     ini.WriteString("app_env", "DisPwd", pwd);
@@ -1114,10 +1114,10 @@ namespace km_balance_c
         {
             string err = "";
             string path = Km_BalanceParm.FileDir + "\\distranitem.db";
-            string DBName = "distranitem_"+ _DisPoint+ ".db";
+            string backupDbName = "distranitem_"+ _DisPoint+ ".db";
             // The table is created only when CreateDBFile returns false. Every step that fails
             // only shows a message, and the next step still runs.
-            if (!SQLiteHelper.CreateDBFile(path,DBName))
+            if (!SQLiteHelper.CreateDBFile(path,backupDbName))
             {
                 //先建库
                 if (!SQLiteHelper.NewTable(path, "T_disItem", dt, ref err))
@@ -1154,14 +1154,14 @@ namespace km_balance_c
                 _DisPointTime = "00:00:00";
             }
             //如果离上一次拉取数 小于6个月 不执行
-            DateTime dt = Convert.ToDateTime(_DisPoint).AddDays(180);
-            if (dt.Date > DateTime.Now.Date)
+            DateTime dueDate = Convert.ToDateTime(_DisPoint).AddDays(180);
+            if (dueDate.Date > DateTime.Now.Date)
             {
                 return;
             }
             //在指定的时间执行
-            DateTime nowtime1 = Convert.ToDateTime(_DisPointTime);//获取时间部分
-            if (nowtime1 > Convert.ToDateTime(DateTime.Now.ToString("HH:mm:ss")))
+            DateTime pullTime = Convert.ToDateTime(_DisPointTime);//获取时间部分
+            if (pullTime > Convert.ToDateTime(DateTime.Now.ToString("HH:mm:ss")))
             {
                 return;
             }

@@ -31,8 +31,8 @@ namespace km_balance_c
         /// <returns></returns>
         public static int CreateDbobj(string as_objtype, string as_objid, string as_objsql, string as_newver, string as_flag1, string as_flag2 = "", string as_flag3 = "")
         {
-            string ls_flag = "";
-            string ls_sql = "";
+            string ls_verexists = "";
+            string ls_err = "";
             // This parse runs before any check, so an unparsable version throws here, while a null
             // one becomes DateTime.MinValue.
             DateTime newver = Convert.ToDateTime(as_newver);
@@ -77,7 +77,7 @@ namespace km_balance_c
             if (objisexists)
             {
                 DateTime objdate = Convert.ToDateTime("2000-01-01");
-                // The constant '1' column marks that a row was found and sets ls_flag, which later
+                // The constant '1' column marks that a row was found and sets ls_verexists, which later
                 // picks Update over Insert.
                 strSql = string.Format("Select top 1 last_date, '1' as verExists From sys_t_dbobj_verinfo  Where obj_name = '{0}' ", as_objid);
                 DataTable dts = Km_SqlHelper.QueryData(strSql);
@@ -89,19 +89,19 @@ namespace km_balance_c
                 if (dts != null && dts.Rows.Count > 0)
                 {
                     objdate = Convert.ToDateTime(dts.Rows[0][0].ToString().Trim());
-                    ls_flag = dts.Rows[0][1].ToString().Trim();
+                    ls_verexists = dts.Rows[0][1].ToString().Trim();
                 }
                 // A stored 2013-07-05 against a script dated "2013-7-5" compares equal, so nothing
                 // runs and 0 is returned.
-                if (ls_flag == "1" && (DateTime.Compare(objdate, newver) >= 0))
+                if (ls_verexists == "1" && (DateTime.Compare(objdate, newver) >= 0))
                 {   //有版本记录且对象创建时间大于等于最新对象脚本版本时间则不用再创建该对象
                     return 0;
                 }
                 //能走到这里，说明对象存在但没有版本记录或对象创建时间小于最新对象脚本版本时间
                 strSql = string.Format("drop {0}  {1}", as_objtype, as_objid);
-                if (!Km_BalanceDao.ExecuteSQL(strSql, out ls_sql))
+                if (!Km_BalanceDao.ExecuteSQL(strSql, out ls_err))
                 {
-                    Km_Log.WriteLog("执行升级对象语句失败！错误信息：" + ls_sql);
+                    Km_Log.WriteLog("执行升级对象语句失败！错误信息：" + ls_err);
                     MessageBox.Show("执行升级对象语句失败！错误信息请查看日志", "提示信息");
                     return -1;
                 }
@@ -111,17 +111,17 @@ namespace km_balance_c
                 // A version row can outlive a dropped object; flag "1" then updates it instead of
                 // inserting a duplicate obj_name, which is the primary key.
                 strSql = string.Format("Select 1 From sys_t_dbobj_verinfo  Where obj_name = '{0}' ", as_objid);
-                ls_flag = CheckQueryData(strSql) ? "1" : "0";
+                ls_verexists = CheckQueryData(strSql) ? "1" : "0";
             }
-            if (!Km_BalanceDao.ExecuteSQL(as_objsql, out ls_sql))
+            if (!Km_BalanceDao.ExecuteSQL(as_objsql, out ls_err))
             {
-                Km_Log.WriteLog("执行升级对象语句失败！错误信息：" + ls_sql);
+                Km_Log.WriteLog("执行升级对象语句失败！错误信息：" + ls_err);
                 MessageBox.Show("执行升级对象语句失败！错误信息请查看日志", "提示信息");
                 return -1;
             }
 
             //写入版本信息
-            if (ls_flag == "1")
+            if (ls_verexists == "1")
             {
                 // Only the date part is stored, so a second script dated the same day compares
                 // equal and is skipped.

@@ -255,34 +255,34 @@ namespace km_balance_c.Km_Balance_All
             {
                 // Only sections 1 to 200 are read. Sections without an IP are skipped, so gaps in
                 // the numbering are allowed.
-                int num = 200;
+                int maxSection = 200;
                 StringBuilder stringBuilder = new StringBuilder();
-                for (int i = 1; i <= num; i++)
+                for (int i = 1; i <= maxSection; i++)
                 {
-                    string text = iniFile.ReadString(i.ToString(), "IP", "");
+                    string ip = iniFile.ReadString(i.ToString(), "IP", "");
                     string configs = iniFile.ReadString(i.ToString(), "configs", "0");
-                    if (!(text == ""))
+                    if (!(ip == ""))
                     {
-                        IPModle iPModle = new IPModle
+                        IPModle scale = new IPModle
                         {
                             IsChoose = configs,
-                            IPAddress = text,
+                            IPAddress = ip,
                             BalanceName = i.ToString(),
                             BalanceType = BalanceType.Substring(0, BalanceType.IndexOf("*"))
                         };
-                        GetIPMemo(iPModle);
-                        listIp.Add(iPModle);
+                        GetIPMemo(scale);
+                        listIp.Add(scale);
                         // Only scales with configs "1" go into the comma-separated CONFIG IP地址
                         // key. It is rebuilt on every read, so it follows the per-section flags.
                         if (configs == "1")
                         {
                             if (stringBuilder.ToString() == "")
                             {
-                                stringBuilder.Append(text);
+                                stringBuilder.Append(ip);
                             }
                             else
                             {
-                                stringBuilder.Append("," + text);
+                                stringBuilder.Append("," + ip);
                             }
                         }
                     }
@@ -311,20 +311,20 @@ namespace km_balance_c.Km_Balance_All
             StringBuilder stringBuilder = new StringBuilder();
             for (int i = 0; i < ipLIst.Count; i++)
             {
-                IPModle iPModle = ipLIst[i];
-                iniFile.WriteString((i + 1).ToString(), "configs", iPModle.IsChoose);
-                iniFile.WriteString((i + 1).ToString(), "IP", iPModle.IPAddress);
-                iniFile.WriteString((i + 1).ToString(), "PORT", iPModle.Port);
-                SetIPMemo(iPModle);
-                if (iPModle.IsChoose == "1")
+                IPModle scale = ipLIst[i];
+                iniFile.WriteString((i + 1).ToString(), "configs", scale.IsChoose);
+                iniFile.WriteString((i + 1).ToString(), "IP", scale.IPAddress);
+                iniFile.WriteString((i + 1).ToString(), "PORT", scale.Port);
+                SetIPMemo(scale);
+                if (scale.IsChoose == "1")
                 {
                     if (stringBuilder.ToString() == "")
                     {
-                        stringBuilder.Append(iPModle.IPAddress);
+                        stringBuilder.Append(scale.IPAddress);
                     }
                     else
                     {
-                        stringBuilder.Append("," + iPModle.IPAddress);
+                        stringBuilder.Append("," + scale.IPAddress);
                     }
                 }
             }
@@ -338,23 +338,22 @@ namespace km_balance_c.Km_Balance_All
         /// </summary>
         public override int Balance_Trans(System.Data.DataTable dt)
         {
-            string iniFile = DefaultIpFile;
             // The driver DLL is expected in Km_BalanceParm.FileDir. A missing file stops the whole
             // run before any scale is contacted.
-            string kMBlV7 = Km_BalanceParm.FileDir + "\\MBLSDRV.dll";
+            string driverDll = Km_BalanceParm.FileDir + "\\MBLSDRV.dll";
             BalanceResult = new km_balance_c.Model.RespBalanceResult();
-            if (!File.Exists(kMBlV7))
+            if (!File.Exists(driverDll))
             {
-                Messages = "缺失传秤关键文件 " + kMBlV7;
+                Messages = "缺失传秤关键文件 " + driverDll;
                 this.ErrCollention(Messages);
                 BalanceResult.Message = Messages;
                 BalanceResult.Status = -1;
                 ListBalanceResult(BalanceResult);
                 return -1;
             }
-            Km_IniFile iniFile2 = new Km_IniFile(iniFile);
-            string value = iniFile2.ReadString("CONFIG", "IP地址", "0.0.0.0");
-            if (value == "" || value == "0.0.0.0")
+            Km_IniFile iniFile = new Km_IniFile(DefaultIpFile);
+            string chosenIps = iniFile.ReadString("CONFIG", "IP地址", "0.0.0.0");
+            if (chosenIps == "" || chosenIps == "0.0.0.0")
             {
                 Messages = "秤IP地址 配置错误!";
                 this.ErrCollention(Messages);
@@ -365,8 +364,8 @@ namespace km_balance_c.Km_Balance_All
             }
             // The scales actually sent to come from Km_BalanceParm.ListIPAddress. The ini key
             // above only checks that something is chosen.
-            List<IPModle> iPLis = Km_BalanceParm.ListIPAddress.Where((IPModle p) => p.IsChoose == "1" && p.BalanceType == "2002:佰伦斯条码秤V2").ToList();
-            if (iPLis == null || iPLis.Count == 0)
+            List<IPModle> chosenScales = Km_BalanceParm.ListIPAddress.Where(p => p.IsChoose == "1" && p.BalanceType == "2002:佰伦斯条码秤V2").ToList();
+            if (chosenScales == null || chosenScales.Count == 0)
             {
                 Messages = "未选择传秤IP信息!";
                 this.ErrCollention(Messages);
@@ -375,62 +374,60 @@ namespace km_balance_c.Km_Balance_All
                 ListBalanceResult(BalanceResult);
                 return -1;
             }
-            for (int i = 0; i < iPLis.Count; i++)
+            for (int i = 0; i < chosenScales.Count; i++)
             {
-                string iPAddress = iPLis[i].IPAddress;
+                string ipAddress = chosenScales[i].IPAddress;
                 // Each scale gets its own result object. It is passed to ListBalanceResult before
                 // connecting and again once its status is set.
                 BalanceResult = new km_balance_c.Model.RespBalanceResult();
-                BalanceResult.Ip = iPAddress;
-                BalanceResult.Port = iPLis[i].Port;
+                BalanceResult.Ip = ipAddress;
+                BalanceResult.Port = chosenScales[i].Port;
                 ListBalanceResult(BalanceResult);
-                string[] array = iPAddress.Split('.');
+                string[] ipParts = ipAddress.Split('.');
                 // Only a count of at least four parts is checked, and extra parts are ignored. A
                 // part that is not a number from 0 to 255 makes Convert.ToByte throw, and that
                 // exception is not caught here.
-                if (array.Length < 4)
+                if (ipParts.Length < 4)
                 {
-                    Messages = "佰伦斯条码秤:IP[" + iPAddress + "]格式不正确!";
+                    Messages = "佰伦斯条码秤:IP[" + ipAddress + "]格式不正确!";
                     this.ErrCollention(Messages);
                     BalanceResult.Message = Messages;
                     BalanceResult.Status = -1;
                     ListBalanceResult(BalanceResult);
                     continue;
                 }
-                IntPtr intPtr = PMbsConnectEx(new byte[4]
+                IntPtr handle = PMbsConnectEx(new byte[4]
                 {
-                    Convert.ToByte(array[0]),
-                    Convert.ToByte(array[1]),
-                    Convert.ToByte(array[2]),
-                    Convert.ToByte(array[3])
+                    Convert.ToByte(ipParts[0]),
+                    Convert.ToByte(ipParts[1]),
+                    Convert.ToByte(ipParts[2]),
+                    Convert.ToByte(ipParts[3])
                 });
                 // Per the driver, a handle of 0 means the connection failed.
-                if ((int)intPtr <= 0)
+                if ((int)handle <= 0)
                 {
-                    Messages = "佰伦斯条码秤:IP[" + iPAddress + "]连接失败!";
+                    Messages = "佰伦斯条码秤:IP[" + ipAddress + "]连接失败!";
                     this.ErrCollention(Messages);
-                    PMbsDisConnectEx(intPtr);
+                    PMbsDisConnectEx(handle);
                     BalanceResult.Message = Messages;
                     BalanceResult.Status = -1;
                     ListBalanceResult(BalanceResult);
                     continue;
                 }
-                DataRow[] filterRows = GetFilterRows(dt, iPLis[i]);
+                DataRow[] filterRows = GetFilterRows(dt, chosenScales[i]);
                 if (filterRows.Length != 0)
                 {
-                    DataRow[] array2 = filterRows;
-                    BalanceResult.ItemCount = array2.Length.ToString();
-                    List<TPlu> list = new List<TPlu>();
+                    BalanceResult.ItemCount = filterRows.Length.ToString();
+                    List<TPlu> cluster = new List<TPlu>();
                     // The hotkey table holds the first 240 PLU codes in send order, and unused
-                    // slots stay 0. num keeps counting past 240, so it is the total number of PLUs
+                    // slots stay 0. pluCount keeps counting past 240, so it is the total number of PLUs
                     // built.
-                    int[] array3 = new int[240];
-                    int num = 0;
+                    int[] hotkeys = new int[240];
+                    int pluCount = 0;
                     // If the filter skips every row, nothing is sent to the scale, but success is
                     // still reported below.
-                    bool flag = true;
-                    DataRow[] array4 = array2;
-                    foreach (DataRow dataRow in array4)
+                    bool success = true;
+                    foreach (DataRow dataRow in filterRows)
                     {
                         // A row is sent only when auto_flag is "1" and both item_no and item_subno
                         // are non-empty.
@@ -438,25 +435,25 @@ namespace km_balance_c.Km_Balance_All
                         {
                             TPlu item = default(TPlu);
                             item.Name = new byte[60];
-                            string text = ((Km_BalanceParm.FullName == "1") ? dataRow["item_name"].ToString() : dataRow["item_subname"].ToString());
+                            string name = ((Km_BalanceParm.FullName == "1") ? dataRow["item_name"].ToString() : dataRow["item_subname"].ToString());
                             // Encoding.Default is the system ANSI code page. Bytes past the field
                             // size are dropped, so the cut is by byte, not by character.
-                            byte[] bytes = Encoding.Default.GetBytes(text);
-                            Array.Copy(bytes, 0, item.Name, 0, Math.Min(bytes.Length, 60));
-                            string text2 = "";
+                            byte[] nameBytes = Encoding.Default.GetBytes(name);
+                            Array.Copy(nameBytes, 0, item.Name, 0, Math.Min(nameBytes.Length, 60));
+                            string code = "";
                             // When SXM is "1", the printed code is item_subno. Otherwise it is the
                             // row id.
                             if (Km_BalanceParm.SXM == "1")
                             {
-                                text2 = dataRow["item_subno"].ToString();
+                                code = dataRow["item_subno"].ToString();
                             }
                             else
                             {
-                                text2 = dataRow["id"].ToString();
+                                code = dataRow["id"].ToString();
                             }
                             item.Code = new byte[10];
-                            byte[] bytes2 = Encoding.Default.GetBytes(text2);
-                            Array.Copy(bytes2, 0, item.Code, 0, Math.Min(bytes2.Length, 10));
+                            byte[] codeBytes = Encoding.Default.GetBytes(code);
+                            Array.Copy(codeBytes, 0, item.Code, 0, Math.Min(codeBytes.Length, 10));
                             // The scale's PLU number is item_subno left-padded to 6 characters and
                             // cut to its first 6. For example, "123" becomes "000123", which is
                             // 123, and "12345678" becomes "123456", so the leading digits are
@@ -507,52 +504,51 @@ namespace km_balance_c.Km_Balance_All
                             item.MultiLabel = 0;
                             item.Rebate = 0;
                             item.Account = 0;
-                            list.Add(item);
-                            if (num < 240)
+                            cluster.Add(item);
+                            if (pluCount < 240)
                             {
-                                array3[num] = item.LFCode;
+                                hotkeys[pluCount] = item.LFCode;
                             }
-                            num++;
+                            pluCount++;
                             // The driver takes PLUs in clusters of four. A failed cluster closes
-                            // the connection, and flag = false skips the tail, hotkeys,
+                            // the connection, and success = false skips the tail, hotkeys,
                             // ingredients and the success report for this scale.
-                            if (list.Count >= 4)
+                            if (cluster.Count >= 4)
                             {
-                                TPlu[] pPC = list.ToArray();
-                                if (PMbsTransferPLUCluster(intPtr, pPC) > 0)
+                                if (PMbsTransferPLUCluster(handle, cluster.ToArray()) > 0)
                                 {
                                     // The message names the first PLU of the cluster that failed.
-                                    Messages = $"IP{iPAddress}商品{list[0].LFCode}传输PLU信息失败";
+                                    Messages = $"IP{ipAddress}商品{cluster[0].LFCode}传输PLU信息失败";
                                     this.ErrCollention(Messages);
-                                    PMbsDisConnectEx(intPtr);
-                                    flag = false;
+                                    PMbsDisConnectEx(handle);
+                                    success = false;
                                     BalanceResult.Message = Messages;
                                     BalanceResult.Status = -1;
                                     ListBalanceResult(BalanceResult);
                                     break;
                                 }
-                                list.Clear();
+                                cluster.Clear();
                             }
                         }
                     }
-                    if (flag)
+                    if (success)
                     {
-                        if (list.Count > 0)
+                        if (cluster.Count > 0)
                         {
                             // The last 1 to 3 PLUs still go out as a 4-element array. The unused
                             // trailing slots stay default(TPlu).
-                            TPlu[] pPC2 = new TPlu[4];
-                            int num2 = 0;
-                            foreach (TPlu item2 in list)
+                            TPlu[] lastCluster = new TPlu[4];
+                            int slot = 0;
+                            foreach (TPlu plu in cluster)
                             {
-                                pPC2[num2] = item2;
-                                num2++;
+                                lastCluster[slot] = plu;
+                                slot++;
                             }
-                            if (PMbsTransferPLUCluster(intPtr, pPC2) > 0)
+                            if (PMbsTransferPLUCluster(handle, lastCluster) > 0)
                             {
-                                Messages = $"IP{iPAddress}商品{list[0].LFCode}传输PLU信息失败";
+                                Messages = $"IP{ipAddress}商品{cluster[0].LFCode}传输PLU信息失败";
                                 this.ErrCollention(Messages);
-                                PMbsDisConnectEx(intPtr);
+                                PMbsDisConnectEx(handle);
                                 BalanceResult.Message = Messages;
                                 BalanceResult.Status = -1;
                                 ListBalanceResult(BalanceResult);
@@ -563,11 +559,11 @@ namespace km_balance_c.Km_Balance_All
                         }
                         // Thanks to short-circuit evaluation, the driver is called for hotkeys
                         // only when at least one PLU was built and HotKey is "YES".
-                        if (num > 0 && Km_BalanceParm.HotKey == "YES" && PMbsTransferHotkey(intPtr, array3) > 0)
+                        if (pluCount > 0 && Km_BalanceParm.HotKey == "YES" && PMbsTransferHotkey(handle, hotkeys) > 0)
                         {
-                            Messages = $"IP{iPAddress}传输热键信息失败";
+                            Messages = $"IP{ipAddress}传输热键信息失败";
                             this.ErrCollention(Messages);
-                            PMbsDisConnectEx(intPtr);
+                            PMbsDisConnectEx(handle);
                             BalanceResult.Message = Messages;
                             BalanceResult.Status = -1;
                             ListBalanceResult(BalanceResult);
@@ -575,31 +571,30 @@ namespace km_balance_c.Km_Balance_All
                         }
                         // The second pass over the same rows sends ingredients after all PLUs. It
                         // runs only when the table has an item_component column.
-                        array4 = array2;
-                        foreach (DataRow dataRow2 in array4)
+                        foreach (DataRow dataRow in filterRows)
                         {
-                            if (!(dataRow2["auto_flag"].ToString() != "1") && !(dataRow2["item_no"].ToString() == "") && !(dataRow2["item_subno"].ToString() == "") && dt.Columns.Contains("item_component"))
+                            if (!(dataRow["auto_flag"].ToString() != "1") && !(dataRow["item_no"].ToString() == "") && !(dataRow["item_subno"].ToString() == "") && dt.Columns.Contains("item_component"))
                             {
-                                string text3 = dataRow2["item_component"].ToString();
-                                if (!string.IsNullOrWhiteSpace(text3))
+                                string component = dataRow["item_component"].ToString();
+                                if (!string.IsNullOrWhiteSpace(component))
                                 {
-                                    Km_Log.WriteLog($"商品编码{dataRow2["item_no"].ToString()}传成分{text3}");
-                                    TPRMessage item3 = default(TPRMessage);
+                                    Km_Log.WriteLog($"商品编码{dataRow["item_no"].ToString()}传成分{component}");
+                                    TPRMessage componentMessage = default(TPRMessage);
                                     // Only the first of the 20 slots carries text, cut to 60
                                     // bytes.
-                                    TPRMessage[] array5 = new TPRMessage[20];
-                                    item3.PRMessage = new byte[60];
-                                    byte[] bytes3 = Encoding.Default.GetBytes(text3);
-                                    Array.Copy(bytes3, 0, item3.PRMessage, 0, (bytes3.Length <= 60) ? bytes3.Length : 60);
-                                    array5[0] = item3;
+                                    TPRMessage[] componentMessages = new TPRMessage[20];
+                                    componentMessage.PRMessage = new byte[60];
+                                    byte[] componentBytes = Encoding.Default.GetBytes(component);
+                                    Array.Copy(componentBytes, 0, componentMessage.PRMessage, 0, (componentBytes.Length <= 60) ? componentBytes.Length : 60);
+                                    componentMessages[0] = componentMessage;
                                     // The code is built the same way as TPlu.LFCode so the
                                     // ingredients attach to the PLU already sent.
-                                    if (PMbsTransferSMessage(intPtr, Km_ConverHelper.ToInt32(dataRow2["item_subno"].ToString().PadLeft(6, '0').Substring(0, 6)), array5) > 0)
+                                    if (PMbsTransferSMessage(handle, Km_ConverHelper.ToInt32(dataRow["item_subno"].ToString().PadLeft(6, '0').Substring(0, 6)), componentMessages) > 0)
                                     {
-                                        Messages = $"IP{iPAddress}商品编码{dataRow2["item_no"].ToString()}传成分{text3}";
+                                        Messages = $"IP{ipAddress}商品编码{dataRow["item_no"].ToString()}传成分{component}";
                                         this.ErrCollention(Messages);
-                                        PMbsDisConnectEx(intPtr);
-                                        flag = false;
+                                        PMbsDisConnectEx(handle);
+                                        success = false;
                                         BalanceResult.Message = Messages;
                                         BalanceResult.Status = -1;
                                         ListBalanceResult(BalanceResult);
@@ -611,10 +606,10 @@ namespace km_balance_c.Km_Balance_All
                     }
                     // Success is reported only when every step above succeeded, and the connection
                     // is closed here.
-                    if (flag)
+                    if (success)
                     {
-                        PMbsDisConnectEx(intPtr);
-                        Messages = $"IP{iPAddress}传秤成功！";
+                        PMbsDisConnectEx(handle);
+                        Messages = $"IP{ipAddress}传秤成功！";
                         this.ErrCollention(Messages);
                         BalanceResult.Message = Messages;
                         BalanceResult.Status = 1;
@@ -623,7 +618,7 @@ namespace km_balance_c.Km_Balance_All
                 }
                 else
                 {
-                    PMbsDisConnectEx(intPtr);
+                    PMbsDisConnectEx(handle);
                 }
             }
             // Returns 1 once the per-scale loop is reached, even if every scale failed. Each

@@ -42,7 +42,7 @@ namespace km_balance_c.Km_Balance_All
         {
             String filename = Km_BalanceParm.FileDir + "\\address_all0104.ini";
             Km_IniFile inifile = new Km_IniFile();
-            List<IPModle> ipLIst = new List<IPModle>();
+            List<IPModle> ipList = new List<IPModle>();
 
             if (!File.Exists(filename))
             {
@@ -102,12 +102,12 @@ namespace km_balance_c.Km_Balance_All
                         {
                             moudle.IsChoose = "0";
                         }
-                        ipLIst.Add(moudle);
+                        ipList.Add(moudle);
                     }
                 }
             }
 
-            return ipLIst;
+            return ipList;
         }
 
         public override void SetIpToIniFile(List<IPModle> ipLIst)
@@ -206,13 +206,13 @@ namespace km_balance_c.Km_Balance_All
             DataTable dtTemp = new DataTable();
             dtTemp = dt.Clone();
 
-            String transsupid = "";
+            String configHeader = "";
             StringBuilder stbPlu = new StringBuilder();
             StringBuilder stbTransscale = new StringBuilder();
-            List<IPModle> ipLIst = Km_BalanceParm.ListIPAddress;
+            List<IPModle> ipList = Km_BalanceParm.ListIPAddress;
             List<IPModle> chooseIps = new List<IPModle>();
 
-            if (ipLIst == null || ipLIst.Count == 0)
+            if (ipList == null || ipList.Count == 0)
             {
                 Messages = "托利多bPlus:未选择传秤IP信息!";
                 ErrCollention(Messages);
@@ -224,24 +224,24 @@ namespace km_balance_c.Km_Balance_All
             }
             // The current list is saved before any scale is contacted, so the ini files match what
             // the user chose even if the transfer fails.
-            SetIpToIniFile(ipLIst);
+            SetIpToIniFile(ipList);
 
-            for (int i = 0; i < ipLIst.Count; i++)
+            for (int i = 0; i < ipList.Count; i++)
             {
-                if (ipLIst[i].IsChoose != "1")
+                if (ipList[i].IsChoose != "1")
                 {
                     continue;
                 }
                 // Only scales whose type starts with "0104" are sent. Substring throws if
                 // BalanceType is shorter than four characters.
-                if (ipLIst[i].BalanceType.Substring(0, 4) != "0104")
+                if (ipList[i].BalanceType.Substring(0, 4) != "0104")
                 {
                     continue;
                 }
 
                 BalanceResult = new RespBalanceResult();
-                BalanceResult.Ip = ipLIst[i].IPAddress;
-                BalanceResult.Port = ipLIst[i].Port.ToString();
+                BalanceResult.Ip = ipList[i].IPAddress;
+                BalanceResult.Port = ipList[i].Port.ToString();
                 BalanceResult.ItemCount = dt.Rows.Count.ToString();
                 ListBalanceResult(BalanceResult);
 
@@ -249,7 +249,7 @@ namespace km_balance_c.Km_Balance_All
                 // a failure result; it is still added to chooseIps and takes part in the transfer.
                 for (int j = 0; j < 10; j++)
                 {
-                    Boolean isPing = PingIp(ipLIst[i].IPAddress);
+                    Boolean isPing = PingIp(ipList[i].IPAddress);
                     if (isPing)
                     {
                         break;
@@ -258,7 +258,7 @@ namespace km_balance_c.Km_Balance_All
                     {
                         if (j == 9)
                         {
-                            Messages = "托利多bPlus:IP[" + ipLIst[i].IPAddress + "]连接失败!";
+                            Messages = "托利多bPlus:IP[" + ipList[i].IPAddress + "]连接失败!";
                             ErrCollention(Messages);
 
                             BalanceResult.Message = Messages;
@@ -268,7 +268,7 @@ namespace km_balance_c.Km_Balance_All
                     }
                     System.Threading.Thread.Sleep(50);
                 }
-                chooseIps.Add(ipLIst[i]);
+                chooseIps.Add(ipList[i]);
 
                 // Reset before every scale so Balance_Exp falls back to PLUFileName, and a file
                 // name left from the previous scale is never reused. Setting k makes Balance_Exp
@@ -279,7 +279,7 @@ namespace km_balance_c.Km_Balance_All
                 DataRow[] rows;
                 if (balanceItemByCls == "1")
                 {
-                    rows = GetFilterRows(dt, ipLIst[i]);
+                    rows = GetFilterRows(dt, ipList[i]);
                     dtTemp.Clear();
                     foreach (DataRow row in rows)
                     {
@@ -294,15 +294,15 @@ namespace km_balance_c.Km_Balance_All
                     k = (i + 1).ToString();
                     Balance_Exp(dtTemp, null);
 
-                    if (transsupid == "")
+                    if (configHeader == "")
                     {
                         // THREADNUM counts every listed scale, including ones skipped as not
                         // chosen.
-                        transsupid = "[CONFIG]\r\nTHREADNUM=" + ipLIst.Count.ToString() + "\r\n\r\n";
-                        stbTransscale.Append(transsupid);
+                        configHeader = "[CONFIG]\r\nTHREADNUM=" + ipList.Count.ToString() + "\r\n\r\n";
+                        stbTransscale.Append(configHeader);
                     }
-                    stbTransscale.Append("\r\n[" + (i + 1).ToString() + "]\r\nIP=" + ipLIst[i].IPAddress + "\r\nPORT=" +
-                                       ipLIst[i].Port + "\r\nNAME=" + ipLIst[i].IsChoose + "\r\n");
+                    stbTransscale.Append("\r\n[" + (i + 1).ToString() + "]\r\nIP=" + ipList[i].IPAddress + "\r\nPORT=" +
+                                       ipList[i].Port + "\r\nNAME=" + ipList[i].IsChoose + "\r\n");
                     if (plufile != "")
                     {
                         stbPlu.Append((i + 1).ToString() + ":" + plufile + "\r\n");
@@ -315,13 +315,13 @@ namespace km_balance_c.Km_Balance_All
                 else
                 {
                     Balance_Exp(dt, null);
-                    if (transsupid == "")
+                    if (configHeader == "")
                     {
-                        transsupid = "\r\n[CONFIG]\r\nTHREADNUM=" + ipLIst.Count.ToString() + "\r\n\r\n";
-                        stbTransscale.Append(transsupid);
+                        configHeader = "\r\n[CONFIG]\r\nTHREADNUM=" + ipList.Count.ToString() + "\r\n\r\n";
+                        stbTransscale.Append(configHeader);
                     }
-                    stbTransscale.Append("\r\n[" + (i + 1).ToString() + "]\r\nIP=" + ipLIst[i].IPAddress + "\r\nPORT=" +
-                                       ipLIst[i].Port + "\r\nNAME=" + ipLIst[i].IsChoose + "\r\n");
+                    stbTransscale.Append("\r\n[" + (i + 1).ToString() + "]\r\nIP=" + ipList[i].IPAddress + "\r\nPORT=" +
+                                       ipList[i].Port + "\r\nNAME=" + ipList[i].IsChoose + "\r\n");
                     stbPlu.Append((i + 1).ToString() + ":" + Km_BalanceParm.PLUFileName + "\r\n");
                 }
 

@@ -54,7 +54,7 @@ namespace km_balance_c.Km_Balance_All
             //采用INI文件模式 
             string ipFile = Km_BalanceParm.FileDir + "\\address_all0105.ini";
             var kf = new Km_IniFile();
-            List<IPModle> ipLIst = new List<IPModle>();
+            List<IPModle> ipList = new List<IPModle>();
             
             //不存在时写入默认配置
             if (!File.Exists(ipFile))
@@ -82,7 +82,7 @@ namespace km_balance_c.Km_Balance_All
                 // yields an empty list.
                 int count = Km_ConverHelper.ToInt(kf.ReadStringByFile(ipFile, "CONFIG", "THREADNUM", "0"));
 
-                string balancePath = BalanceType.Substring(0, BalanceType.IndexOf("*")); //remove dll name
+                string balanceType = BalanceType.Substring(0, BalanceType.IndexOf("*")); //remove dll name
                 for (int i = 1; i <= count; i++)
                 {
                     string ip = kf.ReadStringByFile(ipFile, i.ToString(), "IP", "");
@@ -94,10 +94,10 @@ namespace km_balance_c.Km_Balance_All
                             Port = kf.ReadStringByFile(ipFile, i.ToString(), "PORT", ""),
                             BalanceName = kf.ReadStringByFile(ipFile, i.ToString(), "Name", i.ToString()),
                             Memo = kf.ReadStringByFile(ipFile, i.ToString(), "MEMO", i.ToString()),
-                            BalanceType = balancePath,
-                            SupNo = kf.ReadStringByFile(Km_BalanceParm.IniFileName, balancePath, ip + "SUP", ""), //供应商 如果有
-                            ClassNo = kf.ReadStringByFile(Km_BalanceParm.IniFileName, balancePath, ip + "CLS", ""), //手工大类号 如果有
-                            DeptNo = kf.ReadStringByFile(Km_BalanceParm.IniFileName, balancePath, ip + "DEPT", "")//部类号 如果有
+                            BalanceType = balanceType,
+                            SupNo = kf.ReadStringByFile(Km_BalanceParm.IniFileName, balanceType, ip + "SUP", ""), //供应商 如果有
+                            ClassNo = kf.ReadStringByFile(Km_BalanceParm.IniFileName, balanceType, ip + "CLS", ""), //手工大类号 如果有
+                            DeptNo = kf.ReadStringByFile(Km_BalanceParm.IniFileName, balanceType, ip + "DEPT", "")//部类号 如果有
                         };
                         // The NAME key holds the selection flag; a missing key counts as chosen.
                         if (kf.ReadStringByFile(ipFile, i.ToString(), "NAME", "1") == "1")
@@ -108,11 +108,11 @@ namespace km_balance_c.Km_Balance_All
                         {
                             model.IsChoose = "0";
                         }
-                        ipLIst.Add(model);
+                        ipList.Add(model);
                     }
                 }
             }
-            return ipLIst;
+            return ipList;
         }
 
         public override void SetIpToIniFile(List<IPModle> ipLIst)
@@ -129,7 +129,7 @@ namespace km_balance_c.Km_Balance_All
                 return;
             }
 
-            StringBuilder strTransdll = new StringBuilder();
+            StringBuilder strTransscale = new StringBuilder();
 
             var kf = new Km_IniFile(ipFile);
             var kfWide = new Km_IniFile(Km_BalanceParm.IniFileName);
@@ -137,7 +137,7 @@ namespace km_balance_c.Km_Balance_All
             // Only sections 1 to THREADNUM are read back, so sections left over from an earlier,
             // longer list are ignored.
             kf.WriteString("CONFIG", "THREADNUM", ipLIst.Count.ToString());
-            string balancePath = BalanceType.Substring(0, BalanceType.IndexOf("*"));//remove dll name
+            string balanceType = BalanceType.Substring(0, BalanceType.IndexOf("*"));//remove dll name
             for (int i = 0; i < ipLIst.Count; i++)
             {
                 IPModle item = ipLIst[i];
@@ -147,17 +147,17 @@ namespace km_balance_c.Km_Balance_All
                 kf.WriteString((i + 1).ToString(), "MEMO", item.Memo);
 
                 //设置部类号等参数
-                kfWide.WriteString(balancePath, item.IPAddress + "SUP", item.SupNo);
-                kfWide.WriteString(balancePath, item.IPAddress + "CLS", item.ClassNo);
-                kfWide.WriteString(balancePath, item.IPAddress + "memo", item.Memo);
-                kfWide.WriteString(balancePath, item.IPAddress + "DEPT", item.DeptNo);
+                kfWide.WriteString(balanceType, item.IPAddress + "SUP", item.SupNo);
+                kfWide.WriteString(balanceType, item.IPAddress + "CLS", item.ClassNo);
+                kfWide.WriteString(balanceType, item.IPAddress + "memo", item.Memo);
+                kfWide.WriteString(balanceType, item.IPAddress + "DEPT", item.DeptNo);
 
                 //处理 IP配置文件 可能界面IP配置修改过
                 if (item.IsChoose == "1")
                 {
                     // One "n:PLU file" entry per chosen scale, where n is the scale's 1-based
                     // position in the list.
-                    strTransdll.Append((i + 1).ToString() + ":" + Km_BalanceParm.PLUFileName + "\r\n");
+                    strTransscale.Append((i + 1).ToString() + ":" + Km_BalanceParm.PLUFileName + "\r\n");
                 }
             }
 
@@ -176,7 +176,7 @@ namespace km_balance_c.Km_Balance_All
             if (!File.Exists(Km_BalanceParm.FileDir + @"\Transscale0105.ini"))
             {
                 StreamWriter sw_Endfile = new StreamWriter(new FileStream(DefaultIpFile, FileMode.Create, FileAccess.ReadWrite));
-                sw_Endfile.Write(strTransdll.ToString());
+                sw_Endfile.Write(strTransscale.ToString());
                 sw_Endfile.Flush();
                 sw_Endfile.Close();
             }
@@ -205,24 +205,24 @@ namespace km_balance_c.Km_Balance_All
             BalanceResult = new km_balance_c.Model.RespBalanceResult();
 
             Random r = new Random();
-            string strTaskID, strMT2;
+            string strTaskID, taskDir;
             DateTime d = DateTime.Now;
             // 17 timestamp digits plus a random 1 to 9998 padded to 4 digits; a random 37 becomes
             // "0037", giving a 21-character ID.
             strTaskID = d.ToString("yyyyMMddHHmmssfff") + r.Next(1, 9999).ToString().PadLeft(4, '0');
-            strMT2 = Km_BalanceParm.FileDir + @"\bPlusNew";
+            taskDir = Km_BalanceParm.FileDir + @"\bPlusNew";
 
             try
             {
                 // CreateDirectory does nothing when the folder already exists; any failure ends
                 // the run with -1.
-                DirectoryInfo dirInfo = Directory.CreateDirectory(strMT2);
+                DirectoryInfo dirInfo = Directory.CreateDirectory(taskDir);
                 if (!dirInfo.Exists) //如果不存在，则创建
                     dirInfo.Create();
             }
             catch
             {
-                Messages = "程序创建文件夹[!" + strMT2 + "]失败!" + "\r\n请手动创建！";
+                Messages = "程序创建文件夹[!" + taskDir + "]失败!" + "\r\n请手动创建！";
                 ErrCollention(Messages);
                 BalanceResult.Message = Messages;
                 BalanceResult.Status = -1;
@@ -237,21 +237,21 @@ namespace km_balance_c.Km_Balance_All
                                 "<TaskID>" + strTaskID + "</TaskID>" +
                                 "<TaskType>0</TaskType>" +
                                 "<DataFile>DeviceList.xml</DataFile>" +
-                                "<OutputFile>" + strMT2 + "\\result.xml</OutputFile>" + "</MTTask>");
-            Km_Balance_Class.Writefile2(strMT2 + "\\Task.xml", strTask.ToString());
+                                "<OutputFile>" + taskDir + "\\result.xml</OutputFile>" + "</MTTask>");
+            Km_Balance_Class.Writefile2(taskDir + "\\Task.xml", strTask.ToString());
 
             //二、生成设备列表文件 DeviceList.xml
-            StringBuilder strInfo = new StringBuilder();
+            StringBuilder strDevices = new StringBuilder();
 
             DataTable dtNew = new DataTable();
             dtNew = dt.Clone();
-            var IPAddressModel =Km_BalanceParm.ListIPAddress.Where(p => p.IsChoose == "1" && p.BalanceType == "0105:托利多bPlus(新)").ToList();
-            if (IPAddressModel != null && IPAddressModel.Count > 0)
+            var chosenScales =Km_BalanceParm.ListIPAddress.Where(p => p.IsChoose == "1" && p.BalanceType == "0105:托利多bPlus(新)").ToList();
+            if (chosenScales != null && chosenScales.Count > 0)
             {
-                var IPAddressModelall = Km_BalanceParm.ListIPAddress.Where(p => p.BalanceType == "0105:托利多bPlus(新)").ToList();
+                var allScales = Km_BalanceParm.ListIPAddress.Where(p => p.BalanceType == "0105:托利多bPlus(新)").ToList();
                 // Saves every scale of this type, chosen or not, and only when at least one is
                 // chosen.
-                SetIpToIniFile(IPAddressModelall);//每次点击下载先把IP配置文件写死 不需要点击配置IP 按钮
+                SetIpToIniFile(allScales);//每次点击下载先把IP配置文件写死 不需要点击配置IP 按钮
             }
             else
             {
@@ -269,65 +269,65 @@ namespace km_balance_c.Km_Balance_All
             is_bplusitem = "";//每次点击下传 清空缓存
 
             //循环IP物理秤发送操作
-            for (int i = 0; i < IPAddressModel.Count; i++)
+            for (int i = 0; i < chosenScales.Count; i++)
             {
                 StringBuilder strCommand = new StringBuilder();
                 if (i == 0)
                 {
-                    strInfo.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?><Devices>");
+                    strDevices.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?><Devices>");
                 }
 
                 //给界面返回结果
                 BalanceResult = new km_balance_c.Model.RespBalanceResult();
-                BalanceResult.Ip = IPAddressModel[i].IPAddress;
-                BalanceResult.Port = IPAddressModel[i].Port.ToString();
+                BalanceResult.Ip = chosenScales[i].IPAddress;
+                BalanceResult.Port = chosenScales[i].Port.ToString();
                 // Reports the total row count, including rows that are later skipped for
                 // auto_flag.
                 BalanceResult.ItemCount = dt.Rows.Count.ToString();                
                 ListBalanceResult(BalanceResult);
 
-                string bPlus = "bPlus";
+                string scaleType = "bPlus";
                 // A memo of exactly "bCom" selects that scale type; anything else is sent as
                 // bPlus.
-                if (IPAddressModel[i].Memo == "bCom")
+                if (chosenScales[i].Memo == "bCom")
                 {
-                    bPlus = "bCom";
+                    scaleType = "bCom";
                 }
 
-                if (string.IsNullOrEmpty(IPAddressModel[i].Port))
+                if (string.IsNullOrEmpty(chosenScales[i].Port))
                 {
                     // The default port is written back onto the shared model, so it persists after
                     // this run.
-                    IPAddressModel[i].Port = "3001";
+                    chosenScales[i].Port = "3001";
                 }
 
                 // DeviceID, ScaleNo and file numbers are all i+1 and must match the Command, Item,
                 // ExtraText and PresetDefinition file names.
-                strInfo.Append("<Scale><DeviceID>" + (i + 1) + "</DeviceID><ScaleNo>" + (i + 1) + "</ScaleNo>" +
-                "<ScaleType>" + bPlus + "</ScaleType>" +
+                strDevices.Append("<Scale><DeviceID>" + (i + 1) + "</DeviceID><ScaleNo>" + (i + 1) + "</ScaleNo>" +
+                "<ScaleType>" + scaleType + "</ScaleType>" +
                 "<ConnectType>Network</ConnectType>" +
-                "<ConnectParams><NetworkParams Port=\"" + IPAddressModel[i].Port + "\" Address=\"" + IPAddressModel[i].IPAddress + "\" Type=\"Network\"/></ConnectParams>" +
+                "<ConnectParams><NetworkParams Port=\"" + chosenScales[i].Port + "\" Address=\"" + chosenScales[i].IPAddress + "\" Type=\"Network\"/></ConnectParams>" +
                 "<DecimalDigits>2</DecimalDigits>" +
                 "<DataFile>Command" + (i + 1) + ".xml</DataFile>"
                 + "</Scale>");
-                if (i == IPAddressModel.Count - 1)
+                if (i == chosenScales.Count - 1)
                 {
-                    strInfo.Append("</Devices>");
+                    strDevices.Append("</Devices>");
                 }
                 // Rewritten on every pass; the file is complete only after the last scale appends
                 // </Devices>.
-                Km_Balance_Class.Writefile2(strMT2 + "\\DeviceList.xml", strInfo.ToString());//每次循环方便调试
+                Km_Balance_Class.Writefile2(taskDir + "\\DeviceList.xml", strDevices.ToString());//每次循环方便调试
 
                 //生成命令文件 Command*.xml
                 d = DateTime.Now;
                 string strtime = d.ToString("yyyyMMddHHmmssfff");
-                string RandomTime = r.Next(1, 9999).ToString().PadLeft(4, '0');
-                string strTaskIDTmp = strtime + RandomTime; //定义命令ID
+                string randomSuffix = r.Next(1, 9999).ToString().PadLeft(4, '0');
+                string commandId = strtime + randomSuffix; //定义命令ID
 
                 strCommand.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?><Commands>");
                 // All commands for one scale share the same CommandID.
                 strCommand.Append("<Command><CommandText>Item</CommandText>" +
-                        "<CommandID>" + strTaskIDTmp + "</CommandID>" +
+                        "<CommandID>" + commandId + "</CommandID>" +
                         "<Control>Update</Control>" +
                         "<ClearData>false</ClearData><ClearData>false</ClearData>" +
                         "<DataFile>Item" + (i + 1) + ".xml</DataFile>" +
@@ -339,7 +339,7 @@ namespace km_balance_c.Km_Balance_All
                     // The ExtraText and PresetDefinition files are written for every scale; these
                     // flags only decide whether the command file refers to them.
                     strCommand.Append("<Command><CommandText>ExtraText</CommandText>" +
-                       "<CommandID>" + strTaskIDTmp + "</CommandID>" +
+                       "<CommandID>" + commandId + "</CommandID>" +
                        "<Control>Update</Control>" +
                        "<ClearData>false</ClearData><ClearData>false</ClearData>" +
                        "<DataFile>ExtraText" + (i + 1) + ".xml</DataFile>" +
@@ -350,7 +350,7 @@ namespace km_balance_c.Km_Balance_All
                 if (Km_BalanceParm.HotKey == "YES")
                 {
                     strCommand.Append("<Command><CommandText>PresetDefinition</CommandText>" +
-                           "<CommandID>" + strTaskIDTmp + "</CommandID>" +
+                           "<CommandID>" + commandId + "</CommandID>" +
                            "<Control>Update</Control>" +
                            "<ClearData>false</ClearData><ClearData>false</ClearData>" +
                            "<DataFile>PresetDefinition" + (i + 1) + ".xml</DataFile>" +
@@ -358,7 +358,7 @@ namespace km_balance_c.Km_Balance_All
                 }
                 strCommand.Append("</Commands>");
 
-                Km_Balance_Class.Writefile2(strMT2 + "\\Command" + (i + 1) + ".xml", strCommand.ToString());
+                Km_Balance_Class.Writefile2(taskDir + "\\Command" + (i + 1) + ".xml", strCommand.ToString());
 
                 //按秤过滤商品传称
                 if (balanceByClass == "1")
@@ -366,7 +366,7 @@ namespace km_balance_c.Km_Balance_All
                     ib_bplussame = false;
                     // Rows are re-selected for each scale, so dtNew is cleared before it is
                     // reused.
-                    var dataRows = GetFilterRows(dt, IPAddressModel[i]);
+                    var dataRows = GetFilterRows(dt, chosenScales[i]);
                     dtNew.Clear();
                     foreach (DataRow dr in dataRows)
                     {
@@ -384,16 +384,16 @@ namespace km_balance_c.Km_Balance_All
             }
 
             //三、执行下传操作 result.xml日志文件
-            if (File.Exists(strMT2 + "\\result.xml"))
+            if (File.Exists(taskDir + "\\result.xml"))
             {
                 // Removed first so that a result file left by an earlier run is never read as this
                 // run's outcome.
-                File.Delete(strMT2 + "\\result.xml");
+                File.Delete(taskDir + "\\result.xml");
             }
 
             // bSynch is false, so this call does not wait for the transfer; completion is read by
             // polling QueryTask below.
-            if (!ExecuteTaskInFile(strTaskID, strMT2 + "\\Task.xml", strMT2 + "\\result.xml", false))
+            if (!ExecuteTaskInFile(strTaskID, taskDir + "\\Task.xml", taskDir + "\\result.xml", false))
             {
                 Messages = "0105:托利多bPlus(新) 传称失败";
                 ErrCollention(Messages);
@@ -406,7 +406,7 @@ namespace km_balance_c.Km_Balance_All
             //四、判断结果并给界面返回信息
             string strQuery = "<MTTask><TaskID>" + strTaskID + "</TaskID><TaskType>98</TaskType></MTTask>";
             IntPtr pszResult;
-            XmlDocument Doc;
+            XmlDocument statusDoc;
 
             // There is no delay or limit here: the loop leaves only when TaskStatus reads Complete
             // or Error, in any letter case.
@@ -415,20 +415,20 @@ namespace km_balance_c.Km_Balance_All
                 // The returned text must be copied to a managed string before Free releases the
                 // DLL's buffer.
                 pszResult = QueryTask(strQuery);
-                string ABC = Marshal.PtrToStringAnsi(pszResult);
+                string resultXml = Marshal.PtrToStringAnsi(pszResult);
                 Free(pszResult);
-                Doc = new XmlDocument();
-                Doc.LoadXml(ABC);
+                statusDoc = new XmlDocument();
+                statusDoc.LoadXml(resultXml);
 
-            } while ((Doc.SelectSingleNode("MTTaskResult") == null || Doc.SelectSingleNode("MTTaskResult").SelectSingleNode("TaskStatus") == null) || (!Doc.SelectSingleNode("MTTaskResult").SelectSingleNode("TaskStatus").InnerText.Equals("Complete", StringComparison.OrdinalIgnoreCase)
-                    && !Doc.SelectSingleNode("MTTaskResult").SelectSingleNode("TaskStatus").InnerText.Equals("Error", StringComparison.OrdinalIgnoreCase)));
+            } while ((statusDoc.SelectSingleNode("MTTaskResult") == null || statusDoc.SelectSingleNode("MTTaskResult").SelectSingleNode("TaskStatus") == null) || (!statusDoc.SelectSingleNode("MTTaskResult").SelectSingleNode("TaskStatus").InnerText.Equals("Complete", StringComparison.OrdinalIgnoreCase)
+                    && !statusDoc.SelectSingleNode("MTTaskResult").SelectSingleNode("TaskStatus").InnerText.Equals("Error", StringComparison.OrdinalIgnoreCase)));
 
             // Reassigned before it is reported on every path below.
             Messages = "0105:托利多bPlus(新) 传称失败";
 
             //读取结果文件
             string xmlRes = "";
-            using (StreamReader sr = new StreamReader(strMT2 + "\\result.xml"))
+            using (StreamReader sr = new StreamReader(taskDir + "\\result.xml"))
             {
                 xmlRes = sr.ReadToEnd();
                 sr.Close();
@@ -444,17 +444,17 @@ namespace km_balance_c.Km_Balance_All
                             // Pairs the i-th ScaleResults child with the i-th chosen scale, so
                             // this relies on the API listing results in the same order as the
                             // devices in DeviceList.xml.
-                            Messages = "IP:[" + IPAddressModel[i].IPAddress + "]传称结果:" + retrunCode;
+                            Messages = "IP:[" + chosenScales[i].IPAddress + "]传称结果:" + retrunCode;
                             BalanceResult = new km_balance_c.Model.RespBalanceResult();
-                            BalanceResult.Ip = IPAddressModel[i].IPAddress;
-                            BalanceResult.Port = IPAddressModel[i].Port.ToString();
+                            BalanceResult.Ip = chosenScales[i].IPAddress;
+                            BalanceResult.Port = chosenScales[i].Port.ToString();
                             BalanceResult.Status = 1;
                             // Any return code other than "OK" counts as a failure for that scale,
                             // and its ErrorMessage is shown.
                             if (retrunCode != "OK")
                             {
                                 string errorMessage = doc.SelectSingleNode("MTTaskResult").SelectSingleNode("ScaleResults").ChildNodes[i].SelectSingleNode("ErrorMessage").InnerText;//错误原因界面提示
-                                Messages = "IP:[" + IPAddressModel[i].IPAddress + "]传称结果:" + retrunCode + ";" + "描述:" + errorMessage;
+                                Messages = "IP:[" + chosenScales[i].IPAddress + "]传称结果:" + retrunCode + ";" + "描述:" + errorMessage;
                                 BalanceResult.Status = -1;
                             }
                             ErrCollention(Messages);
@@ -487,30 +487,30 @@ namespace km_balance_c.Km_Balance_All
         }
 
         //生成 Item/ExtraText/PresetDefinition 文件 item_component 成份表 数据库不一定有
-         private bool Balance_Exp_Item(DataTable dt, string i, IPModle mode=null)
+         private bool Balance_Exp_Item(DataTable dt, string fileNo, IPModle mode=null)
         {
             if (mode == null && Km_BalanceParm.ListIPAddress.Count > 0)
             {
                 mode = Km_BalanceParm.ListIPAddress[0];//批量操作名称统一
             }
 
-            string begintimeFile = Km_BalanceParm.FileDir + @"\bPlusNew\Item" + i + ".xml";
-            string begintimeFile1 = Km_BalanceParm.FileDir + @"\bPlusNew\ExtraText" + i + ".xml";
-            string begintimeFile2 = Km_BalanceParm.FileDir + @"\bPlusNew\PresetDefinition" + i + ".xml";
+            string itemFile = Km_BalanceParm.FileDir + @"\bPlusNew\Item" + fileNo + ".xml";
+            string extraTextFile = Km_BalanceParm.FileDir + @"\bPlusNew\ExtraText" + fileNo + ".xml";
+            string presetFile = Km_BalanceParm.FileDir + @"\bPlusNew\PresetDefinition" + fileNo + ".xml";
 
-            bool boolcomponent = false;
+            bool hasComponent = false;
             if (dt.Columns.Contains("item_component"))
-                boolcomponent = true;
+                hasComponent = true;
 
             //快捷键布局计算
-            decimal cewe = (dt.Rows.Count / 11m);
-            long j1 = 1;//用于控制换行
-            long k1 = 1;
-            long k2 = 1;//控制Y轴位置行数
-            long c1 = 1;//控制X轴位置列数
-            long p1 = 1;//层级
-            long z1 = 0;
-            decimal iuiu = Math.Ceiling(cewe);
+            decimal exactKeyRows = (dt.Rows.Count / 11m);
+            long keyRow = 1;//用于控制换行
+            long keyIndex = 1;
+            long row = 1;//控制Y轴位置行数
+            long column = 1;//控制X轴位置列数
+            long level = 1;//层级
+            long levelsBefore = 0;
+            decimal keyRows = Math.Ceiling(exactKeyRows);
 
             StringBuilder strPLUXML = new StringBuilder();
             StringBuilder strxmlExtra = new StringBuilder();
@@ -527,9 +527,9 @@ namespace km_balance_c.Km_Balance_All
                 strxmlExtra.Append("</Data>");
                 strPresetDefinition.Append("</PresetDefinition></Data>");
 
-                Km_Balance_Class.Writefile2(begintimeFile, strPLUXML.ToString());
-                Km_Balance_Class.Writefile2(begintimeFile1, strxmlExtra.ToString());
-                Km_Balance_Class.Writefile2(begintimeFile2, strPresetDefinition.ToString());
+                Km_Balance_Class.Writefile2(itemFile, strPLUXML.ToString());
+                Km_Balance_Class.Writefile2(extraTextFile, strxmlExtra.ToString());
+                Km_Balance_Class.Writefile2(presetFile, strPresetDefinition.ToString());
                 return true;
             }
             else
@@ -538,17 +538,17 @@ namespace km_balance_c.Km_Balance_All
                 strxmlExtra.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?><Data>");
                 strPresetDefinition.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?><Data><PresetDefinition>");
 
-                int iv = 0;
+                int itemNo = 0;
                 foreach (DataRow rw in dt.Rows)
                 {
-                    // Only rows with auto_flag "1" are exported; iv and k1 do not advance for
+                    // Only rows with auto_flag "1" are exported; itemNo and keyIndex do not advance for
                     // skipped rows, so tare, tax and key positions stay contiguous.
                     if (rw["auto_flag"].ToString() != "1")
                     {
                         continue;
                     }
 
-                    iv = iv + 1;
+                    itemNo = itemNo + 1;
                     strPLUXML.Append("<item><PLU>" + rw["item_subno"].ToString() + "</PLU>");//拼凑PLU对象
                     strPLUXML.Append("<DepartmentID>0</DepartmentID>");
                     strPLUXML.Append("<AlternativeItemIDs><AlternativeItemID>" + rw["item_subno"].ToString() + "</AlternativeItemID></AlternativeItemIDs>");
@@ -557,43 +557,43 @@ namespace km_balance_c.Km_Balance_All
                     strPLUXML.Append("<Description Type=\"ExtraText\" ID=\"" + rw["item_subno"].ToString().Trim() + "\"/>");
                     strPLUXML.Append("</Descriptions>");
                     // TareID and TaxRuleID take the running 1-based index of exported items.
-                    strPLUXML.Append("<CategoryIDs><CategoryID>0</CategoryID></CategoryIDs><ItemGroupID>0</ItemGroupID><Tares><TareID>" + iv + "</TareID></Tares>");
+                    strPLUXML.Append("<CategoryIDs><CategoryID>0</CategoryID></CategoryIDs><ItemGroupID>0</ItemGroupID><Tares><TareID>" + itemNo + "</TareID></Tares>");
 
-                    string cqSalep;
+                    string salePrice;
                     // The special price replaces the sale price only when it is non-zero and
                     // SpecPrice is "1". Math.Round uses banker's rounding, so 2.345 becomes 2.34.
                     if (rw["spec_price"] != null && ( Km_ConverHelper.ToDecimal(rw["spec_price"])) != 0 && Km_BalanceParm.SpecPrice == "1")
                     {
-                        cqSalep = Math.Round(Km_ConverHelper.ToDecimal(rw["spec_price"]), 2).ToString();
+                        salePrice = Math.Round(Km_ConverHelper.ToDecimal(rw["spec_price"]), 2).ToString();
                     }
                     else
                     {
-                        cqSalep = Math.Round(Km_ConverHelper.ToDecimal(rw["sale_price"]), 2).ToString();
+                        salePrice = Math.Round(Km_ConverHelper.ToDecimal(rw["sale_price"]), 2).ToString();
                     }
 
                     // Price index 1 falls back to the sale price when the table has no vip_price
                     // column or the item's vip_price is empty.
-                    string cqVip = cqSalep;
+                    string vipPrice = salePrice;
                     if (rw.Table.Columns.Contains("vip_price") && !string.IsNullOrEmpty(rw["vip_price"].ToString()))
                     {
-                        cqVip = Math.Round(Km_ConverHelper.ToDecimal(rw["vip_price"]), 2).ToString();
+                        vipPrice = Math.Round(Km_ConverHelper.ToDecimal(rw["vip_price"]), 2).ToString();
                     }
 
-                    string weight;
+                    string unitCode;
                     // Weighed items default to KGM. "克" or "g" gives GRM, and "斤" or "500g" gives
                     // 500g; unweighed items are sold by PCS.
                     if (rw["weighing"].ToString() == "1")
                     {
-                        weight = "KGM";
+                        unitCode = "KGM";
                         //unit_no可能有中文字符
                         if (rw["unit_no"].ToString().ToLower().Trim() == "克" || rw["unit_no"].ToString().ToLower().Trim() == "g")
-                            weight = "GRM";
+                            unitCode = "GRM";
                         if (rw["unit_no"].ToString().ToLower().Trim() == "斤" || rw["unit_no"].ToString().ToLower().Trim() == "500g")
-                            weight = "500g";
+                            unitCode = "500g";
                     }
                     else
                     {
-                        weight = "PCS";
+                        unitCode = "PCS";
                     }
 
                     //Software Supply PLU to Scale(s); Yes; Prices; 必需打开 Items
@@ -606,20 +606,20 @@ namespace km_balance_c.Km_Balance_All
                         bdiscount = "True";
                     }
 
-                    string sminDay = rw["valid_days"].ToString();
-                    if(string.IsNullOrEmpty(sminDay))
+                    string validDays = rw["valid_days"].ToString();
+                    if(string.IsNullOrEmpty(validDays))
                     {
-                        sminDay = "";
+                        validDays = "";
                     }
-                    strPLUXML.Append("<ItemPrices><ItemPrice index=\"0\" Currency=\"CNY\" Quantity=\"0\" DiscountFlag=\"" + bdiscount + "\" PriceOverrideFlag=\"" + bprice + "\" UnitOfMeasureCode=\"" + weight + "\" ValueTypeCode=\"BasePrice\">" + cqSalep + "</ItemPrice>");
-                    strPLUXML.Append("<ItemPrice index=\"1\" Currency=\"CNY\" Quantity=\"0\" DiscountFlag=\"" + bdiscount + "\" PriceOverrideFlag=\"" + bprice + "\" UnitOfMeasureCode=\"" + weight + "\" ValueTypeCode=\"BasePrice\">" + cqVip + "</ItemPrice></ItemPrices>");
-                    strPLUXML.Append("<Taxes><TaxRuleID>" + iv + "</TaxRuleID></Taxes>");
+                    strPLUXML.Append("<ItemPrices><ItemPrice index=\"0\" Currency=\"CNY\" Quantity=\"0\" DiscountFlag=\"" + bdiscount + "\" PriceOverrideFlag=\"" + bprice + "\" UnitOfMeasureCode=\"" + unitCode + "\" ValueTypeCode=\"BasePrice\">" + salePrice + "</ItemPrice>");
+                    strPLUXML.Append("<ItemPrice index=\"1\" Currency=\"CNY\" Quantity=\"0\" DiscountFlag=\"" + bdiscount + "\" PriceOverrideFlag=\"" + bprice + "\" UnitOfMeasureCode=\"" + unitCode + "\" ValueTypeCode=\"BasePrice\">" + vipPrice + "</ItemPrice></ItemPrices>");
+                    strPLUXML.Append("<Taxes><TaxRuleID>" + itemNo + "</TaxRuleID></Taxes>");
                     //有效期取相对天数
-                    strPLUXML.Append("<Dates><DateOffset Type=\"BestBefore\" PrintFormat=\"YYMMDD\" UnitOfOffset=\"day\">" + sminDay + "</DateOffset>");
+                    strPLUXML.Append("<Dates><DateOffset Type=\"BestBefore\" PrintFormat=\"YYMMDD\" UnitOfOffset=\"day\">" + validDays + "</DateOffset>");
                     // Packed date is always the day of packing (offset 0), while best-before and
                     // sell-by both use valid_days.
                     strPLUXML.Append("<DateOffset Type=\"PackedDate\" PrintFormat=\"YYMMDD\" UnitOfOffset=\"day\">0</DateOffset>");
-                    strPLUXML.Append("<DateOffset Type=\"SellBy\" PrintFormat=\"Days\" UnitOfOffset=\"day\">" + sminDay + "</DateOffset></Dates>");
+                    strPLUXML.Append("<DateOffset Type=\"SellBy\" PrintFormat=\"Days\" UnitOfOffset=\"day\">" + validDays + "</DateOffset></Dates>");
                     strPLUXML.Append("<Barcodes><BarcodeID>" + rw["item_subno"].ToString() + "</BarcodeID></Barcodes>");
                     // Label format, ExtraText ID and preset destination use the number from
                     // Km_ConverHelper.ToInt64, not the raw item_subno text used for PLU and
@@ -629,7 +629,7 @@ namespace km_balance_c.Km_Balance_All
                     strPLUXML.Append("<TraceabilityFlag>True</TraceabilityFlag></item>");
 
                     string ETTexts = "";
-                    if (boolcomponent && rw.Table.Columns.Contains("item_component") && !string.IsNullOrEmpty(rw["item_component"].ToString()))
+                    if (hasComponent && rw.Table.Columns.Contains("item_component") && !string.IsNullOrEmpty(rw["item_component"].ToString()))
                     {
                         ETTexts = rw["item_component"].ToString();
                     }
@@ -667,48 +667,48 @@ namespace km_balance_c.Km_Balance_All
 
                     //快捷键分配 7行11列
 
-                    if (j1 * 11 <= 154)
+                    if (keyRow * 11 <= 154)
                     {
-                        if (k1 <= 11)
+                        if (keyIndex <= 11)
                         {
-                            k2 = j1 - 7 * z1;
-                            c1 = k1;
+                            row = keyRow - 7 * levelsBefore;
+                            column = keyIndex;
                         }
 
                         // From the second row on, the column restarts at 1: the 12th key lands on
                         // row 2, column 1.
-                        if (k1 > 11)
+                        if (keyIndex > 11)
                         {
-                            if (k1 > 11 * (j1 - 1))
+                            if (keyIndex > 11 * (keyRow - 1))
                             {
-                                k2 = j1 - 7 * z1;
-                                c1 = k1 - 11 * (j1 - 1);
+                                row = keyRow - 7 * levelsBefore;
+                                column = keyIndex - 11 * (keyRow - 1);
                             }
                         }
 
                         //超过77个 使用第二层
-                        if (k1 > 77)
+                        if (keyIndex > 77)
                         {
-                            p1 = 2;//层级增加
-                            z1 = 1;
-                            k2 = j1 - 7 * z1;
+                            level = 2;//层级增加
+                            levelsBefore = 1;
+                            row = keyRow - 7 * levelsBefore;
                         }
 
                         // One PresetPage element is written for every key.
                         strPresetDefinition.Append("<PresetPage><ID>1</ID><KeyCount>77</KeyCount></PresetPage>");
-                        strPresetDefinition.Append("<PresetKey><PageID>1</PageID><Type>PLU</Type><Row>" + k2 + "</Row>" +
-                            "<Column>" + c1 + "</Column><Level>" + p1 + "</Level>" +
+                        strPresetDefinition.Append("<PresetKey><PageID>1</PageID><Type>PLU</Type><Row>" + row + "</Row>" +
+                            "<Column>" + column + "</Column><Level>" + level + "</Level>" +
                             "<Destination DepartmentID=\"1\">" + Km_ConverHelper.ToInt64(rw["item_subno"].ToString()) + "</Destination></PresetKey>");
 
                         // Moves to the next row after every 11th key, but never past the row count
-                        // iuiu.
-                        if ((k1 % 11) == 0 && j1 < iuiu)
+                        // keyRows.
+                        if ((keyIndex % 11) == 0 && keyRow < keyRows)
                         {
-                            j1 = j1 + 1;
+                            keyRow = keyRow + 1;
                         }
                     }
 
-                    k1 = k1 + 1;
+                    keyIndex = keyIndex + 1;
                 }
 
                 // Cached before the closing tags are added, which the reuse path relies on.
@@ -723,9 +723,9 @@ namespace km_balance_c.Km_Balance_All
                 strxmlExtra.Append("</Data>");
                 strPresetDefinition.Append("</PresetDefinition></Data>");
 
-                Km_Balance_Class.Writefile2(begintimeFile, strPLUXML.ToString());
-                Km_Balance_Class.Writefile2(begintimeFile1, strxmlExtra.ToString());
-                Km_Balance_Class.Writefile2(begintimeFile2, strPresetDefinition.ToString());
+                Km_Balance_Class.Writefile2(itemFile, strPLUXML.ToString());
+                Km_Balance_Class.Writefile2(extraTextFile, strxmlExtra.ToString());
+                Km_Balance_Class.Writefile2(presetFile, strPresetDefinition.ToString());
                 return true;
             }
         }

@@ -28,9 +28,9 @@ namespace km_balance_c.Km_Balance_All
 
         public override List<IPModle> GetIpByIniFile()
         {
-            List<IPModle> acsListMode = new List<IPModle>();
+            List<IPModle> ipList = new List<IPModle>();
 
-            return acsListMode;
+            return ipList;
         }
 
         public override void SetIpToIniFile(List<IPModle> ipLIst)
@@ -44,11 +44,11 @@ namespace km_balance_c.Km_Balance_All
         public override int  Balance_Trans(DataTable dt)
         {
             //生成传秤文件
-            string Sfilename = Km_BalanceParm.FileDir + "\\SxCOMII";
+            string sxcomDir = Km_BalanceParm.FileDir + "\\SxCOMII";
 
             try
             {
-                if (!Directory.Exists(Sfilename))
+                if (!Directory.Exists(sxcomDir))
                 {
                     Messages = "请先将接口文件拷贝到安装目录的SxCOMII下！";
                     this.ErrCollention(Messages);

@@ -42,7 +42,7 @@ namespace km_balance_c.Km_Balance_All
         {
             //0309的新配置文件优先级大于sm120配置文件.
             Km_IniFile im = new Km_IniFile(DefaultIpFile);
-            List<IPModle> IPList = new List<IPModle>();
+            List<IPModle> ipList = new List<IPModle>();
 
             // The older sm120.ini is copied to the new file name once, only when the new file does
             // not exist yet. From then on the 0309 file is the one used.
@@ -103,7 +103,7 @@ namespace km_balance_c.Km_Balance_All
                             ipmol.Port = strIp.Split(':')[1];
                         }
                         GetIPMemo(ipmol);
-                        IPList.Add(ipmol);
+                        ipList.Add(ipmol);
                     }
 
                     // The whole file text is kept in IpIniStr. This is filled only in the
@@ -136,12 +136,12 @@ namespace km_balance_c.Km_Balance_All
                             BalanceType = BalanceType.Substring(0, BalanceType.IndexOf("*"))
                         };
                         GetIPMemo(ipmol);
-                        IPList.Add(ipmol);
+                        ipList.Add(ipmol);
                     }
                 }
             }
             
-            return IPList;
+            return ipList;
         }
         //将ip写入默认的IP配置文件上
         public override void SetIpToIniFile(List<IPModle> ipLIst)
@@ -250,32 +250,32 @@ namespace km_balance_c.Km_Balance_All
             Directory.SetCurrentDirectory(Km_BalanceParm.FileDir);
             // A result above 0 is treated as the tool finishing. Any other value is reported as a
             // timeout, and the scales have to be checked by hand.
-            int intval = Km_Balance_Class.RunExeByProcess("digicon.exe", "-P -s " + digiconip + " -m plu_template.json -i plu_import.csv", "", true, true);
+            int runResult = Km_Balance_Class.RunExeByProcess("digicon.exe", "-P -s " + digiconip + " -m plu_template.json -i plu_import.csv", "", true, true);
             //查看 digicon_failed_scale.log  digicon_succeeded_scale.log
-            if (intval > 0)
+            if (runResult > 0)
             {
                 if (File.Exists(Km_BalanceParm.FileDir + @"\digicon_failed_scale.log"))
                 {
                     // The tool writes one scale per line. '\r' is turned into a space, and lines
                     // are then trimmed so CRLF files give clean entries.
-                    string[] arr = File.ReadAllText(Km_BalanceParm.FileDir + @"\digicon_failed_scale.log").Replace('\r', ' ').Split('\n');
-                    for (int i = 0; i < arr.Length; i++)
+                    string[] failedScales = File.ReadAllText(Km_BalanceParm.FileDir + @"\digicon_failed_scale.log").Replace('\r', ' ').Split('\n');
+                    for (int i = 0; i < failedScales.Length; i++)
                     {
-                        if (arr[i].Length > 0)
+                        if (failedScales[i].Length > 0)
                         {
-                            Messages = "[" + arr[i].Trim(' ') + "]传秤失败!";
+                            Messages = "[" + failedScales[i].Trim(' ') + "]传秤失败!";
                             ErrCollention(Messages);
                         }
                     }
                 }
                 if (File.Exists(Km_BalanceParm.FileDir + @"\digicon_succeeded_scale.log"))
                 {
-                    string[] arr = File.ReadAllText(Km_BalanceParm.FileDir + @"\digicon_succeeded_scale.log").Replace('\r', ' ').Split('\n');
-                    for (int i = 0; i < arr.Length; i++)
+                    string[] succeededScales = File.ReadAllText(Km_BalanceParm.FileDir + @"\digicon_succeeded_scale.log").Replace('\r', ' ').Split('\n');
+                    for (int i = 0; i < succeededScales.Length; i++)
                     {
-                        if (arr[i].Length > 0)
+                        if (succeededScales[i].Length > 0)
                         {
-                            Messages = "[" + arr[i].Trim(' ') + "]传秤成功!";
+                            Messages = "[" + succeededScales[i].Trim(' ') + "]传秤成功!";
                             ErrCollention(Messages);
                         }
                     }
@@ -342,13 +342,13 @@ namespace km_balance_c.Km_Balance_All
             string weighing = "";
             string fresh = Km_BalanceParm.FreshNo;
 
-            bool cfgExport = false;
+            bool hasItemComponent = false;
 
             decimal dsale = 0;
 
-            Regex Reg1 = new Regex(@"^[0-9]+$");
+            Regex digitsOnly = new Regex(@"^[0-9]+$");
             // If FreshNo is not all digits, item_flag falls back to "21".
-            if (Reg1.Match(Km_BalanceParm.FreshNo).Success == false)
+            if (digitsOnly.Match(Km_BalanceParm.FreshNo).Success == false)
             {
                 fresh = "21";
             }
@@ -356,7 +356,7 @@ namespace km_balance_c.Km_Balance_All
             // item_component, because older data has no such column.
             if (dtsoucre.Columns.Contains("item_component"))
             {
-                cfgExport = true;
+                hasItemComponent = true;
             }
             if (Km_BalanceParm.Export18 == "1") //大条码
             {
@@ -370,7 +370,7 @@ namespace km_balance_c.Km_Balance_All
                 // the row must have auto_flag "1". For example "123" is sent, while "123456" or
                 // "12a" is skipped.
                 itemNo = NulltoStr(d["item_subno"].ToString());  //导出用的是item_subno的来做码
-                if (itemNo.Length == 0 || Reg1.Match(itemNo).Success == false || d["auto_flag"].ToString() != "1" || itemNo.Length > 5) //最多5位数据
+                if (itemNo.Length == 0 || digitsOnly.Match(itemNo).Success == false || d["auto_flag"].ToString() != "1" || itemNo.Length > 5) //最多5位数据
                 {
                     continue;
                 }
@@ -415,7 +415,7 @@ namespace km_balance_c.Km_Balance_All
                 dr["lable_layout"] = "17";//标签格式
                 dr["group_no"] = "181";
 
-                if (cfgExport)
+                if (hasItemComponent)
                 {
                     dr["other1"] = d["item_component"];
                 }
@@ -487,13 +487,13 @@ namespace km_balance_c.Km_Balance_All
         //从配置文件上读取ip,该方法是继承类的,当基类没有合适的方法适用该款秤时，则独立写
         public override List<IPModle> GetIpByIniFile()
         {
-            List<IPModle> IPList = new List<IPModle>();
+            List<IPModle> ipList = new List<IPModle>();
             // CreateDirectory returns the existing folder when it is already there, so this only
             // returns early if the folder cannot be made.
             DirectoryInfo di = Directory.CreateDirectory(Km_BalanceParm.FileDir + @"\nicks");
             if (!di.Exists)
             {
-                return IPList;
+                return ipList;
             }
             //当配置文件不存在时，就默认生成配置文件
             if (!File.Exists(DefaultIpFile_ipxml))
@@ -516,16 +516,16 @@ namespace km_balance_c.Km_Balance_All
 
             if (!File.Exists(DefaultIpFile_ipini))
             {
-                StringBuilder sb1 = new StringBuilder();
-                sb1.Append("[CONFIG]\r\n");
+                StringBuilder ipIniText = new StringBuilder();
+                ipIniText.Append("[CONFIG]\r\n");
                 // Lists in ip.ini end with a trailing comma, in the same form SetIpToIniFile
                 // writes.
-                sb1.Append("IP=192.168.1.107,\r\n");
-                sb1.Append("port=33581,");
-                StreamWriter sw1 = new StreamWriter(new FileStream(DefaultIpFile_ipini, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite));
-                sw1.Write(sb1.ToString());
-                sw1.Flush();
-                sw1.Close();
+                ipIniText.Append("IP=192.168.1.107,\r\n");
+                ipIniText.Append("port=33581,");
+                StreamWriter ipIniWriter = new StreamWriter(new FileStream(DefaultIpFile_ipini, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite));
+                ipIniWriter.Write(ipIniText.ToString());
+                ipIniWriter.Flush();
+                ipIniWriter.Close();
 
                 Km_Balance_Factory.balance.DefaultMemo = "本款秤支持直接传秤，如存在多个联网秤，其传入的商品都一样！";
                 Km_Balance_Factory.balance.DefaultNotes = "确保程序目录下存在SDLSyncT.exe。传称成功需要录入正确的联网秤IP和端口！";
@@ -535,23 +535,23 @@ namespace km_balance_c.Km_Balance_All
             // scales in sections [1] and [2].
             if (!File.Exists(DefaultIpFile_ini))//默认nks.ini
             {
-                StringBuilder sb2 = new StringBuilder();
-                sb2.Append("[CONFIG] \r\n");
-                sb2.Append("IP地址=192.168.1.107 \r\n");
-                sb2.Append("version=1 \r\n \r\n \r\n");
-                sb2.Append("[1]\r\nIP=192.168.252.123\r\nPORT=1\r\nconfigs=1\r\n");
-                sb2.Append("\r\n[2]\r\nIP=192.168.252.124");
-                sb2.Append("\r\nPORT=1\r\nconfigs=1");
-                sb2.Append("\r\n注意：确保程序目录下存在SDLSyncT.exe。传称成功需要录入正确的联网秤IP和端口!");
-                sb2.Append("\r\n多台秤时，增加多个ip即可!");
-                StreamWriter sw2 = new StreamWriter(new FileStream(DefaultIpFile_ini, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite));
-                sw2.Write(sb2.ToString());
-                sw2.Flush();
-                sw2.Close();
+                StringBuilder nksIniText = new StringBuilder();
+                nksIniText.Append("[CONFIG] \r\n");
+                nksIniText.Append("IP地址=192.168.1.107 \r\n");
+                nksIniText.Append("version=1 \r\n \r\n \r\n");
+                nksIniText.Append("[1]\r\nIP=192.168.252.123\r\nPORT=1\r\nconfigs=1\r\n");
+                nksIniText.Append("\r\n[2]\r\nIP=192.168.252.124");
+                nksIniText.Append("\r\nPORT=1\r\nconfigs=1");
+                nksIniText.Append("\r\n注意：确保程序目录下存在SDLSyncT.exe。传称成功需要录入正确的联网秤IP和端口!");
+                nksIniText.Append("\r\n多台秤时，增加多个ip即可!");
+                StreamWriter nksIniWriter = new StreamWriter(new FileStream(DefaultIpFile_ini, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite));
+                nksIniWriter.Write(nksIniText.ToString());
+                nksIniWriter.Flush();
+                nksIniWriter.Close();
             }
 
             Km_IniFile im = new Km_IniFile(Km_BalanceParm.IniFileName);
-            string BalanceTypeJInfo = BalanceType.Substring(0, BalanceType.IndexOf("*"));
+            string typeCode = BalanceType.Substring(0, BalanceType.IndexOf("*"));
             if (File.Exists(DefaultIpFile_ini))
             {
                 // Sections 1 to 200 of nks.ini are scanned and gaps are skipped. A missing
@@ -571,13 +571,13 @@ namespace km_balance_c.Km_Balance_All
                         IPAddress = strIp,
                         Port = strPort,
                         IsChoose = configs,
-                        BalanceType = BalanceTypeJInfo
+                        BalanceType = typeCode
                     };
                     GetIPMemo(ipmol);
-                    IPList.Add(ipmol);
+                    ipList.Add(ipmol);
                 }
             }
-            return IPList;
+            return ipList;
         }
         //设置秤ip
         public override void SetIpToIniFile(List<IPModle> ipLIst)
@@ -599,23 +599,23 @@ namespace km_balance_c.Km_Balance_All
             StringBuilder StrPortAll = new StringBuilder();
             if (!File.Exists(DefaultIpFile_ini) && !string.IsNullOrWhiteSpace(Km_Balance_Factory.balance.IpIniStr))
             {
-                StreamWriter sw2 = new StreamWriter(new FileStream(DefaultIpFile_ini, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite));
-                sw2.Write(Km_Balance_Factory.balance.IpIniStr);
-                sw2.Flush();
-                sw2.Close();
+                StreamWriter nksIniWriter = new StreamWriter(new FileStream(DefaultIpFile_ini, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite));
+                nksIniWriter.Write(Km_Balance_Factory.balance.IpIniStr);
+                nksIniWriter.Flush();
+                nksIniWriter.Close();
             }
             File.Delete(DefaultIpFile_ini);
 
-            string BalanceTypeJInfo = BalanceType.Substring(0, BalanceType.IndexOf("*"));
+            string typeCode = BalanceType.Substring(0, BalanceType.IndexOf("*"));
             for (int i = 0; i < ipLIst.Count; i++)
             {
                 IPModle ipmol = ipLIst[i];
                 // Supplier, class and memo for each scale are stored in the main INI under the
                 // type code, keyed by IP plus a suffix. Two scales with the same IP therefore
                 // share these values.
-                im.WriteStringByFile(Km_BalanceParm.IniFileName, BalanceTypeJInfo, ipmol.IPAddress + "SUP", ipmol.SupNo);
-                im.WriteStringByFile(Km_BalanceParm.IniFileName, BalanceTypeJInfo, ipmol.IPAddress + "CLS", ipmol.ClassNo);
-                im.WriteStringByFile(Km_BalanceParm.IniFileName, BalanceTypeJInfo, ipmol.IPAddress + "memo", ipmol.Memo);
+                im.WriteStringByFile(Km_BalanceParm.IniFileName, typeCode, ipmol.IPAddress + "SUP", ipmol.SupNo);
+                im.WriteStringByFile(Km_BalanceParm.IniFileName, typeCode, ipmol.IPAddress + "CLS", ipmol.ClassNo);
+                im.WriteStringByFile(Km_BalanceParm.IniFileName, typeCode, ipmol.IPAddress + "memo", ipmol.Memo);
                 SetIPMemo(ipmol);
                 im.WriteStringByFile(DefaultIpFile_ini, (i + 1).ToString(), "IP", ipmol.IPAddress);
                 im.WriteStringByFile(DefaultIpFile_ini, (i + 1).ToString(), "PORT", ipmol.Port);
@@ -641,19 +641,19 @@ namespace km_balance_c.Km_Balance_All
 
             im.WriteStringByFile(DefaultIpFile_ini, "CONFIG", "IP地址", StrIpAll.ToString());
 
-            StringBuilder sb1 = new StringBuilder();
-            sb1.Append(@"<?xml version='1.0' standalone='yes'?> " + "\r\n");
-            sb1.Append(@"<DocumentElement> " + "\r\n");
-            sb1.Append(@"<NetMachine> " + "\r\n");
-            sb1.Append(StrIpXml.ToString());
-            sb1.Append("</NetMachine> " + "\r\n");
-            sb1.Append("</DocumentElement> " + "\r\n");
+            StringBuilder ipXmlText = new StringBuilder();
+            ipXmlText.Append(@"<?xml version='1.0' standalone='yes'?> " + "\r\n");
+            ipXmlText.Append(@"<DocumentElement> " + "\r\n");
+            ipXmlText.Append(@"<NetMachine> " + "\r\n");
+            ipXmlText.Append(StrIpXml.ToString());
+            ipXmlText.Append("</NetMachine> " + "\r\n");
+            ipXmlText.Append("</DocumentElement> " + "\r\n");
             // Ip.xml and ip.ini are fully overwritten each time, so they always match the list
             // that was just saved.
-            StreamWriter sw1 = new StreamWriter(new FileStream(DefaultIpFile_ipxml, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite));
-            sw1.Write(sb1.ToString());
-            sw1.Flush();
-            sw1.Close();
+            StreamWriter ipXmlWriter = new StreamWriter(new FileStream(DefaultIpFile_ipxml, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite));
+            ipXmlWriter.Write(ipXmlText.ToString());
+            ipXmlWriter.Flush();
+            ipXmlWriter.Close();
 
             StringBuilder IpIni = new StringBuilder();
             IpIni.Append("[CONFIG]\r\n");
@@ -679,8 +679,8 @@ namespace km_balance_c.Km_Balance_All
                 ListBalanceResult(BalanceResult);
                 return -1;
             }
-            string id, plu, spec, sprice, expire, itemName;
-            string BalanceTypeJInfo = BalanceType.Substring(0, BalanceType.IndexOf("*"));
+            string unitId, plu, itemSubno, sprice, expire, itemName;
+            string typeCode = BalanceType.Substring(0, BalanceType.IndexOf("*"));
             DataRow[] dr;
             int retval = 0;
             // By default every row is sent. The row filter for the first scale that is selected and
@@ -688,7 +688,7 @@ namespace km_balance_c.Km_Balance_All
             dr = dt.Select("1=1");
             for (int i = 0; i < Km_BalanceParm.ListIPAddress.Count; i++)
             {
-                if (Km_BalanceParm.ListIPAddress[i].IsChoose == "1" && Km_BalanceParm.ListIPAddress[i].BalanceType == BalanceTypeJInfo)
+                if (Km_BalanceParm.ListIPAddress[i].IsChoose == "1" && Km_BalanceParm.ListIPAddress[i].BalanceType == typeCode)
                 {
                     dr = GetFilterRows(dt, Km_BalanceParm.ListIPAddress[i]);
                     BalanceResult.Ip = Km_BalanceParm.ListIPAddress[i].IPAddress;
@@ -703,7 +703,7 @@ namespace km_balance_c.Km_Balance_All
             foreach (DataRow d in dr)
             {
                 plu = d["item_no"].ToString().Trim();
-                spec = d["item_subno"].ToString().Trim();
+                itemSubno = d["item_subno"].ToString().Trim();
                 if (plu == "" || d["auto_flag"].ToString() != "1")
                 {
                     continue;
@@ -711,11 +711,11 @@ namespace km_balance_c.Km_Balance_All
                 // UnitID is "3" for a weighed item (weighing "1") and "2" otherwise.
                 if (d["weighing"] == null || d["weighing"].ToString() == "1")
                 {
-                    id = "3";
+                    unitId = "3";
                 }
                 else
                 {
-                    id = "2";
+                    unitId = "2";
                 }
                 //spec_price
                 if (d["spec_price"] == null || Km_ConverHelper.ToDecimal(d["spec_price"]) == 0 || Km_BalanceParm.SpecPrice != "1")
@@ -738,8 +738,8 @@ namespace km_balance_c.Km_Balance_All
                 sb.Append("<PLU>\r\n");
                 sb.Append(" <PLUID>" + plu + "</PLUID>\r\n");
                 sb.Append(" <Name>" + System.Security.SecurityElement.Escape(itemName) + "</Name>\r\n");
-                sb.Append(" <Remark>" + System.Security.SecurityElement.Escape(spec) + "</Remark> \r\n");
-                sb.Append(" <UnitID>" + id + "</UnitID> \r\n");
+                sb.Append(" <Remark>" + System.Security.SecurityElement.Escape(itemSubno) + "</Remark> \r\n");
+                sb.Append(" <UnitID>" + unitId + "</UnitID> \r\n");
                 sb.Append(" <Tare></Tare> \r\n");
                 sb.Append(" <Price>" + sprice + "</Price>\r\n");
                 sb.Append(" <PC_UD>" + expire + "</PC_UD> \r\n");

@@ -83,22 +83,22 @@ namespace km_balance_c.Km_Balance_All
         /// <returns></returns>
         public override List<IPModle> GetIpByIniFile()
         {
-            Km_IniFile inipath = new Km_IniFile(DefaultIpFile);
-            Km_IniFile inipath_b = new Km_IniFile(Km_BalanceParm.IniFileName);
+            Km_IniFile iniFile = new Km_IniFile(DefaultIpFile);
+            Km_IniFile mainIniFile = new Km_IniFile(Km_BalanceParm.IniFileName);
             List<IPModle> lstIp = new List<IPModle>();
             // A missing file is created with three default scale sections, so the read below
             // always finds a file.
             if (File.Exists(DefaultIpFile) == false)
             {
-                inipath.WriteString("CONFIG", "DibalCom安装路径", Km_BalanceParm.FileDir + "\\DibalCOM\\");
-                inipath.WriteString("CONFIG", "组号", "00");
-                inipath.WriteString("CONFIG", "多秤传输", "3");
-                inipath.WriteString("1", "秤号", "00");
-                inipath.WriteString("1", "迪宝秤IP地址", "192.168.252.158");
-                inipath.WriteString("2", "秤号", "01");
-                inipath.WriteString("2", "迪宝秤IP地址", "192.168.252.159");
-                inipath.WriteString("3", "秤号", "02");
-                inipath.WriteString("3", "迪宝秤IP地址", "192.168.252.160");
+                iniFile.WriteString("CONFIG", "DibalCom安装路径", Km_BalanceParm.FileDir + "\\DibalCOM\\");
+                iniFile.WriteString("CONFIG", "组号", "00");
+                iniFile.WriteString("CONFIG", "多秤传输", "3");
+                iniFile.WriteString("1", "秤号", "00");
+                iniFile.WriteString("1", "迪宝秤IP地址", "192.168.252.158");
+                iniFile.WriteString("2", "秤号", "01");
+                iniFile.WriteString("2", "迪宝秤IP地址", "192.168.252.159");
+                iniFile.WriteString("3", "秤号", "02");
+                iniFile.WriteString("3", "迪宝秤IP地址", "192.168.252.160");
             }
             if (File.Exists(DefaultIpFile) == true)
             {
@@ -106,14 +106,14 @@ namespace km_balance_c.Km_Balance_All
                 // Only sections 1 to this count are read, and a missing key gives 0 and an empty
                 // list. Sections without an IP are skipped, so the list can be shorter than the
                 // count.
-                int num = Km_ConverHelper.ToInt(inipath.ReadString("CONFIG", "多秤传输", "0"));
-                for (int i = 1; i <= num; i++)
+                int scaleCount = Km_ConverHelper.ToInt(iniFile.ReadString("CONFIG", "多秤传输", "0"));
+                for (int i = 1; i <= scaleCount; i++)
                 {
-                    string ip = inipath.ReadString(i.ToString(), "迪宝秤IP地址", "");
+                    string ip = iniFile.ReadString(i.ToString(), "迪宝秤IP地址", "");
                     // A section without "configs" counts as selected.
-                    string configs = inipath.ReadString(i.ToString(), "configs", "1");
+                    string configs = iniFile.ReadString(i.ToString(), "configs", "1");
                     if (ip == "") continue;
-                    string balanceName = inipath.ReadString(i.ToString(), "秤号", "");
+                    string balanceName = iniFile.ReadString(i.ToString(), "秤号", "");
 
                     IPModle ipmodle = new IPModle()
                     {
@@ -145,17 +145,17 @@ namespace km_balance_c.Km_Balance_All
             // Deleting first stops sections left over from a longer earlier list from being read
             // back.
             File.Delete(DefaultIpFile);
-            Km_IniFile inipath = new Km_IniFile(DefaultIpFile);
+            Km_IniFile iniFile = new Km_IniFile(DefaultIpFile);
 
-            inipath.WriteString("CONFIG", "DibalCom安装路径", Km_BalanceParm.FileDir + "\\DibalCOM\\");
-            inipath.WriteString("CONFIG", "组号", "00");
-            inipath.WriteString("CONFIG", "多秤传输", ipLIst.Count.ToString());
+            iniFile.WriteString("CONFIG", "DibalCom安装路径", Km_BalanceParm.FileDir + "\\DibalCOM\\");
+            iniFile.WriteString("CONFIG", "组号", "00");
+            iniFile.WriteString("CONFIG", "多秤传输", ipLIst.Count.ToString());
             for (int i = 0; i < ipLIst.Count; i++)
             {
                 IPModle item = ipLIst[i];
-                inipath.WriteString((i + 1).ToString(), "秤号", item.BalanceName);
-                inipath.WriteString((i + 1).ToString(), "迪宝秤IP地址", item.IPAddress);
-                inipath.WriteString((i + 1).ToString(), "configs", item.IsChoose);
+                iniFile.WriteString((i + 1).ToString(), "秤号", item.BalanceName);
+                iniFile.WriteString((i + 1).ToString(), "迪宝秤IP地址", item.IPAddress);
+                iniFile.WriteString((i + 1).ToString(), "configs", item.IsChoose);
                 SetIPMemo(item);
             }
         }
@@ -172,14 +172,14 @@ namespace km_balance_c.Km_Balance_All
 
 
             // The same file as DefaultIpFile set in IniDefaultStr.
-            Km_IniFile inipath = new Km_IniFile(Km_BalanceParm.FileDir + "\\DibalCOM_L.ini");
-            string syspath = inipath.ReadString("CONFIG", "DibalCom安装路径", Km_BalanceParm.FileDir + "\\DibalCOM\\");
+            Km_IniFile iniFile = new Km_IniFile(Km_BalanceParm.FileDir + "\\DibalCOM_L.ini");
+            string syspath = iniFile.ReadString("CONFIG", "DibalCom安装路径", Km_BalanceParm.FileDir + "\\DibalCOM\\");
             // File names are appended directly to this path, so it must end with a backslash.
             if (!syspath.EndsWith("\\"))
             {
                 syspath += "\\";
             }
-            string groupStr = inipath.ReadString("CONFIG", "组号", "00");
+            string groupStr = iniFile.ReadString("CONFIG", "组号", "00");
             StringBuilder SB = new StringBuilder();
             if (File.Exists(syspath + "dibalcom.exe") == false)
             {
@@ -217,17 +217,17 @@ namespace km_balance_c.Km_Balance_All
                 RunExeByProcess(syspath + "dibalcom.exe", "min");
 
                 DataRow[] rows = base.GetFilterRows(dt, Km_BalanceParm.ListIPAddress[k]);
-                string name = Km_BalanceParm.ListIPAddress[k].BalanceName;
+                string scaleNo = Km_BalanceParm.ListIPAddress[k].BalanceName;
 
                 //程序控制文件写入，写入序号，和IP地址
-                SetCtrl(syspath + "DIBCTRL.TXT", "", name, Km_BalanceParm.ListIPAddress[k].IPAddress.ToString());
+                SetCtrl(syspath + "DIBCTRL.TXT", "", scaleNo, Km_BalanceParm.ListIPAddress[k].IPAddress.ToString());
                 File.AppendAllText(syspath + "DIBCTRL.TXT", ctrlScales);
 
                 //小窗口显示等待
                 Open_Wait_window(new StringBuilder(""), new StringBuilder("正在写入数据......."));
 
                 //检查与秤的通讯，检查LX号称是否连通
-                if (TestCommunication(syspath, name) != "0")
+                if (TestCommunication(syspath, scaleNo) != "0")
                 {
                     // After a failed probe this scale gets no records, and the loop goes on with
                     // the next scale.
@@ -236,7 +236,7 @@ namespace km_balance_c.Km_Balance_All
                     Close_Wait_window();
                     continue;
                 }
-                ctrlScales += "-d " + name + "#" + Km_BalanceParm.ListIPAddress[k].IPAddress.ToString() + ":3000\r\n";
+                ctrlScales += "-d " + scaleNo + "#" + Km_BalanceParm.ListIPAddress[k].IPAddress.ToString() + ":3000\r\n";
 
                 //关闭windows回写功能
                 CtrlDibalcom(syspath, "S");
@@ -249,7 +249,7 @@ namespace km_balance_c.Km_Balance_All
                     // Only rows whose auto_flag is "1" are sent and counted in NumberLine.
                     if (drow["auto_flag"].ToString() != "1") continue;
                     NumberLine++;
-                    string name1, price;
+                    string itemName, price;
 
 
                     //商品编号(对象为JX)
@@ -270,11 +270,11 @@ namespace km_balance_c.Km_Balance_All
                     //商品名称
                     if (Km_BalanceParm.FullName == "1")
                     {
-                        name1 = drow["item_name"].ToString();
+                        itemName = drow["item_name"].ToString();
                     }
                     else
                     {
-                        name1 = drow["item_subname"].ToString();
+                        itemName = drow["item_subname"].ToString();
                     }
 
                     //判断是否使用促销价
@@ -313,23 +313,23 @@ namespace km_balance_c.Km_Balance_All
                     * 转为使用比较理想的补足空格的方式。
                     * */
 
-                    name1 = ChinaString(name1);
+                    itemName = ChinaString(itemName);
 
                     // The name field is fixed at 24 characters: longer names are cut and shorter
                     // ones are padded with spaces.
-                    if (name1.Length > 24)
+                    if (itemName.Length > 24)
                     {
-                        name1 = name1.Substring(0, 24);
+                        itemName = itemName.Substring(0, 24);
                     }
                     else
                     {
-                        name1 = name1.PadRight(24, ' ');
+                        itemName = itemName.PadRight(24, ' ');
                     }
-                    SB.Append(name);
+                    SB.Append(scaleNo);
                     SB.Append("L2" + groupStr + "A");               // 秤号+秤组号+L2+固定字段
                     SB.Append(pluID);                               // 商品编号
                     SB.Append(labletype);                               // 标签码
-                    SB.Append(name1);                               // 中文商品名,代码中自动截取12个中文字符
+                    SB.Append(itemName);                               // 中文商品名,代码中自动截取12个中文字符
                     SB.Append("".PadLeft(24, ' '));                               // 英文商品名
                     SB.Append("000000000000000000000000");          // 单价2
                     SB.Append(price);                               // 单价1,4位小数点
@@ -338,7 +338,7 @@ namespace km_balance_c.Km_Balance_All
                     SB.Append("\r\n");
 
                     // 参数资料
-                    SB.Append(name);
+                    SB.Append(scaleNo);
                     SB.Append("L3" + groupStr);                        // 秤号+秤组号＋L3+固定字段
                     SB.Append(pluID);                               // 商品编号
                     SB.Append(drow["weighing"].ToString() == "1" ? "0" : "1"); // 称重类型:0->称重  1->计件
@@ -367,7 +367,7 @@ namespace km_balance_c.Km_Balance_All
                         {
                             _other1 = _other1.PadRight(48, ' ');
                         }
-                        SB.Append(name);
+                        SB.Append(scaleNo);
                         SB.Append("L4" + groupStr);                        // 秤号+秤组号＋L4+固定字段
                         SB.Append(pluID);                               // 商品编号
                         // The internal code 1, 2 or 3 tells apart the three remark records of the
@@ -390,7 +390,7 @@ namespace km_balance_c.Km_Balance_All
                         {
                             _other2 = _other2.PadRight(48, ' ');
                         }
-                        SB.Append(name);
+                        SB.Append(scaleNo);
                         SB.Append("L4" + groupStr);                        // 秤号+秤组号＋L4+固定字段
                         SB.Append(pluID);                               // 商品编号
                         SB.Append("2");                                 // 内码
@@ -411,7 +411,7 @@ namespace km_balance_c.Km_Balance_All
                         {
                             _other3 = _other3.PadRight(48, ' ');
                         }
-                        SB.Append(name);
+                        SB.Append(scaleNo);
                         SB.Append("L4" + groupStr);                        // 秤号+秤组号＋L4+固定字段
                         SB.Append(pluID);                               // 商品编号
                         SB.Append("3");                                 // 内码
@@ -503,7 +503,7 @@ namespace km_balance_c.Km_Balance_All
         public string TestCommunication(string path, string fs_blanceid)
         {
             string tx_filename = path + "TX.TXT";
-            string ii_ret = "0";
+            string result = "0";
             StringBuilder SB = new StringBuilder();
             // 写入0702:迪宝L系列电子秤数据
             SB.Append(fs_blanceid + "L200" + "".PadLeft(124, '0'));
@@ -516,31 +516,31 @@ namespace km_balance_c.Km_Balance_All
             Thread.Sleep(20);
             CtrlDibalcom(path, "R");
 
-            string ls_str;
+            string txText;
             for (int i = 1; i <= 3; i++)
             {
                 Thread.Sleep(1000);
                 // Tries up to three times, one second apart. Success is a '*' as the third
                 // character, which is right after a two-character scale id.
-                ls_str = ReadFile(tx_filename);
-                if (ls_str.Length > 3)
+                txText = ReadFile(tx_filename);
+                if (txText.Length > 3)
                 {
-                    if (ls_str.Substring(2, 1) == "*")
+                    if (txText.Substring(2, 1) == "*")
                     {
-                        ii_ret = "0";
+                        result = "0";
                         break;
                     }
                     else
                     {
-                        ii_ret = fs_blanceid;
+                        result = fs_blanceid;
                     }
                 }
                 else
                 {
-                    ii_ret = fs_blanceid;
+                    result = fs_blanceid;
                 }
             }
-            return ii_ret;
+            return result;
         }
 
         /// <summary>
@@ -571,7 +571,7 @@ namespace km_balance_c.Km_Balance_All
             // 换个角度来理解就是汉字的高低位的a组和b组一定满足160 < a <=254 && 160 < b <= 254;
             // 如果满足此条件，则是汉字而非ASCII字符。
 
-            String strT = "";
+            String result = "";
             string Code = "";
 
 
@@ -582,19 +582,19 @@ namespace km_balance_c.Km_Balance_All
             for (int i = 0; i < bts.Length; i++)
             {
                 byte first_p = bts[i];
-                byte[] zifu = new byte[2];
-                zifu[0] = bts[i];
+                byte[] charBytes = new byte[2];
+                charBytes[0] = bts[i];
                 // In the default ANSI code page a byte above 160 starts a two-byte character.
                 // Bytes up to 160 are handled one at a time.
                 if (first_p > 160)  // 表示是汉字
                 {
-                    short last_p = (short)bts[i + 1];
-                    zifu[1] = bts[i + 1];
-                    String zifuu = System.Text.Encoding.GetEncoding(936).GetString(zifu);
+                    short last_p = bts[i + 1];
+                    charBytes[1] = bts[i + 1];
+                    String charText = System.Text.Encoding.GetEncoding(936).GetString(charBytes);
 
                     // Full-width punctuation is replaced by its ASCII counterpart instead of going
                     // through the conversion below.
-                    switch (zifuu)
+                    switch (charText)
                     {
                         case "！": Code = "!"; break;
                         case "·": Code = "@"; break;
@@ -615,21 +615,21 @@ namespace km_balance_c.Km_Balance_All
                             // Both bytes are lowered by 160 and joined as two 2-digit decimal
                             // numbers. The result therefore depends on those decimal digits, not
                             // on the raw bits.
-                            first_p = (byte)((int)first_p - 160);
-                            last_p = (short)((int)last_p - 160);
+                            first_p = (byte)(first_p - 160);
+                            last_p = (short)(last_p - 160);
                             Code = first_p.ToString().PadLeft(2, '0') + last_p.ToString().PadLeft(2, '0');
                             // Worked example: bytes 176 and 161 give 16 and 1, so Code is "1601".
                             // Read as the decimal number 1601 it is 0000011001000001 in 16 bits,
                             // which yields the bytes 10001100 (140) and 11000001 (193).
-                            String A = Convert.ToString(Convert.ToInt64(Code), 2).PadLeft(16, '0');
-                            string A1 = "";
-                            string A2 = "";
+                            String bits = Convert.ToString(Convert.ToInt64(Code), 2).PadLeft(16, '0');
+                            string firstByteBits = "";
+                            string secondByteBits = "";
                             // Bits 13 to 7 and bits 6 to 0 of that number each get a leading 1
                             // bit, so both output bytes are 128 or more.
-                            A1 = "1" + A.Substring(2, 7);//先计算第一个字节
-                            A2 = "1" + A.Substring(A.Length - 7, 7);//先计算第二个字节
-                            byte[] bb = new byte[] { Convert.ToByte(Convert.ToInt64(A1, 2)), Convert.ToByte(Convert.ToInt64(A2, 2)) };
-                            Code = System.Text.Encoding.GetEncoding(936).GetString(bb);//两个字节转字符串
+                            firstByteBits = "1" + bits.Substring(2, 7);//先计算第一个字节
+                            secondByteBits = "1" + bits.Substring(bits.Length - 7, 7);//先计算第二个字节
+                            byte[] outBytes = new byte[] { Convert.ToByte(Convert.ToInt64(firstByteBits, 2)), Convert.ToByte(Convert.ToInt64(secondByteBits, 2)) };
+                            Code = System.Text.Encoding.GetEncoding(936).GetString(outBytes);//两个字节转字符串
                             break;
                     }
                     // The second byte was already used above, so it is skipped here.
@@ -637,11 +637,11 @@ namespace km_balance_c.Km_Balance_All
                 }
                 else // 非汉字字符 
                 {
-                    Code = System.Text.Encoding.GetEncoding(936).GetString(zifu);
+                    Code = System.Text.Encoding.GetEncoding(936).GetString(charBytes);
                 }
-                strT += Code;
+                result += Code;
             }
-            return strT;
+            return result;
         }
         /// <summary>
         /// 对Dibalcom发送资料
@@ -650,7 +650,7 @@ namespace km_balance_c.Km_Balance_All
         /// <returns></returns>
         public int SendData(string path)
         {
-            string str;
+            string txText;
             int waitTime = 0;
 
             // The poll interval grows with the records queued since the last successful send:
@@ -672,8 +672,8 @@ namespace km_balance_c.Km_Balance_All
             // window opens.
             CtrlDibalcom(path, "R");
 
-            str = ReadFile(path + "TX.TXT");
-            if (string.IsNullOrWhiteSpace(str))
+            txText = ReadFile(path + "TX.TXT");
+            if (string.IsNullOrWhiteSpace(txText))
             {
                 return -1;
             }
@@ -703,8 +703,8 @@ namespace km_balance_c.Km_Balance_All
                     return -1;
                 }
 
-                str = Encoding.Default.GetString(tempbytes);
-                if (str.IndexOf("*") != 0 && str.IndexOf("*") <= 10) { break; }
+                txText = Encoding.Default.GetString(tempbytes);
+                if (txText.IndexOf("*") != 0 && txText.IndexOf("*") <= 10) { break; }
                 Sleep(waitTime);
             }
             Close_Wait_window();

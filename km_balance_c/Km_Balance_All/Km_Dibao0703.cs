@@ -40,17 +40,17 @@ namespace km_balance_c.Km_Balance_All
         public override int Balance_Trans(DataTable dt)
         {
             // Dibalscop.dll must be in FileDir.
-            string Appllcationpath = Km_BalanceParm.FileDir + "\\Dibalscop.dll";
-            if (!File.Exists(Appllcationpath))
+            string dllPath = Km_BalanceParm.FileDir + "\\Dibalscop.dll";
+            if (!File.Exists(dllPath))
             {
-                Messages = "缺失传秤关键文件 " + Appllcationpath;
+                Messages = "缺失传秤关键文件 " + dllPath;
                 ErrCollention(Messages);
                 return -1;
             }
 
             /*迪宝动态库功能暂时选取有效IP*/
-            List<IPModle> itemLib = Km_BalanceParm.ListIPAddress.Where(p => p.IsChoose == "1" && p.BalanceType == "0703:迪宝清风/劲风/L系列电子秤").ToList();
-            if (itemLib == null || itemLib.Count == 0)
+            List<IPModle> chosenScales = Km_BalanceParm.ListIPAddress.Where(p => p.IsChoose == "1" && p.BalanceType == "0703:迪宝清风/劲风/L系列电子秤").ToList();
+            if (chosenScales == null || chosenScales.Count == 0)
             {
                 Messages = "未选择传秤IP信息!";
                 ErrCollention(Messages);
@@ -67,24 +67,24 @@ namespace km_balance_c.Km_Balance_All
             // Only scales that answer the ping get a section, numbered from 1 without gaps:
             // scale01, scale02 and so on.
             Int32 i = 1;
-            foreach (IPModle mode in itemLib)
+            foreach (IPModle scale in chosenScales)
             {
-                if (PingIp(mode.IPAddress) != true)
+                if (PingIp(scale.IPAddress) != true)
                 {
-                    Messages = "0703迪宝秤:IP[" + mode.IPAddress + "]连接失败!";
+                    Messages = "0703迪宝秤:IP[" + scale.IPAddress + "]连接失败!";
                     ErrCollention(Messages);
                     continue;
                 }
-                string scales = "scale" + i.ToString("00");
-                INI.WriteString(scales, "MasterAddress", i.ToString());
-                INI.WriteString(scales, "IpAddress", mode.IPAddress);
-                INI.WriteString(scales, "RxPort", mode.Port);
-                INI.WriteString(scales, "TxPort", "3002");
-                INI.WriteString(scales, "Model", "GAMMA500");
-                INI.WriteString(scales, "Display", "GRAPHIC");
-                INI.WriteString(scales, "Sections", "*");
-                INI.WriteString(scales, "Group", "0");
-                INI.WriteString(scales, "LogsPath", "");
+                string section = "scale" + i.ToString("00");
+                INI.WriteString(section, "MasterAddress", i.ToString());
+                INI.WriteString(section, "IpAddress", scale.IPAddress);
+                INI.WriteString(section, "RxPort", scale.Port);
+                INI.WriteString(section, "TxPort", "3002");
+                INI.WriteString(section, "Model", "GAMMA500");
+                INI.WriteString(section, "Display", "GRAPHIC");
+                INI.WriteString(section, "Sections", "*");
+                INI.WriteString(section, "Group", "0");
+                INI.WriteString(section, "LogsPath", "");
                 i++;
             }
             // With no reachable scale this returns -1 before the config section or the item file
@@ -166,17 +166,17 @@ namespace km_balance_c.Km_Balance_All
                 SB.Append((row["weighing"].ToString()=="1" ? "0" : "1") + ",");                 // 称重类型:0->称重  1->计件
                 SB.Append(Partno + ",");
                 Int64 Validdays = Km_ConverHelper.ToInt64(row["valid_days"]);
-                string abc = "0";
+                string validDate = "0";
                 if (Validdays > 0)
                 {  
-                    DateTime nowitemvlaid = DateTime.Now;
-                    nowitemvlaid = nowitemvlaid.AddDays(Validdays);
+                    DateTime validUntil = DateTime.Now;
+                    validUntil = validUntil.AddDays(Validdays);
                     // In a custom format "/" stands for the culture's date separator, so dashes
                     // are formatted and then replaced to always get dd/MM/yyyy. Zero or negative
                     // days send "0".
-                    abc = nowitemvlaid.ToString("dd-MM-yyyy").Replace("-", "/");
+                    validDate = validUntil.ToString("dd-MM-yyyy").Replace("-", "/");
                 }
-                SB.Append(abc + ",");                 // 保质期
+                SB.Append(validDate + ",");                 // 保质期
                 SB.Append(frequency + ",");                                                     // 设定值
                 SB.Append(Itemid + ",");                                                        // 植物码
                 SB.Append(Unit + ",");                                                          // 商品单位

@@ -65,7 +65,7 @@ namespace km_balance_c.Km_Balance_All
        /// <returns></returns>
        public override List<IPModle> GetIpByIniFile()
        {
-           List<IPModle> ipLIst = new List<IPModle>();
+           List<IPModle> ipList = new List<IPModle>();
            // A missing file is seeded with two sample scales, both chosen, on port 5003, so the
            // read below returns entries.
            if (!File.Exists(DefaultIpFile))
@@ -104,7 +104,7 @@ namespace km_balance_c.Km_Balance_All
 
                        };
                        GetIPMemo(newMode);
-                       ipLIst.Add(newMode);
+                       ipList.Add(newMode);
                    }
                
 
@@ -114,7 +114,7 @@ namespace km_balance_c.Km_Balance_All
            }
 
 
-           return ipLIst;
+           return ipList;
        }
 
        /// <summary>
@@ -188,7 +188,7 @@ namespace km_balance_c.Km_Balance_All
            }
 
            Int32 ret;
-           Km_IniFile Df_SetIpfile = new Km_IniFile(DefaultIpFile);
+           Km_IniFile iniFile = new Km_IniFile(DefaultIpFile);
            for (int i = 0; i < Km_BalanceParm.ListIPAddress.Count; i++)
            {
                if (Km_BalanceParm.ListIPAddress[i].IsChoose != "1")
@@ -242,7 +242,7 @@ namespace km_balance_c.Km_Balance_All
                // The ini section is read as i + 1, so this relies on ListIPAddress being in the
                // same order as the file's sections, which SetIpToIniFile keeps by writing the list
                // from section 1 upward.
-               vipprice = Df_SetIpfile.ReadString((i + 1).ToString(), "vipprice", "0");
+               vipprice = iniFile.ReadString((i + 1).ToString(), "vipprice", "0");
 
 
                // The export is rebuilt for every scale because rows are filtered by this scale's
@@ -475,16 +475,16 @@ namespace km_balance_c.Km_Balance_All
 
            // Each product row appended below must produce exactly 34 tab-separated fields to line
            // up with this header; adding or dropping a field shifts every later column.
-           StringBuilder Str1 = new StringBuilder();//商品资料
+           StringBuilder pluText = new StringBuilder();//商品资料
            StringBuilder strComponent = new StringBuilder();
-           StringBuilder Str2 = new StringBuilder();//热键
-           StringBuilder Info1 = new StringBuilder();//信息缓冲区1
-           StringBuilder Info2 = new StringBuilder();//信息缓冲区2
-           StringBuilder Info4 = new StringBuilder();//信息缓冲区4
+           StringBuilder fileText = new StringBuilder();//热键
+           StringBuilder other2Notes = new StringBuilder();//信息缓冲区1
+           StringBuilder other1Notes = new StringBuilder();//信息缓冲区2
+           StringBuilder other4Notes = new StringBuilder();//信息缓冲区4
 
                          //商品资料
            //文件头
-           Str1.AppendLine("ID\t" +
+           pluText.AppendLine("ID\t" +
                "ItemCode\t" +
                "DepartmentID\t" +
                "GroupID\t" +
@@ -524,7 +524,7 @@ namespace km_balance_c.Km_Balance_All
                "PackageDateFrom");
 
 
-           Str2.AppendLine("ButtonIndex\tButtonValue");
+           fileText.AppendLine("ButtonIndex\tButtonValue");
 
 
 
@@ -545,7 +545,7 @@ namespace km_balance_c.Km_Balance_All
                {
                    if (dr["item_subno"].ToString() != "")
                    {
-                       Str2.AppendLine(Km_ConverHelper.ToInt64(dr["flow_id"].ToString()) + "\t" + dr["item_subno"].ToString());
+                       fileText.AppendLine(Km_ConverHelper.ToInt64(dr["flow_id"].ToString()) + "\t" + dr["item_subno"].ToString());
                    }
 
                }
@@ -573,7 +573,7 @@ namespace km_balance_c.Km_Balance_All
                    {
                        string stritem_other2 = dr["other2"].ToString();
                        stritem_other2 = stritem_other2.Replace("\r\n", "{$0A}").Replace("\n", "{$0A}").Replace("\t", "");
-                       Info1.AppendLine(Km_ConverHelper.ToInt64(dr["id"].ToString()) + "\t" + stritem_other2);
+                       other2Notes.AppendLine(Km_ConverHelper.ToInt64(dr["id"].ToString()) + "\t" + stritem_other2);
                        
                        
                    }
@@ -587,7 +587,7 @@ namespace km_balance_c.Km_Balance_All
                    {
                        string stritem_other1 = dr["other1"].ToString();
                        stritem_other1 = stritem_other1.Replace("\r\n", "{$0A}").Replace("\n", "{$0A}").Replace("\t", "");
-                       Info2.AppendLine(Km_ConverHelper.ToInt64(dr["id"].ToString()) + "\t" + stritem_other1);
+                       other1Notes.AppendLine(Km_ConverHelper.ToInt64(dr["id"].ToString()) + "\t" + stritem_other1);
                        
                    }
                }
@@ -599,7 +599,7 @@ namespace km_balance_c.Km_Balance_All
                    {
                        String stritem_other4 = dr["other4"].ToString();
                        stritem_other4 = stritem_other4.Replace("\r\n", "{$0A}").Replace("\n", "{$0A}").Replace("\t", "");
-                       Info4.AppendLine(Km_ConverHelper.ToInt64(dr["id"].ToString()) + "\t" + stritem_other4);
+                       other4Notes.AppendLine(Km_ConverHelper.ToInt64(dr["id"].ToString()) + "\t" + stritem_other4);
 
                    }
                }
@@ -610,36 +610,36 @@ namespace km_balance_c.Km_Balance_All
                //ID
                if (Km_ConverHelper.ToInt64(dr["id"].ToString()) >= 1)
                {
-                   Str1.Append(dr["id"].ToString() + "\t");
+                   pluText.Append(dr["id"].ToString() + "\t");
                }
                else if (item_subno.Length > 6)
                {
                    // An id below 1 falls back to the last six characters of item_subno, e.g.
                    // "2001234567" gives "234567"; shorter codes are used whole.
-                   Str1.Append(item_subno.Substring(item_subno.Length - 6, 6) + "\t");
+                   pluText.Append(item_subno.Substring(item_subno.Length - 6, 6) + "\t");
                }
                else
                {
-                   Str1.Append(item_subno + "\t");
+                   pluText.Append(item_subno + "\t");
                }
 
                //ItemCode
                if (Km_BalanceParm.SXM == "1")
                {
-                   Str1.Append(item_subno + "\t");   //商品内码
+                   pluText.Append(item_subno + "\t");   //商品内码
                }
                else
                {
-                   Str1.Append(dr["id"].ToString() + "\t");
+                   pluText.Append(dr["id"].ToString() + "\t");
                }
 
                
                // DepartmentID is FreshNo left-padded with spaces to two characters, e.g. "5"
                // becomes " 5".
-               Str1.Append(Km_BalanceParm.FreshNo.PadLeft(2, ' ') + "\t"); //DepartmentID
-               Str1.Append("0\t");          //GroupID
+               pluText.Append(Km_BalanceParm.FreshNo.PadLeft(2, ' ') + "\t"); //DepartmentID
+               pluText.Append("0\t");          //GroupID
 
-               Str1.Append(dr["item_name"].ToString() + "\t\t\t");   //Name1/Name2/Name3
+               pluText.Append(dr["item_name"].ToString() + "\t\t\t");   //Name1/Name2/Name3
 
                String  price;
                // The special price is used only when SpecPrice is "1" and spec_price is nonzero,
@@ -653,22 +653,22 @@ namespace km_balance_c.Km_Balance_All
                {
                    price = Math.Round(Km_ConverHelper.ToDecimal(dr["spec_price"]), 2).ToString("######0.00");
                }
-               Str1.Append(price + "\t");   //Price
+               pluText.Append(price + "\t");   //Price
                if (dr?["vip_price"] == null)
                {
-                   Str1.Append("0" + "\t");
+                   pluText.Append("0" + "\t");
                } else
                {
-                   Str1.Append(Math.Round(Km_ConverHelper.ToDecimal(dr["vip_price"]), 2).ToString("######0.00") + "\t");
+                   pluText.Append(Math.Round(Km_ConverHelper.ToDecimal(dr["vip_price"]), 2).ToString("######0.00") + "\t");
                }
                // A unit of 0 is written as unit 4.
                if (Km_ConverHelper.ToInt64(dr["unit"].ToString()) == 0) //UnitID
                {
-                   Str1.Append("4" + "\t");
+                   pluText.Append("4" + "\t");
                }
                else
                {
-                   Str1.Append(dr["unit"].ToString() + "\t");
+                   pluText.Append(dr["unit"].ToString() + "\t");
                }
 
                // The label comes from Item_Label.ini under "plu" plus the trimmed item_subno,
@@ -681,21 +681,21 @@ namespace km_balance_c.Km_Balance_All
                }
                        
                //BarcodeType1/BarcodeType2
-               Str1.Append((dr["bartype"].ToString() == "" ? "40" : dr["bartype"].ToString()) + "\t0\t");
+               pluText.Append((dr["bartype"].ToString() == "" ? "40" : dr["bartype"].ToString()) + "\t0\t");
                // Just before this, an empty bartype is written as 40 and BarcodeType2 as 0.
-               Str1.Append(Label_id + "\t0\t");     //Label1ID/Label2ID
+               pluText.Append(Label_id + "\t0\t");     //Label1ID/Label2ID
                // Every row gets the same export timestamp as its produced date.
-               Str1.Append(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + "\t0\t");   //ProducedDate 和FreshnessDate
+               pluText.Append(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + "\t0\t");   //ProducedDate 和FreshnessDate
 
-               Str1.Append(dr["valid_days"].ToString() + "\t0\t");   //ValidDate
+               pluText.Append(dr["valid_days"].ToString() + "\t0\t");   //ValidDate
 
-               Str1.Append("0\t0\t");    //PackageType和PackageWeight
-               Str1.Append((dr["packerror"].ToString() == "" ? "0" : dr["packerror"].ToString()) + "\t");//PackagePrice
-               Str1.Append("0\t0\t");    //PackageRange和PackageDays
-               Str1.Append("0\t0\t0\t");     //PackageHours、DiscountID和DiscountRate
-               Str1.Append("0\t");   //TareID
-               Str1.Append("60\t240\t1\t");  //LimitPrice秤最低限价,Flag1双价格开关,Flag2价盘价格开关
-               Str1.Append("0\t"); //是否启用称端差额、议价、内码、全部不打印按钮，可选值：0:不启用，1:启用
+               pluText.Append("0\t0\t");    //PackageType和PackageWeight
+               pluText.Append((dr["packerror"].ToString() == "" ? "0" : dr["packerror"].ToString()) + "\t");//PackagePrice
+               pluText.Append("0\t0\t");    //PackageRange和PackageDays
+               pluText.Append("0\t0\t0\t");     //PackageHours、DiscountID和DiscountRate
+               pluText.Append("0\t");   //TareID
+               pluText.Append("60\t240\t1\t");  //LimitPrice秤最低限价,Flag1双价格开关,Flag2价盘价格开关
+               pluText.Append("0\t"); //是否启用称端差额、议价、内码、全部不打印按钮，可选值：0:不启用，1:启用
 
                //日期、有效期读取方式，可选值： 
                //1:称端读取（当前时间日期YYYMMDD文件左补０）
@@ -704,70 +704,70 @@ namespace km_balance_c.Km_Balance_All
                //3:打开状态读取，在称端可以修改
                //4:称端读取（当前时间日期YYYMMDD文件左补空格）
 
-               Str1.Append("1\t0\t1");  //ProducedDateRule,日期设置；FreshnessDateFrom生产日期格式；ValidDateFrom保质期格式
+               pluText.Append("1\t0\t1");  //ProducedDateRule,日期设置；FreshnessDateFrom生产日期格式；ValidDateFrom保质期格式
 
-                   Str1.Append("\n");
+                   pluText.Append("\n");
            }
 
            // The hotkey file is always written, even with only its header, because the hotkey send
            // does not check that it exists.
-           Writefile(HotKey_filename, Str2.ToString(), null);
+           Writefile(HotKey_filename, fileText.ToString(), null);
 
 
-           Str2.Clear();
+           fileText.Clear();
            // Each note file gets a "PLUID\tValue" header and is written only when it has content;
            // Trim drops the body's trailing line break before AppendLine adds one.
            if (!string.IsNullOrEmpty(strComponent.ToString().Trim()))
            {
-               Str2.AppendLine("PLUID\tValue");
-               Str2.AppendLine(strComponent.ToString().Trim());
+               fileText.AppendLine("PLUID\tValue");
+               fileText.AppendLine(strComponent.ToString().Trim());
            }
-           if (!string.IsNullOrEmpty(Str2.ToString().Trim()))
+           if (!string.IsNullOrEmpty(fileText.ToString().Trim()))
            {
-               Writefile(Infor_Buf1, Str2.ToString(), null);
-           }
-          
-
-
-           Str2.Clear();
-           if (!string.IsNullOrEmpty(Info1.ToString().Trim()))
-           {
-               Str2.AppendLine("PLUID\tValue");
-               Str2.AppendLine(Info1.ToString().Trim());
-           }
-           if (!string.IsNullOrEmpty(Str2.ToString().Trim()))
-           {
-               Writefile(Infor_Buf2, Str2.ToString(), null);
+               Writefile(Infor_Buf1, fileText.ToString(), null);
            }
           
 
-           Str2.Clear();
-           if (!string.IsNullOrEmpty(Info2.ToString().Trim()))
+
+           fileText.Clear();
+           if (!string.IsNullOrEmpty(other2Notes.ToString().Trim()))
            {
-               Str2.AppendLine("PLUID\tValue");
-               Str2.AppendLine(Info2.ToString().Trim());
+               fileText.AppendLine("PLUID\tValue");
+               fileText.AppendLine(other2Notes.ToString().Trim());
            }
-           if (!string.IsNullOrEmpty(Str2.ToString().Trim()))
+           if (!string.IsNullOrEmpty(fileText.ToString().Trim()))
            {
-               Writefile(Infor_Buf3, Str2.ToString(), null);
+               Writefile(Infor_Buf2, fileText.ToString(), null);
+           }
+          
+
+           fileText.Clear();
+           if (!string.IsNullOrEmpty(other1Notes.ToString().Trim()))
+           {
+               fileText.AppendLine("PLUID\tValue");
+               fileText.AppendLine(other1Notes.ToString().Trim());
+           }
+           if (!string.IsNullOrEmpty(fileText.ToString().Trim()))
+           {
+               Writefile(Infor_Buf3, fileText.ToString(), null);
            }
           
 
 
          //信息缓冲区4 
-         Str2.Clear();
-         if (!string.IsNullOrEmpty(Info4.ToString().Trim()))
+         fileText.Clear();
+         if (!string.IsNullOrEmpty(other4Notes.ToString().Trim()))
          {
-             Str2.AppendLine("PLUID\tValue");
-             Str2.AppendLine(Info4.ToString().Trim());
+             fileText.AppendLine("PLUID\tValue");
+             fileText.AppendLine(other4Notes.ToString().Trim());
          }
-         if (!string.IsNullOrEmpty(Str2.ToString().Trim()))
+         if (!string.IsNullOrEmpty(fileText.ToString().Trim()))
          {
-             Writefile(Info_buf4, Str2.ToString(), null);
+             Writefile(Info_buf4, fileText.ToString(), null);
          }
          
            
-          Writefile(Km_BalanceParm.PLUFileName, Str1.ToString(), null);
+          Writefile(Km_BalanceParm.PLUFileName, pluText.ToString(), null);
 
 
            return true;

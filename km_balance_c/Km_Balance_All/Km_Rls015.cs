@@ -61,36 +61,35 @@ namespace km_balance_c.Km_Balance_All
             // never empty on the first run.
             if (!File.Exists(this.DefaultIpFile))
             {
-                Km_IniFile iniFile1 = new Km_IniFile(this.DefaultIpFile);
-                iniFile1.WriteString("CONFIG", "version", "1");
-                iniFile1.WriteString("1", "configs", "1");
-                iniFile1.WriteString("1", "PORT", "5003");
-                iniFile1.WriteString("1", "IP", "192.168.252.123");
-                iniFile1.WriteString("2", "configs", "1");
-                iniFile1.WriteString("2", "PORT", "5003");
-                iniFile1.WriteString("2", "IP", "192.168.252.124");
+                Km_IniFile iniFile = new Km_IniFile(this.DefaultIpFile);
+                iniFile.WriteString("CONFIG", "version", "1");
+                iniFile.WriteString("1", "configs", "1");
+                iniFile.WriteString("1", "PORT", "5003");
+                iniFile.WriteString("1", "IP", "192.168.252.123");
+                iniFile.WriteString("2", "configs", "1");
+                iniFile.WriteString("2", "PORT", "5003");
+                iniFile.WriteString("2", "IP", "192.168.252.124");
             }
             if (File.Exists(this.DefaultIpFile))
             {
-                int i = 200;
                 // Sections 1 to 200 are scanned. Gaps are allowed, and a section without an IP is
                 // skipped. The section number becomes BalanceName, and a missing configs key reads
                 // as "0", meaning not chosen.
-                for (int j = 1; j <= i; j++)
+                for (int j = 1; j <= 200; j++)
                 {
-                    Km_IniFile iniFile3 = new Km_IniFile(this.DefaultIpFile);
-                    string sIpaddress = iniFile3.ReadString(j.ToString(), "IP", "");
-                    string sConfigs = iniFile3.ReadString(j.ToString(), "configs", "0");
+                    Km_IniFile iniFile = new Km_IniFile(this.DefaultIpFile);
+                    string sIpaddress = iniFile.ReadString(j.ToString(), "IP", "");
+                    string sConfigs = iniFile.ReadString(j.ToString(), "configs", "0");
                     if (!(sIpaddress == ""))
                     {
-                        IPModle modle1 = new IPModle();
-                        modle1.IsChoose = sConfigs;
-                        modle1.IPAddress = sIpaddress;
-                        modle1.Port = iniFile3.ReadString(j.ToString(), "PORT", "");
-                        modle1.BalanceName = j.ToString();
-                        modle1.BalanceType = BalanceType.Substring(0, BalanceType.IndexOf("*"));
-                        GetIPMemo(modle1);
-                        ipList.Add(modle1);
+                        IPModle scale = new IPModle();
+                        scale.IsChoose = sConfigs;
+                        scale.IPAddress = sIpaddress;
+                        scale.Port = iniFile.ReadString(j.ToString(), "PORT", "");
+                        scale.BalanceName = j.ToString();
+                        scale.BalanceType = BalanceType.Substring(0, BalanceType.IndexOf("*"));
+                        GetIPMemo(scale);
+                        ipList.Add(scale);
                     }
                 }
             }
@@ -111,15 +110,15 @@ namespace km_balance_c.Km_Balance_All
             {
                 File.Delete(this.DefaultIpFile);
             }
-            Km_IniFile iniFile1 = new Km_IniFile(this.DefaultIpFile);
+            Km_IniFile iniFile = new Km_IniFile(this.DefaultIpFile);
             // Sections are renumbered 1 to n in list order, so an address's BalanceName can change
             // after a save.
             for (int j = 0; j < ipLIst.Count; j++)
             {
-                IPModle modle = (IPModle)ipLIst[j];
-                iniFile1.WriteString((j + 1).ToString(), "configs", modle.IsChoose);
-                iniFile1.WriteString((j + 1).ToString(), "IP", modle.IPAddress);
-                iniFile1.WriteString((j + 1).ToString(), "PORT", modle.Port);
+                IPModle modle = ipLIst[j];
+                iniFile.WriteString((j + 1).ToString(), "configs", modle.IsChoose);
+                iniFile.WriteString((j + 1).ToString(), "IP", modle.IPAddress);
+                iniFile.WriteString((j + 1).ToString(), "PORT", modle.Port);
                 SetIPMemo(modle);
             }
         }
@@ -134,7 +133,7 @@ namespace km_balance_c.Km_Balance_All
             int[] plutemplist = null;
             int[] hotkeytemplist = null;
 
-            int iplutemp, ipagecount, num, result;
+            int hotkeyCount, ipagecount, pageCount, result;
             int ipluindex = 0;
 
             string SystemCfgFile = Km_BalanceParm.FileDir + "\\SYSTEM.CFG"; //配置文件
@@ -220,8 +219,8 @@ namespace km_balance_c.Km_Balance_All
                         Km_Log.WriteLog("清除失败" + iret, "", null);
                     }
 
-                    int downloadCount1 = 0;
-                    JArray plutemp = new JArray();
+                    int batchCount = 0;
+                    JArray pluBatch = new JArray();
                     int Group = 0;
                     bool bFail = false;
                     foreach (DataRow item in filRows)
@@ -262,18 +261,18 @@ namespace km_balance_c.Km_Balance_All
                                 base.ErrCollention(base.Messages);
                             }
                         }
-                        downloadCount1++;
-                        plutemp.Add(pluObj);
+                        batchCount++;
+                        pluBatch.Add(pluObj);
                         // Records go to the scale four at a time, and Group is the zero-based pack
                         // number passed with each batch. Rows that GetPluData rejects do not count
                         // toward a batch.
-                        if (downloadCount1 == 4)
+                        if (batchCount == 4)
                         {
-                            string PlUName = plutemp[0].ToObject<Pludata>().PluName;
-                            string PluJson = JsonConvert.SerializeObject(plutemp);
+                            string firstPluName = pluBatch[0].ToObject<Pludata>().PluName;
+                            string PluJson = JsonConvert.SerializeObject(pluBatch);
                             if (rtscaleDownLoadPLU(connid, PluJson, Group) != 0)
                             {
-                                base.Messages = ip + "传秤失败，本次下传失败PLU【" + downloadCount1 + "】中第一个商品PLU为[" + PlUName + "] !";
+                                base.Messages = ip + "传秤失败，本次下传失败PLU【" + batchCount + "】中第一个商品PLU为[" + firstPluName + "] !";
                                 base.ErrCollention(base.Messages);
                                 base.BalanceResult.Message = base.Messages;
                                 base.BalanceResult.Status = -1;
@@ -285,23 +284,23 @@ namespace km_balance_c.Km_Balance_All
                             }
                             else
                             {
-                                Km_Log.WriteLog(ip + "传秤PLU【" + downloadCount1 + "】个成功！第一个商品PLU为[" + PlUName + "] !", "", null);
+                                Km_Log.WriteLog(ip + "传秤PLU【" + batchCount + "】个成功！第一个商品PLU为[" + firstPluName + "] !", "", null);
                             }
 
-                            downloadCount1 = 0;
-                            plutemp = new JArray();
+                            batchCount = 0;
+                            pluBatch = new JArray();
                             Group++;
 
                         }
 
                     }
-                    if (!bFail && downloadCount1 > 0)
+                    if (!bFail && batchCount > 0)
                     {
-                        string PlUName = plutemp[0].ToObject<Pludata>().PluName;
-                        string PluJson = JsonConvert.SerializeObject(plutemp);
+                        string firstPluName = pluBatch[0].ToObject<Pludata>().PluName;
+                        string PluJson = JsonConvert.SerializeObject(pluBatch);
                         if (rtscaleDownLoadPLU(connid, PluJson, Group) != 0)
                         {
-                            base.Messages = ip + "传秤失败，本次下传失败PLU【" + downloadCount1 + "】中第一个商品PLU为[" + PlUName + "] !";
+                            base.Messages = ip + "传秤失败，本次下传失败PLU【" + batchCount + "】中第一个商品PLU为[" + firstPluName + "] !";
                             base.ErrCollention(base.Messages);
                             base.BalanceResult.Message = base.Messages;
                             base.BalanceResult.Status = -1;
@@ -310,13 +309,13 @@ namespace km_balance_c.Km_Balance_All
                         }
                         else
                         {
-                            Km_Log.WriteLog(ip + "传秤PLU【" + downloadCount1 + "】个成功！第一个商品PLU为[" + PlUName + "] !", "", null);
+                            Km_Log.WriteLog(ip + "传秤PLU【" + batchCount + "】个成功！第一个商品PLU为[" + firstPluName + "] !", "", null);
                         }
 
                     }
                     // Reported once every batch has gone, also when the last batch of four went
                     // inside the loop and no rows are left here.
-                    if (!bFail && Group + downloadCount1 > 0)
+                    if (!bFail && Group + batchCount > 0)
                     {
                         base.Messages = string.Format("容大条码秤(LS015){0} 传输完成", ip);
                         base.ErrCollention(base.Messages);
@@ -348,8 +347,8 @@ namespace km_balance_c.Km_Balance_All
                                 }
                                 else
                                 {
-                                    string sPLu = "000000" + item["item_subno"].ToString();
-                                    plutemplist[iCount] = Convert.ToInt32(sPLu.Substring(sPLu.Length - 6));
+                                    string paddedSubno = "000000" + item["item_subno"].ToString();
+                                    plutemplist[iCount] = Convert.ToInt32(paddedSubno.Substring(paddedSubno.Length - 6));
                                 }
                                 iCount++;
                             }
@@ -357,23 +356,23 @@ namespace km_balance_c.Km_Balance_All
 
                         dv.Sort = "item_no ASC";
                         dv.ToTable();
-                        iplutemp = plutemplist.Length;
+                        hotkeyCount = plutemplist.Length;
                         // Keys go out in pages of 84, 84 and 56, so at most 224 are uploaded and later
                         // rows are not sent. For example, 200 rows give ceil(200/84) = 3 pages holding
                         // 84, 84 and 32 keys.
-                        num = Convert.ToInt32(Math.Ceiling(Convert.ToDecimal(iplutemp / 84.0)));
-                        if (num > 3)
+                        pageCount = Convert.ToInt32(Math.Ceiling(Convert.ToDecimal(hotkeyCount / 84.0)));
+                        if (pageCount > 3)
                         {
-                            num = 3;
+                            pageCount = 3;
                         }
-                        for (int i = 1; i <= num; i++)
+                        for (int i = 1; i <= pageCount; i++)
                         {
                             hotkeytemplist = new int[84];
                             if (i == 1)
                             {
-                                if (iplutemp <= 84)
+                                if (hotkeyCount <= 84)
                                 {
-                                    ipagecount = iplutemp;
+                                    ipagecount = hotkeyCount;
                                 }
                                 else
                                 {
@@ -393,9 +392,9 @@ namespace km_balance_c.Km_Balance_All
 
                             if (i == 2)
                             {
-                                if (iplutemp <= 84 + 84)
+                                if (hotkeyCount <= 84 + 84)
                                 {
-                                    ipagecount = iplutemp - 84;
+                                    ipagecount = hotkeyCount - 84;
                                 }
                                 else
                                 {
@@ -415,9 +414,9 @@ namespace km_balance_c.Km_Balance_All
 
                             if (i == 3)
                             {
-                                if (iplutemp <= 224)
+                                if (hotkeyCount <= 224)
                                 {
-                                    ipagecount = iplutemp - 168;
+                                    ipagecount = hotkeyCount - 168;
                                 }
                                 else
                                 {
@@ -521,8 +520,8 @@ namespace km_balance_c.Km_Balance_All
 
             if (item["unit"] == null || item["unit"].ToString() == "")
             {
-                string sVal = Km_BalanceParm.DefalutSetValue[7].strDisplay.ToString();
-                pd.WeightUnit = Km_ConverHelper.ToInt32(sVal); //称重单位1斤 2公斤
+                string defaultUnit = Km_BalanceParm.DefalutSetValue[7].strDisplay.ToString();
+                pd.WeightUnit = Km_ConverHelper.ToInt32(defaultUnit); //称重单位1斤 2公斤
             }
             else
             {
@@ -539,11 +538,11 @@ namespace km_balance_c.Km_Balance_All
             // Only the last two digits are kept: "5" becomes "05", which is 5, and "123" becomes
             // "23".
             pd.Tolerance = Km_ConverHelper.ToInt32(("00" + item["packerror"].ToString()).Substring(("00" + item["packerror"].ToString()).Length - 2, 2));
-            int iTemp = 1;
+            int messageNo = 1;
             // A Code that is not a whole number gives 0, the same value that makes Balance_Trans
             // skip the message download.
-            int.TryParse(pd.Code, out iTemp);
-            pd.Message1 = iTemp;//信息
+            int.TryParse(pd.Code, out messageNo);
+            pd.Message1 = messageNo;//信息
             // Serialising and parsing back turns Pludata into a JObject keyed by the property
             // names. Renaming a Pludata property therefore changes the JSON the scale receives.
             return (JObject)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(pd));
@@ -582,36 +581,35 @@ namespace km_balance_c.Km_Balance_All
             // ports are written first.
             if (!File.Exists(this.DefaultIpFile))
             {
-                Km_IniFile iniFile1 = new Km_IniFile(this.DefaultIpFile);
-                iniFile1.WriteString("GeneralDefine", "MaxThread", "2");
-                iniFile1.WriteString("1", "configs", "1");
-                iniFile1.WriteString("1", "PORT", "");
-                iniFile1.WriteString("1", "IP", "192.168.252.123");
-                iniFile1.WriteString("2", "configs", "1");
-                iniFile1.WriteString("2", "PORT", "");
-                iniFile1.WriteString("2", "IP", "192.168.252.124");
+                Km_IniFile iniFile = new Km_IniFile(this.DefaultIpFile);
+                iniFile.WriteString("GeneralDefine", "MaxThread", "2");
+                iniFile.WriteString("1", "configs", "1");
+                iniFile.WriteString("1", "PORT", "");
+                iniFile.WriteString("1", "IP", "192.168.252.123");
+                iniFile.WriteString("2", "configs", "1");
+                iniFile.WriteString("2", "PORT", "");
+                iniFile.WriteString("2", "IP", "192.168.252.124");
             }
 
             if (File.Exists(this.DefaultIpFile))
             {
-                int i = 200;
                 Km_IniFile iniFile = new Km_IniFile(this.DefaultIpFile);
                 // Sections 1 to 200 are scanned, and sections without an IP are skipped. The
                 // section number becomes BalanceName.
-                for (int j = 1; j <= i; j++)
+                for (int j = 1; j <= 200; j++)
                 {
                     string sIpaddress = iniFile.ReadString(j.ToString(), "IP", "");
                     string sConfigs = iniFile.ReadString(j.ToString(), "configs", "0");
                     if (!(sIpaddress == ""))
                     {
-                        IPModle modle1 = new IPModle();
-                        modle1.IsChoose = sConfigs;
-                        modle1.IPAddress = sIpaddress;
-                        modle1.Port = iniFile.ReadString(j.ToString(), "PORT", "");
-                        modle1.BalanceName = j.ToString();
-                        modle1.BalanceType = BalanceType.Substring(0, BalanceType.IndexOf("*"));
-                        GetIPMemo(modle1);
-                        ipList.Add(modle1);
+                        IPModle scale = new IPModle();
+                        scale.IsChoose = sConfigs;
+                        scale.IPAddress = sIpaddress;
+                        scale.Port = iniFile.ReadString(j.ToString(), "PORT", "");
+                        scale.BalanceName = j.ToString();
+                        scale.BalanceType = BalanceType.Substring(0, BalanceType.IndexOf("*"));
+                        GetIPMemo(scale);
+                        ipList.Add(scale);
                     }
                 }
             }
@@ -632,10 +630,10 @@ namespace km_balance_c.Km_Balance_All
                 File.Delete(this.DefaultIpFile);
             }
             Km_IniFile ipfile = new Km_IniFile(this.DefaultIpFile);
-            Km_IniFile iniFile2 = new Km_IniFile(Km_BalanceParm.IniFileName);
+            Km_IniFile parmIniFile = new Km_IniFile(Km_BalanceParm.IniFileName);
             for (int j = 0; j < ipLIst.Count; j++)
             {
-                IPModle modle = (IPModle)ipLIst[j];
+                IPModle modle = ipLIst[j];
                 ipfile.WriteString((j + 1).ToString(), "configs", modle.IsChoose);
                 ipfile.WriteString((j + 1).ToString(), "IP", modle.IPAddress);
                 ipfile.WriteString((j + 1).ToString(), "PORT", modle.Port);
@@ -707,13 +705,13 @@ namespace km_balance_c.Km_Balance_All
                     {
                         // Each line of the form "address=reason" counts as a failure for that
                         // address, set on its own entry. Lines without "=" are ignored.
-                        string[] temp = line.Split('=');
-                        if (temp.Length >= 2)
+                        string[] fields = line.Split('=');
+                        if (fields.Length >= 2)
                         {
-                            base.Messages = "[IP:" + temp[0] + "]传秤失败：" + temp[1];
+                            base.Messages = "[IP:" + fields[0] + "]传秤失败：" + fields[1];
                             base.ErrCollention(base.Messages);
                             Km_Log.WriteLog(base.Messages, "", null);
-                            base.BalanceResult = BalanceResults.Find(r => r.Ip == temp[0]) ?? base.BalanceResult;
+                            base.BalanceResult = BalanceResults.Find(r => r.Ip == fields[0]) ?? base.BalanceResult;
                             base.BalanceResult.Message = base.Messages;
                             base.BalanceResult.Status = -1;
                             base.ListBalanceResult(base.BalanceResult);

@@ -90,44 +90,44 @@ namespace km_balance_c.Km_Balance_All
         }
         public override List<IPModle> GetIpByIniFile()
         {
-            Km_IniFile _Km_IniFile = new Km_IniFile();
-            List<IPModle> list = new List<IPModle>();
+            Km_IniFile iniFile = new Km_IniFile();
+            List<IPModle> ipList = new List<IPModle>();
             if (!System.IO.File.Exists(DefaultIpFile))
             {
-                string str = "[CONFIG]\r\n容大RSL1000条码标签秤软件LBMNC安装路径=" + Km_BalanceParm.FileDir + "\\\r\n容大RSL1000条码标签秤IP地址=192.168.252.123,192.168.252.124\r\nversion=1\r\n\r\n" +
+                string iniText = "[CONFIG]\r\n容大RSL1000条码标签秤软件LBMNC安装路径=" + Km_BalanceParm.FileDir + "\\\r\n容大RSL1000条码标签秤IP地址=192.168.252.123,192.168.252.124\r\nversion=1\r\n\r\n" +
                          "\r\n[1]\r\nIP=192.168.252.123\r\nconfigs=1\r\n" +
                          "\r\n[2]\r\nIP=192.168.252.124\r\nconfigs=1\r\n" +
                          "\r\n注意\r\n请正确输入容大条码标签秤软件LBMNC2的安装路径，这样才能取到正确的配置!\r\n多台秤时，增加多个ip即可!";
 
-                Byte[] info = Encoding.Default.GetBytes(str.ToString());
+                Byte[] iniBytes = Encoding.Default.GetBytes(iniText);
                 System.IO.FileStream fs = new System.IO.FileStream(DefaultIpFile, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-                fs.Write(info, 0, info.Length);
+                fs.Write(iniBytes, 0, iniBytes.Length);
                 fs.Flush();
                 fs.Close();
             }
             if (System.IO.File.Exists(DefaultIpFile))
             {
-                _Km_IniFile.WriteStringByFile(DefaultIpFile, "CONFIG", "version", "1");
+                iniFile.WriteStringByFile(DefaultIpFile, "CONFIG", "version", "1");
                 for (int i = 1; i <= 50; i++)
                 {
 
-                    string ipaadress = _Km_IniFile.ReadStringByFile(DefaultIpFile, i.ToString(), "IP", "");
+                    string ipaadress = iniFile.ReadStringByFile(DefaultIpFile, i.ToString(), "IP", "");
                     if (ipaadress == "")
                         break;
 
-                    IPModle _IPModle = new IPModle()
+                    IPModle scale = new IPModle()
                     {
-                        IsChoose = _Km_IniFile.ReadStringByFile(DefaultIpFile, i.ToString(), "configs", "0"),
+                        IsChoose = iniFile.ReadStringByFile(DefaultIpFile, i.ToString(), "configs", "0"),
                         IPAddress = ipaadress,
                         BalanceName = i.ToString(),
-                        Port = _Km_IniFile.ReadStringByFile(DefaultIpFile, i.ToString(), "PORT", ""),
+                        Port = iniFile.ReadStringByFile(DefaultIpFile, i.ToString(), "PORT", ""),
                         BalanceType = BalanceType.Substring(0, BalanceType.IndexOf("*"))
                     };
-                    GetIPMemo(_IPModle);
-                    list.Add(_IPModle);
+                    GetIPMemo(scale);
+                    ipList.Add(scale);
                 }
             }
-            return list;
+            return ipList;
         }
 
         public override void SetIpToIniFile(List<IPModle> ipLIst)
@@ -136,28 +136,27 @@ namespace km_balance_c.Km_Balance_All
                 return;
             if (ipLIst.Count == 0)
                 return;
-            Km_IniFile _Km_IniFile = new Km_IniFile(DefaultIpFile);
-            Km_IniFile _Km_ParmIniFile = new Km_IniFile(Km_BalanceParm.IniFileName);
-            _Km_ParmIniFile.DeleteSection(BalanceType.Substring(0, BalanceType.IndexOf("*")));
+            Km_IniFile iniFile = new Km_IniFile(DefaultIpFile);
+            Km_IniFile parmIniFile = new Km_IniFile(Km_BalanceParm.IniFileName);
+            parmIniFile.DeleteSection(BalanceType.Substring(0, BalanceType.IndexOf("*")));
             string ipstr = "";
             for (int i = 0; i < ipLIst.Count; i++)
             {
-                IPModle _iptemp = ipLIst[i];
-                _Km_IniFile.WriteStringByFile(DefaultIpFile, (i + 1).ToString(), "IP", _iptemp.IPAddress);
-                _Km_IniFile.WriteStringByFile(DefaultIpFile, (i + 1).ToString(), "PORT", _iptemp.Port);
-                _Km_IniFile.WriteStringByFile(DefaultIpFile, (i + 1).ToString(), "configs", _iptemp.IsChoose);
-                SetIPMemo(_iptemp);
-                if (_iptemp.IsChoose == "1")
-                    ipstr += _iptemp.IPAddress + ",";
+                IPModle scale = ipLIst[i];
+                iniFile.WriteStringByFile(DefaultIpFile, (i + 1).ToString(), "IP", scale.IPAddress);
+                iniFile.WriteStringByFile(DefaultIpFile, (i + 1).ToString(), "PORT", scale.Port);
+                iniFile.WriteStringByFile(DefaultIpFile, (i + 1).ToString(), "configs", scale.IsChoose);
+                SetIPMemo(scale);
+                if (scale.IsChoose == "1")
+                    ipstr += scale.IPAddress + ",";
             }
             ipstr = ipstr.TrimEnd(',');
-            _Km_IniFile.WriteStringByFile(DefaultIpFile, "CONFIG", "容大RSL1000条码标签秤IP地址", ipstr);
-            int n = 100;
-            for (int j = 1; j <= n; j++)
+            iniFile.WriteStringByFile(DefaultIpFile, "CONFIG", "容大RSL1000条码标签秤IP地址", ipstr);
+            for (int j = 1; j <= 100; j++)
             {
                 if (j > ipLIst.Count)
                 {
-                    _Km_IniFile.DeleteSection(j.ToString());
+                    iniFile.DeleteSection(j.ToString());
                 }
             }
         }
@@ -178,53 +177,53 @@ namespace km_balance_c.Km_Balance_All
                 return false;
             }
             int index = 0;
-            System.Text.StringBuilder str = new StringBuilder();
+            System.Text.StringBuilder pluText = new StringBuilder();
             foreach (DataRow row in dt.Rows)
             {
                 plu_rts[] pplues = new plu_rts[1];
-                plu_rts plues;
-                plues = new plu_rts();
+                plu_rts plu;
+                plu = new plu_rts();
                 if (row["auto_flag"].ToString() != "1")
                     continue;
-                plues.PluName = row["item_name"].ToString().Trim();
+                plu.PluName = row["item_name"].ToString().Trim();
                 if (Km_ConverHelper.ToInt32(row["id"]) >= 1)
                 {
-                    plues.Lfcode = Km_ConverHelper.ToInt32(row["id"]);
+                    plu.Lfcode = Km_ConverHelper.ToInt32(row["id"]);
                 }
                 else
                 {
-                    plues.Lfcode = Km_ConverHelper.ToInt32(("000000" + row["item_subno"].ToString()).Substring(("000000" + row["item_subno"].ToString()).Length - 6, 6));
+                    plu.Lfcode = Km_ConverHelper.ToInt32(("000000" + row["item_subno"].ToString()).Substring(("000000" + row["item_subno"].ToString()).Length - 6, 6));
                 }
-                plues.Code = Km_BalanceParm.SXM == "1" ? row["item_subno"].ToString().Trim() : row["id"].ToString();
+                plu.Code = Km_BalanceParm.SXM == "1" ? row["item_subno"].ToString().Trim() : row["id"].ToString();
                 int _iCodeTye = Km_ConverHelper.ToInt32("00" + row["bartype"].ToString());
                 _iCodeTye = _iCodeTye == 0 ? 40 : _iCodeTye;//条码类型缺省值0是没有类型,39,40,EAN13,
-                plues.BarCodel = _iCodeTye;
+                plu.BarCodel = _iCodeTye;
                 if (row["spec_price"] == null || Km_ConverHelper.ToDecimal(row["spec_price"]) == 0 || Km_BalanceParm.SpecPrice != "1")
                 {
-                    plues.UnitPrice = Km_ConverHelper.ToInt32((decimal)Math.Round(Km_ConverHelper.ToDecimal(row["sale_price"]), 2) * 100);
+                    plu.UnitPrice = Km_ConverHelper.ToInt32(Math.Round(Km_ConverHelper.ToDecimal(row["sale_price"]), 2) * 100);
                 }
                 else
                 {
-                    plues.UnitPrice = Km_ConverHelper.ToInt32((decimal)Math.Round(Km_ConverHelper.ToDecimal(row["spec_price"]), 2) * 100);
+                    plu.UnitPrice = Km_ConverHelper.ToInt32(Math.Round(Km_ConverHelper.ToDecimal(row["spec_price"]), 2) * 100);
                 }
                 if (row["unit"] == null || row["unit"].ToString() == "")
-                    plues.WeightUnit = Km_ConverHelper.ToInt32(4);//单位默认为4
+                    plu.WeightUnit = Km_ConverHelper.ToInt32(4);//单位默认为4
                 else
-                    plues.WeightUnit = Km_ConverHelper.ToInt32(row["unit"]);
-                plues.Deptment = Km_ConverHelper.ToInt32("00" + row["partno"].ToString());
-                plues.Tare = row["tare"] == null ? 0 : Km_ConverHelper.ToDouble(row["tare"]);
-                plues.ShlefTime = Km_ConverHelper.ToInt32("000" + row["valid_days"].ToString());
-                plues.PackageType = Km_ConverHelper.ToInt32("0" + row["packtype"].ToString());
-                plues.PackageWeight = Km_ConverHelper.ToDouble(row["packweight"]);
-                plues.Tolerance = Km_ConverHelper.ToInt32("00" + row["packerror"].ToString());
-                plues.Message1 = 0;
-                pplues[0] = plues;
-                StringBuilder Str = new StringBuilder(2500);
-                rtscalePLUToStr(pplues, Str);
-                str.AppendLine(Str.ToString());
+                    plu.WeightUnit = Km_ConverHelper.ToInt32(row["unit"]);
+                plu.Deptment = Km_ConverHelper.ToInt32("00" + row["partno"].ToString());
+                plu.Tare = row["tare"] == null ? 0 : Km_ConverHelper.ToDouble(row["tare"]);
+                plu.ShlefTime = Km_ConverHelper.ToInt32("000" + row["valid_days"].ToString());
+                plu.PackageType = Km_ConverHelper.ToInt32("0" + row["packtype"].ToString());
+                plu.PackageWeight = Km_ConverHelper.ToDouble(row["packweight"]);
+                plu.Tolerance = Km_ConverHelper.ToInt32("00" + row["packerror"].ToString());
+                plu.Message1 = 0;
+                pplues[0] = plu;
+                StringBuilder pluLine = new StringBuilder(2500);
+                rtscalePLUToStr(pplues, pluLine);
+                pluText.AppendLine(pluLine.ToString());
                 index++;
             }
-            Writefile(Km_BalanceParm.FileDir + "\\plu.txt", str.ToString());
+            Writefile(Km_BalanceParm.FileDir + "\\plu.txt", pluText.ToString());
             if (Km_BalanceParm.AutoTrans != "1" && Km_BalanceParm.DWT_Trans != "1" && Km_BalanceParm.GD_Trans != "1")
             {
                 System.Windows.Forms.MessageBox.Show("已经成功导出商品文件到" + DefaultPlu, "提示信息");
@@ -234,18 +233,18 @@ namespace km_balance_c.Km_Balance_All
 
         public override int Balance_Trans(DataTable dt)
         {
-            string ItemFileName = "", CFGFileName = "", RtscaleIP = "";
-            string LFZK_FileName = "", ss = "";
-            Km_IniFile _Km_IniFile = new Km_IniFile(Km_BalanceParm.FileDir + "\\RLS1000.ini");
-            ItemFileName = _Km_IniFile.ReadString("CONFIG", "容大RSL1000条码标签秤软件LBMNC安装路径", "");
-            RtscaleIP = _Km_IniFile.ReadString("CONFIG", "容大RSL1000条码标签秤IP地址", "0.0.0.0");
-            ss = _Km_IniFile.ReadStringByFile(Km_BalanceParm.FileDir + "\\balance.ini", "app_env", "rls_area", "1");
-            long[] iHashCode;
-            long[] allhashcode;
-            Int64 AllmyCount, iCount, iTotalPage, iCurPage;
+            string lbmncPath = "", CFGFileName = "", RtscaleIP = "";
+            string LFZK_FileName = "", rlsArea = "";
+            Km_IniFile iniFile = new Km_IniFile(Km_BalanceParm.FileDir + "\\RLS1000.ini");
+            lbmncPath = iniFile.ReadString("CONFIG", "容大RSL1000条码标签秤软件LBMNC安装路径", "");
+            RtscaleIP = iniFile.ReadString("CONFIG", "容大RSL1000条码标签秤IP地址", "0.0.0.0");
+            rlsArea = iniFile.ReadStringByFile(Km_BalanceParm.FileDir + "\\balance.ini", "app_env", "rls_area", "1");
+            long[] hotkeyTable;
+            long[] allHotkeys;
+            Int64 hotkeyCount, iCount, iTotalPage, iCurPage;
             int iAll = 0;
             BalanceResult = new Model.RespBalanceResult();
-            if (ItemFileName == "" || RtscaleIP == "0.0.0.0")
+            if (lbmncPath == "" || RtscaleIP == "0.0.0.0")
             {
                 Messages = ("LBMNC安装路径 或 容大RSL1000标签条码秤IP地址 配置错误!");
                 ErrCollention(Messages);
@@ -284,7 +283,7 @@ namespace km_balance_c.Km_Balance_All
                 return -1; ;
             }
             Int64 RetS;
-            Int64 ii = 0;
+            Int64 batchCount = 0;
             int msgindex = 0;
             string ip, sgetcode;
             int icodetype;
@@ -292,7 +291,7 @@ namespace km_balance_c.Km_Balance_All
             plu_rts[] pplues = new plu_rts[4];
             StringBuilder lfzkstr = new System.Text.StringBuilder(LFZK_FileName);
             StringBuilder cfgstr = new System.Text.StringBuilder(CFGFileName);
-            string tare = Km_BalanceParm.DefalutSetValue[7].strDisplay.ToString();
+            string defaultUnit = Km_BalanceParm.DefalutSetValue[7].strDisplay.ToString();
             for (int i = 0; i < Km_BalanceParm.ListIPAddress.Count; i++)
             {
 
@@ -312,8 +311,8 @@ namespace km_balance_c.Km_Balance_All
                 BalanceResult.ItemCount = dt.Rows.Count.ToString();
                 ListBalanceResult(BalanceResult);
 
-                StringBuilder str = new StringBuilder(Km_BalanceParm.ListIPAddress[i].IPAddress);
-               RetS = rtscaleConnectEx(lfzkstr, cfgstr, str);
+                StringBuilder ipAddr = new StringBuilder(Km_BalanceParm.ListIPAddress[i].IPAddress);
+               RetS = rtscaleConnectEx(lfzkstr, cfgstr, ipAddr);
                 bool pinip = PingIp(ip);
                 Km_Log.WriteLog(LFZK_FileName + CFGFileName + "RT传称IP：" + Km_BalanceParm.ListIPAddress[i].IPAddress + "||结果：" + RetS.ToString());
                 if (RetS < 0 || !pinip)
@@ -323,7 +322,7 @@ namespace km_balance_c.Km_Balance_All
                     BalanceResult.Message = Messages;
                     BalanceResult.Status = -1;
                     ListBalanceResult(BalanceResult);
-                    if (RetS >= 0) rtscaleDisConnectEx(str);
+                    if (RetS >= 0) rtscaleDisConnectEx(ipAddr);
                     continue;
                 }
                 RetS = rtscaleClearMessage();
@@ -336,7 +335,7 @@ namespace km_balance_c.Km_Balance_All
                 Km_Log.WriteLog("IP:" + ip + "--清除Message结果：" + RetS.ToString());
 
                 DataRow[] drs = GetFilterRows(dt, Km_BalanceParm.ListIPAddress[i]);
-                ii = 0;
+                batchCount = 0;
                 msgindex = 0;
                 Array.Clear(pplues, 0, pplues.Length);
                 if (drs.Length == 0)
@@ -357,47 +356,47 @@ namespace km_balance_c.Km_Balance_All
                         continue;
                     if (row["auto_flag"].ToString() != "1")
                         continue;
-                    plu_rts plues1;
-                    plues1 = new plu_rts();
-                    plues1.PluName = row["item_name"].ToString().Trim();
+                    plu_rts plu;
+                    plu = new plu_rts();
+                    plu.PluName = row["item_name"].ToString().Trim();
                     if (Km_ConverHelper.ToInt32(row["id"]) >= 1)
                     {
-                        plues1.Lfcode = Km_ConverHelper.ToInt32(row["id"]);
+                        plu.Lfcode = Km_ConverHelper.ToInt32(row["id"]);
                     }
                     else
                     {
-                        plues1.Lfcode = Km_ConverHelper.ToInt32(("000000" + row["item_subno"].ToString()).Substring(("000000" + row["item_subno"].ToString()).Length - 6, 6));
+                        plu.Lfcode = Km_ConverHelper.ToInt32(("000000" + row["item_subno"].ToString()).Substring(("000000" + row["item_subno"].ToString()).Length - 6, 6));
                     }
-                    plues1.Code = Km_BalanceParm.SXM == "1" ? row["item_subno"].ToString().Trim() : row["id"].ToString();
+                    plu.Code = Km_BalanceParm.SXM == "1" ? row["item_subno"].ToString().Trim() : row["id"].ToString();
                     icodetype = Km_ConverHelper.ToInt32("00" + row["bartype"].ToString());
                     icodetype = icodetype == 0 ? 40 : icodetype;//条码类型缺省值0是没有类型,39,40,EAN13,
-                    plues1.BarCodel = icodetype;
+                    plu.BarCodel = icodetype;
                     if (row["spec_price"] == null || Km_ConverHelper.ToDecimal(row["spec_price"]) == 0 || Km_BalanceParm.SpecPrice != "1")
                     {
-                        plues1.UnitPrice = Km_ConverHelper.ToInt32((decimal)Math.Round(Km_ConverHelper.ToDecimal(row["sale_price"]), 2) * 100);
+                        plu.UnitPrice = Km_ConverHelper.ToInt32(Math.Round(Km_ConverHelper.ToDecimal(row["sale_price"]), 2) * 100);
                     }
                     else
                     {
-                        plues1.UnitPrice = Km_ConverHelper.ToInt32((decimal)Math.Round(Km_ConverHelper.ToDecimal(row["spec_price"]), 2) * 100);
+                        plu.UnitPrice = Km_ConverHelper.ToInt32(Math.Round(Km_ConverHelper.ToDecimal(row["spec_price"]), 2) * 100);
                     }
                     if (row["unit"] == null || row["unit"].ToString() == "")
-                        plues1.WeightUnit = Km_ConverHelper.ToInt32(tare);
+                        plu.WeightUnit = Km_ConverHelper.ToInt32(defaultUnit);
                     else
-                        plues1.WeightUnit = Km_ConverHelper.ToInt32(row["unit"]);
-                    plues1.Deptment = Km_ConverHelper.ToInt32(("00" + row["partno"].ToString()).Substring(("00" + row["partno"].ToString()).Length - 2, 2));
-                    plues1.Tare = row["tare"] == null ? 0 : Km_ConverHelper.ToDouble(row["tare"]);
-                    plues1.ShlefTime = Km_ConverHelper.ToInt32("000" + row["valid_days"].ToString());
-                    plues1.PackageType = Km_ConverHelper.ToInt32(("0" + row["packtype"].ToString()).Substring(("0" + row["packtype"].ToString()).Length - 1, 1));
-                    plues1.PackageWeight = Km_ConverHelper.ToDouble(row["packweight"]);
-                    plues1.Tolerance = Km_ConverHelper.ToInt32(("00" + row["packerror"].ToString()).Substring(("00" + row["packerror"].ToString()).Length - 2, 2));
+                        plu.WeightUnit = Km_ConverHelper.ToInt32(row["unit"]);
+                    plu.Deptment = Km_ConverHelper.ToInt32(("00" + row["partno"].ToString()).Substring(("00" + row["partno"].ToString()).Length - 2, 2));
+                    plu.Tare = row["tare"] == null ? 0 : Km_ConverHelper.ToDouble(row["tare"]);
+                    plu.ShlefTime = Km_ConverHelper.ToInt32("000" + row["valid_days"].ToString());
+                    plu.PackageType = Km_ConverHelper.ToInt32(("0" + row["packtype"].ToString()).Substring(("0" + row["packtype"].ToString()).Length - 1, 1));
+                    plu.PackageWeight = Km_ConverHelper.ToDouble(row["packweight"]);
+                    plu.Tolerance = Km_ConverHelper.ToInt32(("00" + row["packerror"].ToString()).Substring(("00" + row["packerror"].ToString()).Length - 2, 2));
 
-                    if (row["other2"].ToString() != "" && ss== "1" && msgindex < 255)
+                    if (row["other2"].ToString() != "" && rlsArea== "1" && msgindex < 255)
                     {
                         msgindex++;
-                        plues1.Message1 = (byte)msgindex;
+                        plu.Message1 = (byte)msgindex;
                         string msgtemp = row["other2"].ToString();
-                        StringBuilder str1 = new StringBuilder(msgtemp);
-                        RetS = rtscaleTransferMessage(msgindex, str1, str1.Length);
+                        StringBuilder msgText = new StringBuilder(msgtemp);
+                        RetS = rtscaleTransferMessage(msgindex, msgText, msgText.Length);
                         Km_Log.WriteLog("IP:" + ip + "--Message调用结果：" + RetS.ToString() + "--" + msgtemp);
                         if (RetS < 0)
                         {
@@ -407,13 +406,13 @@ namespace km_balance_c.Km_Balance_All
                     }
                     else
                     {
-                        plues1.Message1 = 0;
+                        plu.Message1 = 0;
                     }
-                    ii++;
-                    plues.Add(plues1);
-                    pplues[ii - 1] = plues1;
+                    batchCount++;
+                    plues.Add(plu);
+                    pplues[batchCount - 1] = plu;
 
-                    if (ii == 4)
+                    if (batchCount == 4)
                     {
                         RetS = rtscaleTransferPLUCluster(pplues);
                         if (RetS < 0)
@@ -435,11 +434,11 @@ namespace km_balance_c.Km_Balance_All
                         }
                         Km_Log.WriteLog(ip + "传秤成功！" + pplues[0].PluName);
                         plues = new List<plu_rts>() { };
-                        ii = 0;
+                        batchCount = 0;
                         Array.Clear(pplues, 0, pplues.Length);
                     }
                 }
-                if (ii > 0)
+                if (batchCount > 0)
                 {
                     RetS = rtscaleTransferPLUCluster(pplues);
                     if (RetS < 0)
@@ -468,52 +467,52 @@ namespace km_balance_c.Km_Balance_All
                     dv.Sort = "flow_id ASC";
                     dv.ToTable();
 
-                    allhashcode = new Int64[dt.Rows.Count];
-                    iHashCode = allhashcode;
+                    allHotkeys = new Int64[dt.Rows.Count];
+                    hotkeyTable = allHotkeys;
                     foreach (DataRowView row in dv)
                     {
                         if (n < dt.Rows.Count)
                         {
                             if (Km_ConverHelper.ToInt32(row["flow_id"]) >= 1)
                             {
-                                iHashCode[n] = Km_ConverHelper.ToInt32(row["flow_id"]);
+                                hotkeyTable[n] = Km_ConverHelper.ToInt32(row["flow_id"]);
                             }
                             else
                             {
                                 sgetcode = "000000" + row["item_subno"].ToString();
-                                iHashCode[n] = Km_ConverHelper.ToInt32(sgetcode.Substring(sgetcode.Length - 6));
+                                hotkeyTable[n] = Km_ConverHelper.ToInt32(sgetcode.Substring(sgetcode.Length - 6));
                             }
                             n++;
                         }
                     }
                     dv.Sort = "item_no ASC";
                     dv.ToTable();
-                    AllmyCount = allhashcode.Length;
-                    iHashCode = new Int64[84];
-                    iTotalPage = Convert.ToInt32(Math.Ceiling(Convert.ToDecimal(AllmyCount / 84.00)));
+                    hotkeyCount = allHotkeys.Length;
+                    hotkeyTable = new Int64[84];
+                    iTotalPage = Convert.ToInt32(Math.Ceiling(Convert.ToDecimal(hotkeyCount / 84.00)));
                     if (iTotalPage > 3) iTotalPage = 3;
                     for (iCurPage = 1; iCurPage <= iTotalPage; iCurPage++)
                     {
-                        Array.Clear(iHashCode, 0, iHashCode.Length);
+                        Array.Clear(hotkeyTable, 0, hotkeyTable.Length);
                         if (iCurPage == 1)
                         {
-                            if (AllmyCount <= 84) iCount = AllmyCount; else iCount = 84;
-                            for (iAll = 0; iAll < iCount; iAll++) { iHashCode[iAll] = allhashcode[iAll]; }
-                            RetS = rtscaleTransferHotkey(iHashCode, 0);
+                            if (hotkeyCount <= 84) iCount = hotkeyCount; else iCount = 84;
+                            for (iAll = 0; iAll < iCount; iAll++) { hotkeyTable[iAll] = allHotkeys[iAll]; }
+                            RetS = rtscaleTransferHotkey(hotkeyTable, 0);
                             if (RetS < 0) { Messages=(ip + "热键第0页传输失败!"); ErrCollention(Messages); }
                         }
                         if (iCurPage == 2)
                         {
-                            if (AllmyCount <= 168) iCount = AllmyCount - 84; else iCount = 84;
-                            for (iAll = 0; iAll < iCount; iAll++) { iHashCode[iAll] = allhashcode[iAll + 84]; }
-                            RetS = rtscaleTransferHotkey(iHashCode, 1);
+                            if (hotkeyCount <= 168) iCount = hotkeyCount - 84; else iCount = 84;
+                            for (iAll = 0; iAll < iCount; iAll++) { hotkeyTable[iAll] = allHotkeys[iAll + 84]; }
+                            RetS = rtscaleTransferHotkey(hotkeyTable, 1);
                             if (RetS < 0) { Messages = (ip + "热键第1页传输失败!"); ErrCollention(Messages); };
                         }
                         if (iCurPage == 3)
                         {
-                            if (AllmyCount <= 224) iCount = AllmyCount - 168; else iCount = 56;
-                            for (iAll = 0; iAll < iCount; iAll++) { iHashCode[iAll] = allhashcode[iAll + 168]; }
-                            RetS = rtscaleTransferHotkey(iHashCode, 2);
+                            if (hotkeyCount <= 224) iCount = hotkeyCount - 168; else iCount = 56;
+                            for (iAll = 0; iAll < iCount; iAll++) { hotkeyTable[iAll] = allHotkeys[iAll + 168]; }
+                            RetS = rtscaleTransferHotkey(hotkeyTable, 2);
                             if (RetS < 0) { Messages = (ip + "热键第2页传输失败!"); ErrCollention(Messages); }
                         }
 
@@ -522,7 +521,7 @@ namespace km_balance_c.Km_Balance_All
 
 
             OverCon:
-                rtscaleDisConnectEx(str);
+                rtscaleDisConnectEx(ipAddr);
 
             }
             return 1;

@@ -49,8 +49,8 @@ namespace km_balance_c.Km_Balance_All
 			string balance_Type = BalanceType.Substring(0, BalanceType.IndexOf("*"));
 			if (File.Exists(this.AllIpFile))
 			{
-				int ibalapce = Km_ConverHelper.ToInt(fileReader.ReadStringByFile(this.AllIpFile, "config", "THREADNUM", "0"));
-				for (int i = 1; i <= ibalapce; i++)
+				int scaleCount = Km_ConverHelper.ToInt(fileReader.ReadStringByFile(this.AllIpFile, "config", "THREADNUM", "0"));
+				for (int i = 1; i <= scaleCount; i++)
 				{
 					string sIp = fileReader.ReadStringByFile(this.AllIpFile, i.ToString(), "IP", "");
 					if (sIp == "")
@@ -80,22 +80,22 @@ namespace km_balance_c.Km_Balance_All
 				sw.Flush();
 				sw.Close();
 			}
-			int ibalapce2 = Km_ConverHelper.ToInt(fileReader.ReadStringByFile(this.AllIpFile, "config", "THREADNUM", "0"));
-			for (int j = 1; j <= ibalapce2; j++)
+			int seededScaleCount = Km_ConverHelper.ToInt(fileReader.ReadStringByFile(this.AllIpFile, "config", "THREADNUM", "0"));
+			for (int j = 1; j <= seededScaleCount; j++)
 			{
-				string sIp2 = fileReader.ReadStringByFile(this.AllIpFile, j.ToString(), "IP", "");
-				if (sIp2 == "")
+				string sIp = fileReader.ReadStringByFile(this.AllIpFile, j.ToString(), "IP", "");
+				if (sIp == "")
 				{
 					break;
 				}
-				IPModle fm2 = new IPModle();
-				fm2.IsChoose = fileReader.ReadStringByFile(this.AllIpFile, j.ToString(), "Choose", "1");
-				fm2.IPAddress = sIp2;
-				fm2.BalanceName = fileReader.ReadStringByFile(this.AllIpFile, j.ToString(), "Name", j.ToString());
-				fm2.Port = fileReader.ReadStringByFile(this.AllIpFile, j.ToString(), "PORT", "");
-				fm2.BalanceType = balance_Type;
-				base.GetIPMemo(fm2);
-				acsListMode.Add(fm2);
+				IPModle fm = new IPModle();
+				fm.IsChoose = fileReader.ReadStringByFile(this.AllIpFile, j.ToString(), "Choose", "1");
+				fm.IPAddress = sIp;
+				fm.BalanceName = fileReader.ReadStringByFile(this.AllIpFile, j.ToString(), "Name", j.ToString());
+				fm.Port = fileReader.ReadStringByFile(this.AllIpFile, j.ToString(), "PORT", "");
+				fm.BalanceType = balance_Type;
+				base.GetIPMemo(fm);
+				acsListMode.Add(fm);
 			}
 			return acsListMode;
 		}
@@ -114,19 +114,19 @@ namespace km_balance_c.Km_Balance_All
 			{
 				return;
 			}
-			Km_IniFile fileReader = new Km_IniFile();
+			Km_IniFile iniFile = new Km_IniFile();
 			string balance_Type = BalanceType.Substring(0, BalanceType.IndexOf("*"));
 			for (int i = 0; i < ipLIst.Count; i++)
 			{
 				IPModle mode = ipLIst[i];
-				fileReader.WriteStringByFile(this.AllIpFile, (i + 1).ToString(), "IP", mode.IPAddress);
-                fileReader.WriteStringByFile(this.AllIpFile, (i + 1).ToString(), "NAME", mode.BalanceName);
-				fileReader.WriteStringByFile(this.AllIpFile, (i + 1).ToString(), "PORT", mode.Port);
-				fileReader.WriteStringByFile(this.AllIpFile, (i + 1).ToString(), "Choose", mode.IsChoose);
+				iniFile.WriteStringByFile(this.AllIpFile, (i + 1).ToString(), "IP", mode.IPAddress);
+                iniFile.WriteStringByFile(this.AllIpFile, (i + 1).ToString(), "NAME", mode.BalanceName);
+				iniFile.WriteStringByFile(this.AllIpFile, (i + 1).ToString(), "PORT", mode.Port);
+				iniFile.WriteStringByFile(this.AllIpFile, (i + 1).ToString(), "Choose", mode.IsChoose);
 				base.SetIPMemo(mode);
 			}
-			fileReader.WriteStringByFile(this.AllIpFile, "CONFIG", "THREADNUM", ipLIst.Count.ToString());
-			fileReader.WriteStringByFile(this.AllIpFile, "CONFIG", "MEDIA", "1");
+			iniFile.WriteStringByFile(this.AllIpFile, "CONFIG", "THREADNUM", ipLIst.Count.ToString());
+			iniFile.WriteStringByFile(this.AllIpFile, "CONFIG", "MEDIA", "1");
 		}
 
 		/// <summary>
@@ -142,7 +142,7 @@ namespace km_balance_c.Km_Balance_All
                 BalanceResult = new RespBalanceResult();
 				List<IPModle> ls_ips = (from p in Km_BalanceParm.ListIPAddress
 					where p.IsChoose == "1" && p.BalanceType == "0103:托利多Acs-JJ(bCom)"
-					select p).ToList<IPModle>();
+					select p).ToList();
 				if (ls_ips == null || ls_ips.Count == 0)
 				{
                     BalanceResult.Message = this.Messages = "0103托利多Acs-JJ(bCom):未选择传秤IP信息!";
@@ -153,18 +153,18 @@ namespace km_balance_c.Km_Balance_All
 				}
 				else
 				{
-					string Sfilename = Km_BalanceParm.FileDir + "\\scaleaddress.ini";
+					string addressFile = Km_BalanceParm.FileDir + "\\scaleaddress.ini";
 
                     // Both list files are deleted first so that no entry from an earlier run
                     // survives.
-                    km_balance_c.Common.CommonHelper.DeleteFile(Sfilename);
+                    km_balance_c.Common.CommonHelper.DeleteFile(addressFile);
 
-					Km_IniFile fileWrite = new Km_IniFile(Sfilename);
+					Km_IniFile fileWrite = new Km_IniFile(addressFile);
 					fileWrite.WriteString("CONFIG", "MEDIA", "1");
 					fileWrite.WriteString("CONFIG", "THREADNUM", "0");
-					string Sfilename2 = Km_BalanceParm.FileDir + "\\Transscale.ini";
+					string transscaleFile = Km_BalanceParm.FileDir + "\\Transscale.ini";
 
-                    km_balance_c.Common.CommonHelper.DeleteFile(Sfilename2);
+                    km_balance_c.Common.CommonHelper.DeleteFile(transscaleFile);
 
 					string sContent = "";
 					int i_Ipnum = 1;
@@ -206,7 +206,7 @@ namespace km_balance_c.Km_Balance_All
 							i_Ipnum++;
 						}
 					}
-					StreamWriter sw = new StreamWriter(new FileStream(Sfilename2, FileMode.Create, FileAccess.ReadWrite));
+					StreamWriter sw = new StreamWriter(new FileStream(transscaleFile, FileMode.Create, FileAccess.ReadWrite));
 					sw.Write(sContent);
 					sw.Flush();
 					sw.Close();
@@ -215,7 +215,7 @@ namespace km_balance_c.Km_Balance_All
 					if (i_Ipnum > 1)
 					{
 						km_balance_c.Common.CommonHelper.DeleteFile(Km_BalanceParm.FileDir + "\\resultlog.ini");
-						Transfer_Ethernet(new StringBuilder(Sfilename2));
+						Transfer_Ethernet(new StringBuilder(transscaleFile));
 						Thread.Sleep(1000);
 						// resultlog.ini, deleted before the call, is read one second after the call
 						// returns. If the file is absent, no per-scale results are recorded.
@@ -269,7 +269,7 @@ namespace km_balance_c.Km_Balance_All
 		/// </summary>
 		public override bool Balance_Exp(DataTable dt, IPModle mode = null)
 		{
-			DataRow[] dr = base.GetFilterRows(dt, mode);
+			DataRow[] rows = base.GetFilterRows(dt, mode);
 			bool b_component = false;
 			if (dt.Columns.Contains("item_component"))
 			{
@@ -278,8 +278,8 @@ namespace km_balance_c.Km_Balance_All
 			StringBuilder scontent = new StringBuilder();
 			if (Km_BalanceParm.FileBySup == "1")
 			{
-				DialogResult myDg2 = MessageBox.Show("直传秤不应按供应商分文件，是否强制分文件？", "提示信息", MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2);
-				if (Km_BalanceParm.AutoTrans != "1" && myDg2 == DialogResult.OK && Km_BalanceParm.DWT_Trans != "1" && Km_BalanceParm.GD_Trans != "1")
+				DialogResult splitAnswer = MessageBox.Show("直传秤不应按供应商分文件，是否强制分文件？", "提示信息", MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2);
+				if (Km_BalanceParm.AutoTrans != "1" && splitAnswer == DialogResult.OK && Km_BalanceParm.DWT_Trans != "1" && Km_BalanceParm.GD_Trans != "1")
 				{
 					string pre_Sup = "";
 					string Sup = "";
@@ -317,12 +317,12 @@ namespace km_balance_c.Km_Balance_All
 				else
 				{
 					scontent.AppendLine("[MT_STAND_FIRE,PLU,WRITE,0,0,0,0,,]");
-					foreach (DataRow item in dr)
+					foreach (DataRow item in rows)
 					{
 						scontent.AppendLine(this.ItemtoStr(item, b_component));
 					}
 					scontent.AppendLine("[MT_STAND_FIRE,Extra Text,WRITE,0,0,0,0,,]");
-					foreach (DataRow item in dr)
+					foreach (DataRow item in rows)
 					{
 						scontent.AppendLine(this.ComponenttoStr(item, b_component));
 					}
@@ -332,12 +332,12 @@ namespace km_balance_c.Km_Balance_All
 			else
 			{
 				scontent.AppendLine("[MT_STAND_FIRE,PLU,WRITE,0,0,0,0,,]");
-				foreach (DataRow item in dr)
+				foreach (DataRow item in rows)
 				{
 					scontent.AppendLine(this.ItemtoStr(item, b_component));
 				}
 				scontent.AppendLine("[MT_STAND_FIRE,Extra Text,WRITE,0,0,0,0,,]");
-				foreach (DataRow item in dr)
+				foreach (DataRow item in rows)
 				{
 					scontent.AppendLine(this.ComponenttoStr(item, b_component));
 				}

@@ -51,15 +51,15 @@ namespace km_balance_c.Km_Balance_All
                 sw.Close();
             }
             Km_IniFile fileReader = new Km_IniFile(DefaultIpFile);
-            List<IPModle> acsListMode = new List<IPModle>();
+            List<IPModle> ipList = new List<IPModle>();
 
 
             // A missing THREADNUM reads as "0", so the loop runs zero times and an empty list is
             // returned.
-            int ibalapce = Km_ConverHelper.ToInt(fileReader.ReadString("CONFIG", "THREADNUM", "0"));
+            int scaleCount = Km_ConverHelper.ToInt(fileReader.ReadString("CONFIG", "THREADNUM", "0"));
             // Cuts at "*", leaving "0801:碧彩(BCII)".
             string balance_Type = BalanceType.Substring(0, BalanceType.IndexOf("*"));
-            for (int i = 1; i <= ibalapce; i++)
+            for (int i = 1; i <= scaleCount; i++)
             {
                 string sIp = fileReader.ReadString(i.ToString(), "IP", "");
                 if (sIp == "") continue;
@@ -71,12 +71,12 @@ namespace km_balance_c.Km_Balance_All
                 fm.BalanceType = balance_Type;
 
                 this.GetIPMemo(fm);
-                acsListMode.Add(fm);
+                ipList.Add(fm);
 
 
             }
 
-            return acsListMode;
+            return ipList;
         }
 
         /// <summary>
@@ -92,16 +92,16 @@ namespace km_balance_c.Km_Balance_All
                 return;
             }
 
-             Km_IniFile fileReader = new Km_IniFile(DefaultIpFile);
+             Km_IniFile iniFile = new Km_IniFile(DefaultIpFile);
 
-            fileReader.WriteString("CONFIG", "THREADNUM", ipLIst.Count.ToString());
+            iniFile.WriteString("CONFIG", "THREADNUM", ipLIst.Count.ToString());
             for (int i = 0; i < ipLIst.Count; i++)
             {
                 // Pads the scale number to two digits, e.g. "1" becomes "01", matching the default
                 // file.
-                fileReader.WriteString((i + 1).ToString(), "秤号", ipLIst[i].BalanceName.PadLeft(2,'0'));
-                fileReader.WriteString((i + 1).ToString(), "是否传输", ipLIst[i].IsChoose);
-                fileReader.WriteString((i + 1).ToString(), "IP", ipLIst[i].IPAddress);
+                iniFile.WriteString((i + 1).ToString(), "秤号", ipLIst[i].BalanceName.PadLeft(2,'0'));
+                iniFile.WriteString((i + 1).ToString(), "是否传输", ipLIst[i].IsChoose);
+                iniFile.WriteString((i + 1).ToString(), "IP", ipLIst[i].IPAddress);
 
                 this.SetIPMemo(ipLIst[i]);
             }
@@ -208,8 +208,8 @@ namespace km_balance_c.Km_Balance_All
                 }
                 this.Balance_Exp(dt_filter, null);
                 RunExeByProcess(Km_BalanceParm.FileDir + "\\SxCOM\\RemoveBOM.bat", "", "", true, false);
-                ConvertData ms = new ConvertData();
-                if (ms.Convert(Km_BalanceParm.FileDir + "\\SxCOM", "plu_utf.txt", "PLST", "plstcsv.if") != 0)
+                ConvertData converter = new ConvertData();
+                if (converter.Convert(Km_BalanceParm.FileDir + "\\SxCOM", "plu_utf.txt", "PLST", "plstcsv.if") != 0)
                 {
                     Messages = ls_ips[i].IPAddress + "转换传秤文件失败，请检查配置文件是否齐全！";
                     this.ErrCollention(Messages);
@@ -239,8 +239,8 @@ namespace km_balance_c.Km_Balance_All
             if (Km_BalanceParm.FileBySup == "1")
             {
 
-                DialogResult myDg = MessageBox.Show("直传秤不应按供应商分文件，是否强制分文件？", "提示信息", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2);
-                if (Km_BalanceParm.AutoTrans != "1" && myDg == DialogResult.OK && Km_BalanceParm.DWT_Trans != "1" && Km_BalanceParm.GD_Trans != "1")
+                DialogResult splitAnswer = MessageBox.Show("直传秤不应按供应商分文件，是否强制分文件？", "提示信息", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2);
+                if (Km_BalanceParm.AutoTrans != "1" && splitAnswer == DialogResult.OK && Km_BalanceParm.DWT_Trans != "1" && Km_BalanceParm.GD_Trans != "1")
                 {
                     string pre_Sup = "";
                     string Sup = "";

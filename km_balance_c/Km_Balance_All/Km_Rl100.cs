@@ -73,7 +73,7 @@ namespace km_balance_c.Km_Balance_All
                     // section numbers.
                     if (ip != "")
                     {
-                        IPModle method = new IPModle
+                        IPModle scale = new IPModle
                         {
                             IPAddress = ip,
                             Port = ni.ReadStringByFile(DefaultIpFile, i.ToString(), "PORT", i.ToString()),
@@ -85,15 +85,15 @@ namespace km_balance_c.Km_Balance_All
                         // counts as chosen.
                         if (ni.ReadStringByFile(_ipAddressFile, i.ToString(), "NAME", "1") == "1")
                         {
-                            method.IsChoose = "1";
+                            scale.IsChoose = "1";
                         }
                         else
                         {
-                            method.IsChoose = "0";
+                            scale.IsChoose = "0";
                         }
 
-                        this.GetIPMemo(method);
-                        tlist.Add(method);
+                        this.GetIPMemo(scale);
+                        tlist.Add(scale);
                     }
                 }
             }
@@ -102,13 +102,13 @@ namespace km_balance_c.Km_Balance_All
         public override void SetIpToIniFile(List<IPModle> ipLIst)
         {
             string _ipAddressFile = Km_BalanceParm.FileDir + "\\address_all0102.ini";
-            string _ipAddressFile2 = Km_BalanceParm.FileDir + "\\scaleaddress0102.ini";
+            string _scaleAddressFile = Km_BalanceParm.FileDir + "\\scaleaddress0102.ini";
             // A null or empty list deletes both address files and leaves the Transscale files
             // untouched.
             if (ipLIst == null || ipLIst.Count == 0)
             {
                 File.Delete(_ipAddressFile);
-                File.Delete(_ipAddressFile2);
+                File.Delete(_scaleAddressFile);
                 return;
             }
             StringBuilder plus = new StringBuilder();
@@ -117,37 +117,37 @@ namespace km_balance_c.Km_Balance_All
             ni.WriteString("CONFIG", "THREADNUM", ipLIst.Count.ToString());
             for (int i = 0; i < ipLIst.Count; i++)
             {
-                IPModle method = ipLIst[i];
-                ni.WriteString((i + 1).ToString(), "IP", method.IPAddress);
-                ni.WriteString((i + 1).ToString(), "PORT", method.Port);
-                ni.WriteString((i + 1).ToString(), "NAME", method.IsChoose);
-                ni.WriteString((i + 1).ToString(), "MEMO", method.Memo);
-                SetIPMemo(method);
+                IPModle scale = ipLIst[i];
+                ni.WriteString((i + 1).ToString(), "IP", scale.IPAddress);
+                ni.WriteString((i + 1).ToString(), "PORT", scale.Port);
+                ni.WriteString((i + 1).ToString(), "NAME", scale.IsChoose);
+                ni.WriteString((i + 1).ToString(), "MEMO", scale.Memo);
+                SetIPMemo(scale);
 
                 // Only chosen scales get a line, using their section number. With scales 1 and 3
                 // chosen, the file holds "1:..." and "3:...".
-                if (method.IsChoose == "1")
+                if (scale.IsChoose == "1")
                 {
                     plus.Append((i + 1).ToString() + ":" + Km_BalanceParm.PLUFileName);
                     plus.Append("\r\n");
                 }
             }
             //因Tansfer要固定字符，另设文件名,因插入了IP数量和名称变更太多，用另外文件处理
-            File.Copy(_ipAddressFile, _ipAddressFile2, true);
+            File.Copy(_ipAddressFile, _scaleAddressFile, true);
             // This refreshes the fixed-name copies that the transfer library reads.
-            if (File.Exists(_ipAddressFile2))
+            if (File.Exists(_scaleAddressFile))
             {
-                File.Copy(_ipAddressFile2, Km_BalanceParm.FileDir + "\\scaleaddress.ini", true);
+                File.Copy(_scaleAddressFile, Km_BalanceParm.FileDir + "\\scaleaddress.ini", true);
             }
             if (File.Exists(_ipAddressFile))
             {
                 File.Copy(_ipAddressFile, Km_BalanceParm.FileDir + "\\address_all.ini", true);
             }
-            FileStream fs5 = new FileStream(Km_BalanceParm.FileDir + "\\Transscale0102.ini", FileMode.Create, FileAccess.ReadWrite);
-            StreamWriter tsw5 = new StreamWriter(fs5);
-            tsw5.Write(plus.ToString());
-            tsw5.Flush();
-            tsw5.Close();
+            FileStream fs = new FileStream(Km_BalanceParm.FileDir + "\\Transscale0102.ini", FileMode.Create, FileAccess.ReadWrite);
+            StreamWriter sw = new StreamWriter(fs);
+            sw.Write(plus.ToString());
+            sw.Flush();
+            sw.Close();
             // Transscale.ini is overwritten here only if it already exists.
             if (File.Exists(Km_BalanceParm.FileDir + "\\Transscale.ini"))
             {
@@ -172,81 +172,81 @@ namespace km_balance_c.Km_Balance_All
         {
             Km_IniFile kif = new Km_IniFile(Km_BalanceParm.IniFileName);
             string tld_balancebyitemcls = kif.ReadString("app_env", "tld_balancebyitemcls", "0");
-            DataTable dt1 = new DataTable();
-            dt1 = dt.Clone();
-            string i106 = "";
+            DataTable dt_filter = new DataTable();
+            dt_filter = dt.Clone();
+            string addrHeader = "";
             StringBuilder plus = new StringBuilder();
             StringBuilder addr = new StringBuilder();
             // Unchosen scales of this type are included so that all of them are saved first. They
             // are skipped inside the loop.
-            List<IPModle> ipLIst = Km_BalanceParm.ListIPAddress.Where(p => p.BalanceType == "0102:托利多RL00").ToList();
+            List<IPModle> ipList = Km_BalanceParm.ListIPAddress.Where(p => p.BalanceType == "0102:托利多RL00").ToList();
             //传秤前先保存IP信息
-            if (ipLIst != null && ipLIst.Count > 0)
+            if (ipList != null && ipList.Count > 0)
             {
-                SetIpToIniFile(ipLIst);
+                SetIpToIniFile(ipList);
             }
             List<IPModle> suclist = new List<IPModle>();
             // With no scales of this type the loop does nothing, suclist stays empty and no
             // transfer is made, yet a result with status 1 is still reported below.
-            for (int k1 = 0; k1 < ipLIst.Count; k1++)
+            for (int i = 0; i < ipList.Count; i++)
             {
-                if (ipLIst[k1].IsChoose != "1")
+                if (ipList[i].IsChoose != "1")
                 {
                     continue;
                 }
                 BalanceResult = new RespBalanceResult();
-                BalanceResult.Ip = ipLIst[k1].IPAddress;
-                BalanceResult.Port = ipLIst[k1].Port;
+                BalanceResult.Ip = ipList[i].IPAddress;
+                BalanceResult.Port = ipList[i].Port;
                 BalanceResult.ItemCount = dt.Rows.Count.ToString();
 
                 // An unreachable scale gets its own result with status -1 and is left out of
                 // address_all.ini and Transscale.ini.
-                if (!this.PingIp(ipLIst[k1].IPAddress))
+                if (!this.PingIp(ipList[i].IPAddress))
                 {
-                    Messages = "连接秤" + ipLIst[k1].IPAddress + "失败!";
+                    Messages = "连接秤" + ipList[i].IPAddress + "失败!";
                     this.ErrCollention(Messages);
                     BalanceResult.Message = Messages;
                     BalanceResult.Status = -1;
                     ListBalanceResult(BalanceResult);
                     continue;
                 }
-                suclist.Add(ipLIst[k1]);
+                suclist.Add(ipList[i]);
                 m = "";
                 plufile = "";
                 // In per-item-class mode each scale gets only its own filtered rows whose
                 // auto_flag is "1". These are written to a separate file per scale.
                 if (tld_balancebyitemcls == "1")
                 {
-                    var rows = this.GetFilterRows(dt, ipLIst[k1]);
-                    dt1.Clear();
+                    var rows = this.GetFilterRows(dt, ipList[i]);
+                    dt_filter.Clear();
                     foreach (DataRow row in rows)
                     {
                         if (row["auto_flag"].ToString() == "1")
                         {
-                            dt1.ImportRow(row);
+                            dt_filter.ImportRow(row);
                         }
                     }
                     // m is the scale's 1-based list position, so the second listed scale's
                     // products go to c:\output2.txt.
-                    m = (k1 + 1).ToString();
-                    this.Balance_Exp(dt1);
-                    if (i106 == "")
+                    m = (i + 1).ToString();
+                    this.Balance_Exp(dt_filter);
+                    if (addrHeader == "")
                     {
-                        i106 = "[CONFIG]\r\nTHREADNUM=" + ipLIst.Count.ToString() + "\r\n\r\n";
-                        addr.Append(i106);
+                        addrHeader = "[CONFIG]\r\nTHREADNUM=" + ipList.Count.ToString() + "\r\n\r\n";
+                        addr.Append(addrHeader);
                     }
-                    addr.Append("\r\n[" + (k1 + 1).ToString() + "]\r\nIP=" +
-                       ipLIst[k1].IPAddress + "\r\nPORT=" + ipLIst[k1].Port + "\r\nNAME=" + ipLIst[k1].IsChoose + "\r\n");
+                    addr.Append("\r\n[" + (i + 1).ToString() + "]\r\nIP=" +
+                       ipList[i].IPAddress + "\r\nPORT=" + ipList[i].Port + "\r\nNAME=" + ipList[i].IsChoose + "\r\n");
 
                     // plufile stays empty when the user forced the split by supplier, which writes
                     // one file per supplier, so the line points to PLUFileName instead.
                     if (plufile != "")
                     {
-                        plus.Append((k1 + 1).ToString() + ":" + plufile + "\r\n");
+                        plus.Append((i + 1).ToString() + ":" + plufile + "\r\n");
                     }
                     else
                     {
-                        plus.Append((k1 + 1).ToString() + ":" + Km_BalanceParm.PLUFileName + "\r\n");
+                        plus.Append((i + 1).ToString() + ":" + Km_BalanceParm.PLUFileName + "\r\n");
                     }
                 }
                 else
@@ -254,15 +254,15 @@ namespace km_balance_c.Km_Balance_All
                     // Every reachable scale shares the same product file, which is rewritten with
                     // identical content on each pass.
                     this.Balance_Exp(dt);
-                    if (i106 == "")
+                    if (addrHeader == "")
                     {
-                        i106 = "[CONFIG]\r\nTHREADNUM=" + ipLIst.Count.ToString() + "\r\n\r\n";
-                        addr.Append(i106);
+                        addrHeader = "[CONFIG]\r\nTHREADNUM=" + ipList.Count.ToString() + "\r\n\r\n";
+                        addr.Append(addrHeader);
                     }
-                    addr.Append("\r\n[" + (k1 + 1).ToString() + "]\r\nIP=" +
-                        ipLIst[k1].IPAddress + "\r\nPORT=" + ipLIst[k1].Port + "\r\nNAME=" + ipLIst[k1].IsChoose + "\r\n");
+                    addr.Append("\r\n[" + (i + 1).ToString() + "]\r\nIP=" +
+                        ipList[i].IPAddress + "\r\nPORT=" + ipList[i].Port + "\r\nNAME=" + ipList[i].IsChoose + "\r\n");
 
-                    plus.Append((k1 + 1).ToString() + ":" + Km_BalanceParm.PLUFileName + "\r\n");
+                    plus.Append((i + 1).ToString() + ":" + Km_BalanceParm.PLUFileName + "\r\n");
                 }
             }
             m = "";
@@ -293,38 +293,38 @@ namespace km_balance_c.Km_Balance_All
             StringBuilder file_cont = new StringBuilder();
             if (Km_BalanceParm.FileBySup == "1")
             {
-                DialogResult setfile = MessageBox.Show("直传秤不应按供应商分文件，是否强制分文件？", "提示信息",
+                DialogResult splitAnswer = MessageBox.Show("直传秤不应按供应商分文件，是否强制分文件？", "提示信息",
                 MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2);
                 // The file is split by supplier only if the user presses OK and none of AutoTrans,
                 // DWT_Trans or GD_Trans is "1". Any other case falls back to one file with both
                 // section headers.
-                if (Km_BalanceParm.AutoTrans != "1" && setfile == DialogResult.OK && Km_BalanceParm.DWT_Trans != "1" && Km_BalanceParm.GD_Trans != "1")
+                if (Km_BalanceParm.AutoTrans != "1" && splitAnswer == DialogResult.OK && Km_BalanceParm.DWT_Trans != "1" && Km_BalanceParm.GD_Trans != "1")
                 {
-                    string Orgi = "";
+                    string pre_sup = "";
                     string thissup = "";
-                    string file_order = "";
+                    string sup_file = "";
                     string PluFile = Km_BalanceParm.PLUFileName.Substring(0, Km_BalanceParm.PLUFileName.Length - Path.GetExtension(Km_BalanceParm.PLUFileName).Length);
                     string PluEx = Path.GetExtension(Km_BalanceParm.PLUFileName);
-                    int xx = 1;
+                    int file_count = 1;
 
                     // Sorting by sup_no keeps each supplier's rows together, so a change of sup_no
                     // marks a file boundary.
                     foreach (DataRow item in dt.Select("1=1", "sup_no, item_subno"))
                     {
                         thissup = item["sup_no"].ToString();
-                        if (thissup != Orgi && file_cont.Length != 0)
+                        if (thissup != pre_sup && file_cont.Length != 0)
                         {
-                            file_order = PluFile + Orgi + PluEx;
-                            Km_Balance_Class.Writefile(file_order, file_cont.ToString(), null);
+                            sup_file = PluFile + pre_sup + PluEx;
+                            Km_Balance_Class.Writefile(sup_file, file_cont.ToString(), null);
                             file_cont = new StringBuilder();
-                            xx++;
+                            file_count++;
                         }
-                        Orgi = thissup;
+                        pre_sup = thissup;
                         file_cont.AppendLine(this.ItemtoStr(item));
                     }
-                    file_order = PluFile + Orgi + PluEx;
-                    Km_Balance_Class.Writefile(file_order, file_cont.ToString(), null);
-                    this.Messages = "已经成功导出商品文件到" + PluFile + "[" + xx.ToString() + "个供应商]" + PluEx + "文件";
+                    sup_file = PluFile + pre_sup + PluEx;
+                    Km_Balance_Class.Writefile(sup_file, file_cont.ToString(), null);
+                    this.Messages = "已经成功导出商品文件到" + PluFile + "[" + file_count.ToString() + "个供应商]" + PluEx + "文件";
                     this.ErrCollention(Messages);
                 }
                 else
@@ -489,7 +489,7 @@ namespace km_balance_c.Km_Balance_All
         /// </summary>
         public string ComponenttoStr(DataRow item)
         {
-            StringBuilder tmp = new StringBuilder();
+            StringBuilder extra_text = new StringBuilder();
             StringBuilder addinfo = new StringBuilder();
             // The column check lets tables without item_component pass through.
             if (item.Table.Columns.Contains("item_component"))
@@ -497,17 +497,17 @@ namespace km_balance_c.Km_Balance_All
                 string componet = item["item_component"].ToString();
                 if (!string.IsNullOrWhiteSpace(componet))
                 {
-                    tmp.Append("<p font=1 Index=0 >" + componet);
+                    extra_text.Append("<p font=1 Index=0 >" + componet);
                 }
             }
             if (item.Table.Columns.Contains("other1") && !string.IsNullOrWhiteSpace(item["other1"].ToString()))
             {
-                tmp.Append("<p font=1 Index=1 >" + item["other1"].ToString());
+                extra_text.Append("<p font=1 Index=1 >" + item["other1"].ToString());
             }
-            if (!string.IsNullOrWhiteSpace(tmp.ToString()))
+            if (!string.IsNullOrWhiteSpace(extra_text.ToString()))
             {
                 addinfo.Append(item["id"].ToString() + ",");
-                addinfo.Append(tmp.ToString());
+                addinfo.Append(extra_text.ToString());
             }
             return addinfo.ToString();
         }

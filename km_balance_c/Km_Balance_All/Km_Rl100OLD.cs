@@ -64,7 +64,7 @@ namespace km_balance_c.Km_Balance_All
                 string ip = ni.ReadStringByFile(DefaultIpFile, i.ToString(), "IP", "");
                 if (ip != "")
                 {
-                    IPModle method = new IPModle
+                    IPModle scale = new IPModle
                     {
                         IPAddress = ip,
                         Port = ni.ReadStringByFile(DefaultIpFile, i.ToString(), "PORT", i.ToString()),
@@ -74,15 +74,15 @@ namespace km_balance_c.Km_Balance_All
                     // The NAME key holds the chosen flag. A missing key counts as chosen.
                     if (ni.ReadStringByFile(DefaultIpFile, i.ToString(), "NAME", "1") == "1")
                     {
-                        method.IsChoose = "1";
+                        scale.IsChoose = "1";
                     }
                     else
                     {
-                        method.IsChoose = "0";
+                        scale.IsChoose = "0";
                     }
 
-                    this.GetIPMemo(method);
-                    tlist.Add(method);
+                    this.GetIPMemo(scale);
+                    tlist.Add(scale);
                 }
             }
             return tlist;
@@ -104,11 +104,11 @@ namespace km_balance_c.Km_Balance_All
             ni.WriteString("CONFIG", "THREADNUM", ipLIst.Count.ToString());
             for (int i = 0; i < ipLIst.Count; i++)
             {
-                IPModle method = ipLIst[i];
-                ni.WriteString((i + 1).ToString(), "IP", method.IPAddress);
-                ni.WriteString((i + 1).ToString(), "PORT", method.Port);
-                ni.WriteString((i + 1).ToString(), "NAME", method.IsChoose);
-                this.SetIPMemo(method);
+                IPModle scale = ipLIst[i];
+                ni.WriteString((i + 1).ToString(), "IP", scale.IPAddress);
+                ni.WriteString((i + 1).ToString(), "PORT", scale.Port);
+                ni.WriteString((i + 1).ToString(), "NAME", scale.IsChoose);
+                this.SetIPMemo(scale);
             }
         }
 
@@ -116,13 +116,13 @@ namespace km_balance_c.Km_Balance_All
         {
             Km_IniFile kif = new Km_IniFile(Km_BalanceParm.IniFileName);
             string tld_balancebyitemcls = kif.ReadString("app_env", "tld_balancebyitemcls", "0");
-            DataTable dt1 = new DataTable();
-            dt1 = dt.Clone();
+            DataTable dt_filter = new DataTable();
+            dt_filter = dt.Clone();
 
             // Only chosen scales of this type are used. If there are none, the method returns -1
             // without touching any file.
-            List<IPModle> ipLIst = Km_BalanceParm.ListIPAddress.Where(p => p.IsChoose == "1" && p.BalanceType == "0101:托利多RL00(OLD)").ToList();
-            if (ipLIst == null || ipLIst.Count == 0)
+            List<IPModle> ipList = Km_BalanceParm.ListIPAddress.Where(p => p.IsChoose == "1" && p.BalanceType == "0101:托利多RL00(OLD)").ToList();
+            if (ipList == null || ipList.Count == 0)
             {
                 Messages = "0101托利多RL00(OLD):未选择传秤IP信息!";
                 this.ErrCollention(Messages);
@@ -132,9 +132,9 @@ namespace km_balance_c.Km_Balance_All
             // scale if none can be reached.
             string addr = Km_BalanceParm.FileDir + "\\scaleaddress.ini";
             CommonHelper.DeleteFile(addr);
-            Km_IniFile kfin = new Km_IniFile(addr);
-            kfin.WriteString("CONFIG", "MEDIA", "1");
-            kfin.WriteString("CONFIG", "THREADNUM", "0");
+            Km_IniFile addr_ini = new Km_IniFile(addr);
+            addr_ini.WriteString("CONFIG", "MEDIA", "1");
+            addr_ini.WriteString("CONFIG", "THREADNUM", "0");
             string plu = Km_BalanceParm.FileDir + "\\Transscale.ini";
             CommonHelper.DeleteFile(plu);
             string plus = "";
@@ -142,7 +142,7 @@ namespace km_balance_c.Km_Balance_All
             // scales and the second unreachable, sections 1 and 2 are written and THREADNUM
             // becomes 2.
             int lnk = 1;
-            foreach (var item in ipLIst)
+            foreach (var item in ipList)
             {
                 if (!this.PingIp(item.IPAddress))
                 {
@@ -157,26 +157,26 @@ namespace km_balance_c.Km_Balance_All
                 if (tld_balancebyitemcls == "1")
                 {
                     CommonHelper.DeleteFile(addr);
-                    kfin.WriteString("CONFIG", "MEDIA", "1");
-                    kfin.WriteString("CONFIG", "THREADNUM", "1");
-                    kfin.WriteString("1", "IP", item.IPAddress);
-                    kfin.WriteString("1", "PORT", item.Port);
-                    kfin.WriteString("1", "NAME", item.IsChoose);
+                    addr_ini.WriteString("CONFIG", "MEDIA", "1");
+                    addr_ini.WriteString("CONFIG", "THREADNUM", "1");
+                    addr_ini.WriteString("1", "IP", item.IPAddress);
+                    addr_ini.WriteString("1", "PORT", item.Port);
+                    addr_ini.WriteString("1", "NAME", item.IsChoose);
                     plus = "1" + ":" + Km_BalanceParm.PLUFileName + "\r\n";
                     Km_Balance_Class.Writefile(plu, plus, null);
 
                     var rows = this.GetFilterRows(dt, item);
-                    dt1.Clear();
+                    dt_filter.Clear();
                     foreach (DataRow row in rows)
                     {
                         if (row["auto_flag"].ToString() == "1")
                         {
-                            dt1.ImportRow(row);
+                            dt_filter.ImportRow(row);
                         }
                     }
                     // The shared PLUFileName is overwritten for each scale, so it must be written
                     // before Transfer_Ethernet and not reused after the next pass.
-                    this.Balance_Exp(dt1);
+                    this.Balance_Exp(dt_filter);
                     Transfer_Ethernet(plu);
                     Messages = "秤IP:" + item.IPAddress + "传秤完成";
                     this.ErrCollention(Messages);
@@ -184,9 +184,9 @@ namespace km_balance_c.Km_Balance_All
                 }
                 else
                 {
-                    kfin.WriteString(lnk.ToString(), "IP", item.IPAddress);
-                    kfin.WriteString(lnk.ToString(), "PORT", item.Port);
-                    kfin.WriteString(lnk.ToString(), "NAME", item.IsChoose);
+                    addr_ini.WriteString(lnk.ToString(), "IP", item.IPAddress);
+                    addr_ini.WriteString(lnk.ToString(), "PORT", item.Port);
+                    addr_ini.WriteString(lnk.ToString(), "NAME", item.IsChoose);
                     plus = plus + lnk.ToString() + ":" + Km_BalanceParm.PLUFileName + "\r\n";
                     // Every reachable scale gets the same file, which is rewritten with identical
                     // content each time.
@@ -198,7 +198,7 @@ namespace km_balance_c.Km_Balance_All
             // because only now is the count of reachable scales known.
             if (tld_balancebyitemcls == "0" && lnk > 1)
             {
-                kfin.WriteString("CONFIG", "THREADNUM", (lnk - 1).ToString());
+                addr_ini.WriteString("CONFIG", "THREADNUM", (lnk - 1).ToString());
                 Km_Balance_Class.Writefile(plu, plus, null);
                 Transfer_Ethernet(plu);
                 Thread.Sleep(3000);
@@ -218,37 +218,37 @@ namespace km_balance_c.Km_Balance_All
             StringBuilder file_cont = new StringBuilder();
             if (Km_BalanceParm.FileBySup == "1")
             {
-                DialogResult setfile = MessageBox.Show("直传秤不应按供应商分文件，是否强制分文件？", "提示信息",
+                DialogResult splitAnswer = MessageBox.Show("直传秤不应按供应商分文件，是否强制分文件？", "提示信息",
                 MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2);
-                if (Km_BalanceParm.AutoTrans != "1" && setfile == DialogResult.OK && Km_BalanceParm.DWT_Trans != "1" && Km_BalanceParm.GD_Trans != "1")
+                if (Km_BalanceParm.AutoTrans != "1" && splitAnswer == DialogResult.OK && Km_BalanceParm.DWT_Trans != "1" && Km_BalanceParm.GD_Trans != "1")
                 {
-                    string Orgi = "";
+                    string pre_sup = "";
                     string thissup = "";
-                    string file_order = "";
+                    string sup_file = "";
                     string PluFile = Km_BalanceParm.PLUFileName.Substring(0, Km_BalanceParm.PLUFileName.Length - Path.GetExtension(Km_BalanceParm.PLUFileName).Length);
                     string PluEx = Path.GetExtension(Km_BalanceParm.PLUFileName);
-                    int xx = 1;
+                    int file_count = 1;
 
                     // Sorting by sup_no keeps each supplier's rows together, so a change of sup_no
                     // marks a file boundary.
                     foreach (DataRow item in dt.Select("1=1", "sup_no, item_subno"))
                     {
                         thissup = item["sup_no"].ToString();
-                        if (thissup != Orgi && file_cont.Length != 0)
+                        if (thissup != pre_sup && file_cont.Length != 0)
                         {
-                            file_order = PluFile + Orgi + PluEx;
-                            Km_Balance_Class.Writefile(file_order, file_cont.ToString(), null);
+                            sup_file = PluFile + pre_sup + PluEx;
+                            Km_Balance_Class.Writefile(sup_file, file_cont.ToString(), null);
                             file_cont = new StringBuilder();
-                            xx++;
+                            file_count++;
                         }
-                        Orgi = thissup;
+                        pre_sup = thissup;
                         file_cont.AppendLine(this.ItemtoStr(item));
 
                     }
 
-                    file_order = PluFile + Orgi + PluEx;
-                    Km_Balance_Class.Writefile(file_order, file_cont.ToString(), null);
-                    this.Messages = "已经成功导出商品文件到" + PluFile + "[" + xx.ToString() + "个供应商]" + PluEx + "文件";
+                    sup_file = PluFile + pre_sup + PluEx;
+                    Km_Balance_Class.Writefile(sup_file, file_cont.ToString(), null);
+                    this.Messages = "已经成功导出商品文件到" + PluFile + "[" + file_count.ToString() + "个供应商]" + PluEx + "文件";
                     this.ErrCollention(Messages);
                 }
                 else

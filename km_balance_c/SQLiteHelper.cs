@@ -20,7 +20,7 @@ namespace km_balance_c
         /// Folder that holds backup copies of the item database. It is fixed when the type is first
         /// used, so a later change to Km_BalanceParm.FileDir is not picked up.
         /// </summary>
-        private static readonly string path = Km_BalanceParm.FileDir + @"\disItem";
+        private static readonly string backupDir = Km_BalanceParm.FileDir + @"\disItem";
         /// <summary>
         /// Set after the first cleanup pass, so old backups are pruned at most once per process
         /// run.
@@ -49,19 +49,19 @@ namespace km_balance_c
             }
             else
             {
-                if (!new DirectoryInfo(path).Exists)
+                if (!new DirectoryInfo(backupDir).Exists)
                 {
-                    Directory.CreateDirectory(path);
+                    Directory.CreateDirectory(backupDir);
                 }
                 if (!string.IsNullOrWhiteSpace(backdb))
                 {
                     // Overwrites a backup of the same name, so reusing a backdb name keeps only
                     // the latest copy.
-                    File.Copy(fileName, path + "\\" + backdb, true);
+                    File.Copy(fileName, backupDir + "\\" + backdb, true);
                 }
                 // Pruning happens only on this branch, that is, only when the database already
                 // existed.
-                DeleteFiles(path);
+                DeleteFiles(backupDir);
                 return true;
             }
         }
@@ -128,14 +128,14 @@ namespace km_balance_c
             {
                 return info.FullName;
             }
-            int num = 1;
-            FileInfo info2 = new FileInfo(System.IO.Path.Combine(dir, string.Format("distranitem_{0}_{1}.log", DateTime.Now.ToString("yyyyMMdd"), num)));
-            while (info2.Exists)
+            int index = 1;
+            FileInfo targetInfo = new FileInfo(System.IO.Path.Combine(dir, string.Format("distranitem_{0}_{1}.log", DateTime.Now.ToString("yyyyMMdd"), index)));
+            while (targetInfo.Exists)
             {
-                num++;
-                info2 = new FileInfo(System.IO.Path.Combine(dir, string.Format("distranitem_{0}_{1}.log", DateTime.Now.ToString("yyyyMMdd"), num)));
+                index++;
+                targetInfo = new FileInfo(System.IO.Path.Combine(dir, string.Format("distranitem_{0}_{1}.log", DateTime.Now.ToString("yyyyMMdd"), index)));
             }
-            info.MoveTo(info2.FullName);
+            info.MoveTo(targetInfo.FullName);
             return path;
         }
 
@@ -312,55 +312,55 @@ namespace km_balance_c
             // become varchar(100).
             try
             {
-                List<string> list = new List<string>(); ;
+                List<string> columnDefs = new List<string>(); ;
 
-                foreach (DataColumn item in dt.Columns)
+                foreach (DataColumn column in dt.Columns)
                 {
-                    string clType = "";
-                    string cl = item.ColumnName;
-                    switch (item.DataType.Name)
+                    string columnType = "";
+                    string columnName = column.ColumnName;
+                    switch (column.DataType.Name)
                     {
                         case "Boolean":
-                            clType = "bool";
+                            columnType = "bool";
                             break;
 
                         case "Double":
                         case "Decimal":
                         case "Float":
                         case "Single":
-                            clType = "numeric(14,2)";
+                            columnType = "numeric(14,2)";
                             break;
 
                         case "Int16":
                         case "Int32":
                         case "Int64":
                         case "Int":
-                            clType = "int";
+                            columnType = "int";
                             break;
 
                         case "Date":
                         case "DateTime":
-                            clType = "DateTime";
+                            columnType = "DateTime";
                             break;
 
                         case "String":
                             // MaxLength is -1 when no limit is set. Both -1 and anything over 100
                             // clamp to 100, so 50 gives varchar(50) and 255 gives varchar(100).
-                            int len = (item.MaxLength > 100 || item.MaxLength < 0) ? 100 : item.MaxLength;
-                            clType = "varchar(" + len.ToString() + ")";
+                            int len = (column.MaxLength > 100 || column.MaxLength < 0) ? 100 : column.MaxLength;
+                            columnType = "varchar(" + len.ToString() + ")";
                             break;
 
                         default:
-                            clType = "varchar(100)";
+                            columnType = "varchar(100)";
                             break;
                     }                   
-                    list.Add(string.Format("{0} {1}", cl, clType));
+                    columnDefs.Add(string.Format("{0} {1}", columnName, columnType));
                 }
 
-                string dbName = string.Join(",", list);
+                string columnList = string.Join(",", columnDefs);
                 // Plain CREATE TABLE, so an existing table of that name makes this fail, and the
                 // error is returned in msg with false.
-                string sql = string.Format("CREATE TABLE {0} ({1})", tableName, dbName);
+                string sql = string.Format("CREATE TABLE {0} ({1})", tableName, columnList);
                 using (SQLiteConnection connection = new SQLiteConnection("data source=" + dbPath))
                 {
                     if (connection.State != ConnectionState.Open)
@@ -408,8 +408,8 @@ namespace km_balance_c
                     {
                         connection.Open();
                     }
-                    StringBuilder str = new StringBuilder();
-                    int loop = 0;
+                    StringBuilder valueRows = new StringBuilder();
+                    int rowCount = 0;
                     // Brackets let column names that are keywords or contain spaces still parse.
                     string sqlCols = string.Join(",", dt.Columns.Cast<DataColumn>().Select(column => "[" + column.ColumnName + "]").ToArray());
                     foreach (DataRow row in dt.Rows)
@@ -418,23 +418,23 @@ namespace km_balance_c
                         // O'Brien is written as 'O''Brien'. DBNull.ToString() is empty, so a null cell
                         // is stored as '' rather than NULL.
                         string val = string.Join(",", dt.Columns.Cast<DataColumn>().Select(column => "'" + row[column].ToString().Replace("'", "''") + "'").ToArray());
-                        str.Append("(" + val + "),");
-                        loop++;
+                        valueRows.Append("(" + val + "),");
+                        rowCount++;
                         // Rows go in batches of 2000 per INSERT. With 4500 rows, two full statements
                         // run here and the last 500 run below. Each batch commits on its own, so if a
                         // later batch fails, earlier ones stay in the table.
-                        if (loop % 2000 == 0)
+                        if (rowCount % 2000 == 0)
                         {
-                            sql = "INSERT INTO " + tableName + " (" + sqlCols + ") VALUES " + str.ToString().TrimEnd(',') + ";\n";
+                            sql = "INSERT INTO " + tableName + " (" + sqlCols + ") VALUES " + valueRows.ToString().TrimEnd(',') + ";\n";
                             cmd.CommandText = sql;
                             cmd.ExecuteNonQuery();
-                            str.Clear();
+                            valueRows.Clear();
                         }
                     }
                     // Writes the final partial batch. An empty DataTable runs no statement at all.
-                    if (str.Length > 0)
+                    if (valueRows.Length > 0)
                     {
-                        sql = "INSERT INTO " + tableName + " (" + sqlCols + ") VALUES " + str.ToString().TrimEnd(',') + ";\n";
+                        sql = "INSERT INTO " + tableName + " (" + sqlCols + ") VALUES " + valueRows.ToString().TrimEnd(',') + ";\n";
                         cmd.CommandText = sql;
                         cmd.ExecuteNonQuery();
                     }
@@ -472,15 +472,15 @@ namespace km_balance_c
                         connection.Open();
                     }
                     string where = "";
-                    int loop = 0;
+                    int rowCount = 0;
                     foreach (DataRow row in dt.Rows)
                     {
                         // dt must have an item_no column. Keys are quoted and batched 2000 per IN
                         // list, the same way AddData batches rows.
                         string val = "'" + row["item_no"].ToString().Replace("'", "''") + "'";
                         where += val + ",";
-                        loop++;
-                        if (loop % 2000 == 0)
+                        rowCount++;
+                        if (rowCount % 2000 == 0)
                         {
                             sql = "delete from " + tableName + " where item_no in (" + where.TrimEnd(',') + ");\n";
                             cmd.CommandText = sql;

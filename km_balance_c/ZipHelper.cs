@@ -53,7 +53,7 @@ namespace km_balance_c
                                         string zipFilePath,
                                         string comment = null,
                                         string password = null,
-                                        int compressionLevel = (int)(6),
+                                        int compressionLevel = 6,
                                         bool blnCreate = true
                                         )
         {
@@ -72,7 +72,7 @@ namespace km_balance_c
 
                 Dictionary<string, string> fileSystementities = PrepareFileSystementities(sourceList);
 
-                using (ZipOutputStream stream = new ZipOutputStream(blnCreate ? (Stream)File.Create(zipFilePath) : File.Open(zipFilePath, FileMode.Create)))
+                using (ZipOutputStream stream = new ZipOutputStream(blnCreate ? File.Create(zipFilePath) : File.Open(zipFilePath, FileMode.Create)))
                 {
                     // With a null password the entries are written without encryption.
                     stream.Password = password;
@@ -107,8 +107,8 @@ namespace km_balance_c
                         }
                         else
                         {
-                            ZipEntry entry4 = new ZipEntry(fileSystementities[path] + "/");
-                            stream.PutNextEntry(entry4);
+                            ZipEntry dirEntry = new ZipEntry(fileSystementities[path] + "/");
+                            stream.PutNextEntry(dirEntry);
                         }
                     }
                     stream.Flush();
@@ -208,17 +208,17 @@ namespace km_balance_c
                             if ((sFileName != string.Empty) && (sFileName.Trim().Length != 0))
                             {
                                 FileInfo info = new FileInfo(Path.Combine(destinationDirectory, nextEntry.Name));
-                                using (FileStream stream2 = info.Create())
+                                using (FileStream fileStream = info.Create())
                                 {
                                     int readCount = 0;
                                     byte[] buffer = new byte[BufferSize];
                                     do
                                     {
                                         readCount = stream.Read(buffer, 0, BufferSize);
-                                        stream2.Write(buffer, 0, readCount);
+                                        fileStream.Write(buffer, 0, readCount);
                                     } while (readCount == BufferSize);
-                                    stream2.Flush();
-                                    stream2.Close();
+                                    fileStream.Flush();
+                                    fileStream.Close();
                                 }
                                 // Set after the stream is closed so the final writes do not
                                 // overwrite the timestamp restored from the archive.
@@ -304,14 +304,14 @@ namespace km_balance_c
             if (Directory.Exists(source))
             {
                 string[] directories = Directory.GetDirectories(source, "*.*", SearchOption.AllDirectories);
-                foreach (string str2 in directories)
+                foreach (string directory in directories)
                 {
-                    dictionary.Add(str2, str2.Replace(topDirectory, ""));
+                    dictionary.Add(directory, directory.Replace(topDirectory, ""));
                 }
                 string[] files = Directory.GetFiles(source, "*.*", SearchOption.AllDirectories);
-                foreach (string str3 in files)
+                foreach (string file in files)
                 {
-                    dictionary.Add(str3, str3.Replace(topDirectory, ""));
+                    dictionary.Add(file, file.Replace(topDirectory, ""));
                 }
             }
             return dictionary;
@@ -331,24 +331,24 @@ namespace km_balance_c
             {
                 Directory.CreateDirectory(UnPath);
             }
-            string Command = "";
+            string arguments = "";
             // Picks switches from the password and overwrite flags. -o+ overwrites existing files,
             // -o- skips them, and -y answers yes to prompts.
             if (!string.IsNullOrEmpty(PassWord) & IsCover)
             {
-                Command = string.Format(" x \"-p{0}\" -o+ \"{1}\" \"{2}\" -y", QuoteSafe(PassWord), QuoteSafe(rarPathName), QuoteSafe(UnPath));
+                arguments = string.Format(" x \"-p{0}\" -o+ \"{1}\" \"{2}\" -y", QuoteSafe(PassWord), QuoteSafe(rarPathName), QuoteSafe(UnPath));
             }
             else if (!string.IsNullOrEmpty(PassWord) && !IsCover)
             {
-                Command = string.Format(" x \"-p{0}\" -o- \"{1}\" \"{2}\" -y", QuoteSafe(PassWord), QuoteSafe(rarPathName), QuoteSafe(UnPath));
+                arguments = string.Format(" x \"-p{0}\" -o- \"{1}\" \"{2}\" -y", QuoteSafe(PassWord), QuoteSafe(rarPathName), QuoteSafe(UnPath));
             }
             else if (IsCover)
             {
-                Command = string.Format(" x -t -ibck -o+ -y \"{0}\" \"{1}\" ", QuoteSafe(rarPathName), QuoteSafe(UnPath));
+                arguments = string.Format(" x -t -ibck -o+ -y \"{0}\" \"{1}\" ", QuoteSafe(rarPathName), QuoteSafe(UnPath));
             }
             else
             {
-                Command = string.Format(" x -o- \"{0}\" \"{1}\" -y", QuoteSafe(rarPathName), QuoteSafe(UnPath));
+                arguments = string.Format(" x -o- \"{0}\" \"{1}\" -y", QuoteSafe(rarPathName), QuoteSafe(UnPath));
             }
 
             Process process = new Process();
@@ -356,7 +356,7 @@ namespace km_balance_c
             {
                 ProcessStartInfo start = new ProcessStartInfo();
                 start.FileName = "Winrar.exe";
-                start.Arguments = Command;
+                start.Arguments = arguments;
                 start.WindowStyle = ProcessWindowStyle.Hidden;
                 process.StartInfo = start;
                 process.Start();
@@ -433,8 +433,8 @@ namespace km_balance_c
                 int ret = Unzip(sourceFile, dcomFile + @"\");
                 if (ret == 0)
                 {
-                    DirectoryInfo dirs = new DirectoryInfo(dcomFile);
-                    foreach (FileInfo file in dirs.GetFiles("*", SearchOption.AllDirectories))
+                    DirectoryInfo unpackDir = new DirectoryInfo(dcomFile);
+                    foreach (FileInfo file in unpackDir.GetFiles("*", SearchOption.AllDirectories))
                     {
                         string fileName = file.Name;
                         string copyfiles = upFile + @"\" + fileName;
@@ -462,7 +462,7 @@ namespace km_balance_c
                                 dir.Create();
                             }
                         }
-                        bool isExist = true;
+                        bool canCopy = true;
                         // SharpZipLib and Newtonsoft.Json are copied only when upFile lacks them.
                         // Every other file is always replaced.
                         if (!File.Exists(copyfiles) || (!(fileName.ToUpper() == "ICSharpCode.SharpZipLib.dll".ToUpper()) && !(fileName.ToUpper() == "Newtonsoft.Json.dll".ToUpper())))
@@ -473,9 +473,9 @@ namespace km_balance_c
                                 // place. If the move fails, that file is left unchanged, the
                                 // result becomes false, and the remaining files are still
                                 // processed.
-                                isExist = MoveFileEx(copyfiles, backfiles, MoveFileFlags.MOVEFILE_REPLACE_EXISTING);
+                                canCopy = MoveFileEx(copyfiles, backfiles, MoveFileFlags.MOVEFILE_REPLACE_EXISTING);
                             }
-                            if (isExist)
+                            if (canCopy)
                             {
                                 File.Copy(sourcfiles, copyfiles, true);
                             }

@@ -22,12 +22,12 @@ namespace km_balance_c.Helper
         public static Dictionary<string, Object> GetRequetParamByMd5()
         {
             string random = DateTime.Now.ToString("yyyyMMddHHmmssfff");
-            string obj = key + ClientId + random + Km_BalanceParm.merchanId;
+            string signSource = key + ClientId + random + Km_BalanceParm.merchanId;
             try
             {
                 MD5 md5 = new MD5CryptoServiceProvider();
-                byte[] t_byte = Encoding.UTF8.GetBytes(obj);
-                string signature = BitConverter.ToString(md5.ComputeHash(t_byte));
+                byte[] signBytes = Encoding.UTF8.GetBytes(signSource);
+                string signature = BitConverter.ToString(md5.ComputeHash(signBytes));
                 signature = signature.Replace("-", "").ToUpper();//大写
                 return new Dictionary<string, Object>()
                 {

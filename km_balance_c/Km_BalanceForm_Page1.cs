@@ -231,10 +231,10 @@ namespace km_balance_c
         private void btn_all_Click(object sender, EventArgs e)
         {
             dgv_item.EndEdit();
-            string flag = dtItem.Rows.Cast<DataRow>().All(dr => dr["auto_flag"].ToString() == "1") ? "0" : "1";
+            string autoFlag = dtItem.Rows.Cast<DataRow>().All(dr => dr["auto_flag"].ToString() == "1") ? "0" : "1";
             foreach (DataRow dr in dtItem.Rows)
             {
-                dr["auto_flag"] = flag;
+                dr["auto_flag"] = autoFlag;
             }
         }
 

@@ -63,7 +63,7 @@ namespace km_balance_c
             {
                 string ip = ini.ReadString(i.ToString(), "IP", "");
                 if (ip == "") continue;
-                IPModle mode = new IPModle
+                IPModle scale = new IPModle
                 {
                     IPAddress = ip,
                     Port = ini.ReadString(i.ToString(), "PORT", ""),
@@ -72,8 +72,8 @@ namespace km_balance_c
                     Memo = ini.ReadString(i.ToString(), "MEMO", ""),
                     BalanceType = TypeName
                 };
-                GetIPMemo(mode);
-                list.Add(mode);
+                GetIPMemo(scale);
+                list.Add(scale);
             }
             return list;
         }
@@ -188,8 +188,8 @@ namespace km_balance_c
         private static bool Match(DataRow dr, string column, string value, bool prefix)
         {
             if (string.IsNullOrWhiteSpace(value) || !dr.Table.Columns.Contains(column)) return true;
-            string text = dr[column].ToString().Trim();
-            return value.Split(',').Any(v => v.Trim() != "" && (prefix ? text.StartsWith(v.Trim()) : text == v.Trim()));
+            string cell = dr[column].ToString().Trim();
+            return value.Split(',').Any(v => v.Trim() != "" && (prefix ? cell.StartsWith(v.Trim()) : cell == v.Trim()));
         }
         #endregion
 

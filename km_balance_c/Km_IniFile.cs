@@ -93,14 +93,14 @@ namespace km_balance_c
             start = end = -1;
             for (int i = 0; i < lines.Count; i++)
             {
-                string text = lines[i].Trim();
-                if (text.StartsWith("[") && text.EndsWith("]"))
+                string line = lines[i].Trim();
+                if (line.StartsWith("[") && line.EndsWith("]"))
                 {
                     if (start >= 0)
                     {
                         break;
                     }
-                    if (string.Equals(text.Substring(1, text.Length - 2).Trim(), section, StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(line.Substring(1, line.Length - 2).Trim(), section, StringComparison.OrdinalIgnoreCase))
                     {
                         start = i + 1;
                     }
@@ -110,12 +110,12 @@ namespace km_balance_c
                 {
                     continue;
                 }
-                if (text != "")
+                if (line != "")
                 {
                     end = i + 1;
                 }
-                int eq = text.IndexOf('=');
-                if (key != null && eq > 0 && string.Equals(text.Substring(0, eq).Trim(), key, StringComparison.OrdinalIgnoreCase))
+                int eq = line.IndexOf('=');
+                if (key != null && eq > 0 && string.Equals(line.Substring(0, eq).Trim(), key, StringComparison.OrdinalIgnoreCase))
                 {
                     return i;
                 }

@@ -78,19 +78,19 @@ namespace km_balance_c
             return list;
         }
 
-        public virtual void SetIpToIniFile(List<IPModle> ipLIst)
+        public virtual void SetIpToIniFile(List<IPModle> ipList)
         {
             File.Delete(DefaultIpFile);
-            if (ipLIst == null || ipLIst.Count == 0) return;
+            if (ipList == null || ipList.Count == 0) return;
             Km_IniFile ini = new Km_IniFile(DefaultIpFile);
-            ini.WriteString("CONFIG", "THREADNUM", ipLIst.Count.ToString());
-            for (int i = 0; i < ipLIst.Count; i++)
+            ini.WriteString("CONFIG", "THREADNUM", ipList.Count.ToString());
+            for (int i = 0; i < ipList.Count; i++)
             {
-                ini.WriteString((i + 1).ToString(), "IP", ipLIst[i].IPAddress);
-                ini.WriteString((i + 1).ToString(), "PORT", ipLIst[i].Port);
-                ini.WriteString((i + 1).ToString(), "NAME", ipLIst[i].IsChoose);
-                ini.WriteString((i + 1).ToString(), "MEMO", ipLIst[i].Memo);
-                SetIPMemo(ipLIst[i]);
+                ini.WriteString((i + 1).ToString(), "IP", ipList[i].IPAddress);
+                ini.WriteString((i + 1).ToString(), "PORT", ipList[i].Port);
+                ini.WriteString((i + 1).ToString(), "NAME", ipList[i].IsChoose);
+                ini.WriteString((i + 1).ToString(), "MEMO", ipList[i].Memo);
+                SetIPMemo(ipList[i]);
             }
         }
 

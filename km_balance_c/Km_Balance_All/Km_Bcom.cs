@@ -104,28 +104,28 @@ namespace km_balance_c.Km_Balance_All
 		/// A null or empty list leaves the file untouched. Entries beyond Count from earlier saves
 		/// remain in the file, but THREADNUM stops them being read.
 		/// </summary>
-		public override void SetIpToIniFile(List<IPModle> ipLIst)
+		public override void SetIpToIniFile(List<IPModle> ipList)
 		{
-			if (ipLIst == null)
+			if (ipList == null)
 			{
 				return;
 			}
-			if (ipLIst.Count == 0)
+			if (ipList.Count == 0)
 			{
 				return;
 			}
 			Km_IniFile iniFile = new Km_IniFile();
 			string balance_Type = BalanceType.Substring(0, BalanceType.IndexOf("*"));
-			for (int i = 0; i < ipLIst.Count; i++)
+			for (int i = 0; i < ipList.Count; i++)
 			{
-				IPModle mode = ipLIst[i];
+				IPModle mode = ipList[i];
 				iniFile.WriteStringByFile(this.AllIpFile, (i + 1).ToString(), "IP", mode.IPAddress);
                 iniFile.WriteStringByFile(this.AllIpFile, (i + 1).ToString(), "NAME", mode.BalanceName);
 				iniFile.WriteStringByFile(this.AllIpFile, (i + 1).ToString(), "PORT", mode.Port);
 				iniFile.WriteStringByFile(this.AllIpFile, (i + 1).ToString(), "Choose", mode.IsChoose);
 				base.SetIPMemo(mode);
 			}
-			iniFile.WriteStringByFile(this.AllIpFile, "CONFIG", "THREADNUM", ipLIst.Count.ToString());
+			iniFile.WriteStringByFile(this.AllIpFile, "CONFIG", "THREADNUM", ipList.Count.ToString());
 			iniFile.WriteStringByFile(this.AllIpFile, "CONFIG", "MEDIA", "1");
 		}
 

@@ -84,9 +84,9 @@ namespace km_balance_c.Km_Balance_All
         /// default. Otherwise sections 1..Count are overwritten. Higher sections left from a longer
         /// earlier list stay in the file but are never read, because THREADNUM caps the loop.
         /// </summary>
-        public override void SetIpToIniFile(List<IPModle> ipLIst)
+        public override void SetIpToIniFile(List<IPModle> ipList)
         {
-            if (ipLIst == null || ipLIst.Count == 0)
+            if (ipList == null || ipList.Count == 0)
             {
                 File.Delete(DefaultIpFile);
                 return;
@@ -94,16 +94,16 @@ namespace km_balance_c.Km_Balance_All
 
              Km_IniFile iniFile = new Km_IniFile(DefaultIpFile);
 
-            iniFile.WriteString("CONFIG", "THREADNUM", ipLIst.Count.ToString());
-            for (int i = 0; i < ipLIst.Count; i++)
+            iniFile.WriteString("CONFIG", "THREADNUM", ipList.Count.ToString());
+            for (int i = 0; i < ipList.Count; i++)
             {
                 // Pads the scale number to two digits, e.g. "1" becomes "01", matching the default
                 // file.
-                iniFile.WriteString((i + 1).ToString(), "秤号", ipLIst[i].BalanceName.PadLeft(2,'0'));
-                iniFile.WriteString((i + 1).ToString(), "是否传输", ipLIst[i].IsChoose);
-                iniFile.WriteString((i + 1).ToString(), "IP", ipLIst[i].IPAddress);
+                iniFile.WriteString((i + 1).ToString(), "秤号", ipList[i].BalanceName.PadLeft(2,'0'));
+                iniFile.WriteString((i + 1).ToString(), "是否传输", ipList[i].IsChoose);
+                iniFile.WriteString((i + 1).ToString(), "IP", ipList[i].IPAddress);
 
-                this.SetIPMemo(ipLIst[i]);
+                this.SetIPMemo(ipList[i]);
             }
         }
 

@@ -33,7 +33,7 @@ namespace km_balance_c.Km_Balance_All
             return ipList;
         }
 
-        public override void SetIpToIniFile(List<IPModle> ipLIst)
+        public override void SetIpToIniFile(List<IPModle> ipList)
         {
         }
 

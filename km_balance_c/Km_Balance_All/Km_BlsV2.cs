@@ -295,11 +295,11 @@ namespace km_balance_c.Km_Balance_All
         /// <summary>
         /// 保存IP信息到ini文件
         /// </summary>
-        public override void SetIpToIniFile(List<IPModle> ipLIst)
+        public override void SetIpToIniFile(List<IPModle> ipList)
         {
             // An empty or null list deletes the file. The next GetIpByIniFile then recreates it
             // from BLS.ini or from the sample defaults.
-            if (ipLIst == null || ipLIst.Count == 0)
+            if (ipList == null || ipList.Count == 0)
             {
                 File.Delete(DefaultIpFile);
                 return;
@@ -309,9 +309,9 @@ namespace km_balance_c.Km_Balance_All
             File.Delete(DefaultIpFile);
             Km_IniFile iniFile = new Km_IniFile(DefaultIpFile);
             StringBuilder stringBuilder = new StringBuilder();
-            for (int i = 0; i < ipLIst.Count; i++)
+            for (int i = 0; i < ipList.Count; i++)
             {
-                IPModle scale = ipLIst[i];
+                IPModle scale = ipList[i];
                 iniFile.WriteString((i + 1).ToString(), "configs", scale.IsChoose);
                 iniFile.WriteString((i + 1).ToString(), "IP", scale.IPAddress);
                 iniFile.WriteString((i + 1).ToString(), "PORT", scale.Port);

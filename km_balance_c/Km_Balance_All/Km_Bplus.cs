@@ -110,14 +110,14 @@ namespace km_balance_c.Km_Balance_All
             return ipList;
         }
 
-        public override void SetIpToIniFile(List<IPModle> ipLIst)
+        public override void SetIpToIniFile(List<IPModle> ipList)
         {
             String filename = Km_BalanceParm.FileDir + "\\address_all0104.ini";
             String iniName = Km_BalanceParm.FileDir + "\\scaleaddress0104.ini";
 
             // An empty list clears both address files, so the next load starts from the seeded
             // defaults.
-            if (ipLIst == null || ipLIst.Count == 0)
+            if (ipList == null || ipList.Count == 0)
             {
                 File.Delete(filename);
                 File.Delete(iniName);
@@ -131,11 +131,11 @@ namespace km_balance_c.Km_Balance_All
 
             // Only sections 1..THREADNUM are read back. Sections left over from an earlier, longer
             // list stay in the file but are ignored.
-            inifile.WriteString("CONFIG", "THREADNUM", ipLIst.Count.ToString());
+            inifile.WriteString("CONFIG", "THREADNUM", ipList.Count.ToString());
 
-            for (int i = 0; i < ipLIst.Count; i++)
+            for (int i = 0; i < ipList.Count; i++)
             {
-                IPModle moudle = ipLIst[i];
+                IPModle moudle = ipList[i];
                 inifile.WriteString((i + 1).ToString(), "IP", moudle.IPAddress);
                 inifile.WriteString((i + 1).ToString(), "PORT", moudle.Port);
                 inifile.WriteString((i + 1).ToString(), "NAME", moudle.IsChoose);

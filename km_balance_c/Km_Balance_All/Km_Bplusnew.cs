@@ -115,13 +115,13 @@ namespace km_balance_c.Km_Balance_All
             return ipList;
         }
 
-        public override void SetIpToIniFile(List<IPModle> ipLIst)
+        public override void SetIpToIniFile(List<IPModle> ipList)
         {
             string ipFile = Km_BalanceParm.FileDir + @"\address_all0105.ini";
             string ipScaleFile = Km_BalanceParm.FileDir + @"\scaleaddress0105.ini";
 
             //非直接传称模式 删除IP列表 和 框IP配置文件
-            if (ipLIst == null || ipLIst.Count == 0)
+            if (ipList == null || ipList.Count == 0)
             {
                 // File.Delete does not throw when the file is absent.
                 File.Delete(ipFile);
@@ -136,11 +136,11 @@ namespace km_balance_c.Km_Balance_All
 
             // Only sections 1 to THREADNUM are read back, so sections left over from an earlier,
             // longer list are ignored.
-            kf.WriteString("CONFIG", "THREADNUM", ipLIst.Count.ToString());
+            kf.WriteString("CONFIG", "THREADNUM", ipList.Count.ToString());
             string balanceType = BalanceType.Substring(0, BalanceType.IndexOf("*"));//remove dll name
-            for (int i = 0; i < ipLIst.Count; i++)
+            for (int i = 0; i < ipList.Count; i++)
             {
-                IPModle item = ipLIst[i];
+                IPModle item = ipList[i];
                 kf.WriteString((i + 1).ToString(), "IP", item.IPAddress);
                 kf.WriteString((i + 1).ToString(), "PORT", item.Port);
                 kf.WriteString((i + 1).ToString(), "NAME", item.IsChoose);

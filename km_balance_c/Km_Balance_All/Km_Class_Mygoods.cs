@@ -144,11 +144,11 @@ namespace km_balance_c.Km_Balance_All
             return ipList;
         }
         //将ip写入默认的IP配置文件上
-        public override void SetIpToIniFile(List<IPModle> ipLIst)
+        public override void SetIpToIniFile(List<IPModle> ipList)
         {
             // An empty or null list deletes the file. The next read then writes the two sample
             // scales again.
-            if (ipLIst == null || ipLIst.Count == 0)
+            if (ipList == null || ipList.Count == 0)
             {
                 File.Delete(DefaultIpFile);
                 return;
@@ -158,9 +158,9 @@ namespace km_balance_c.Km_Balance_All
             // saving.
             File.Delete(DefaultIpFile);
             Km_IniFile im = new Km_IniFile(DefaultIpFile);
-            for (int i = 0; i < ipLIst.Count; i++)
+            for (int i = 0; i < ipList.Count; i++)
             {
-                IPModle ipmol = ipLIst[i];
+                IPModle ipmol = ipList[i];
                 // No CONFIG/IP line is written here, so a saved file is always read back through
                 // the numbered-section branch.
                 im.WriteString((i + 1).ToString(), "configs", ipmol.IsChoose);
@@ -580,13 +580,13 @@ namespace km_balance_c.Km_Balance_All
             return ipList;
         }
         //设置秤ip
-        public override void SetIpToIniFile(List<IPModle> ipLIst)
+        public override void SetIpToIniFile(List<IPModle> ipList)
         {
-            if (ipLIst == null)
+            if (ipList == null)
             {
                 return;
             }
-            if (ipLIst.Count == 0)
+            if (ipList.Count == 0)
             {
                 return;
             }
@@ -607,9 +607,9 @@ namespace km_balance_c.Km_Balance_All
             File.Delete(DefaultIpFile_ini);
 
             string typeCode = BalanceType.Substring(0, BalanceType.IndexOf("*"));
-            for (int i = 0; i < ipLIst.Count; i++)
+            for (int i = 0; i < ipList.Count; i++)
             {
-                IPModle ipmol = ipLIst[i];
+                IPModle ipmol = ipList[i];
                 // Supplier, class and memo for each scale are stored in the main INI under the
                 // type code, keyed by IP plus a suffix. Two scales with the same IP therefore
                 // share these values.

@@ -132,12 +132,12 @@ namespace km_balance_c.Km_Balance_All
         /// <summary>
         /// 将秤IP地址存储到ini文件
         /// </summary>
-        /// <param name="ipLIst"></param>
-        public override void SetIpToIniFile(List<IPModle> ipLIst)
+        /// <param name="ipList"></param>
+        public override void SetIpToIniFile(List<IPModle> ipList)
         {
             // A null or empty list deletes the file, so the next read recreates the three default
             // scales.
-            if (ipLIst == null || ipLIst.Count == 0)
+            if (ipList == null || ipList.Count == 0)
             {
                 File.Delete(DefaultIpFile);
                 return;
@@ -149,10 +149,10 @@ namespace km_balance_c.Km_Balance_All
 
             iniFile.WriteString("CONFIG", "DibalCom安装路径", Km_BalanceParm.FileDir + "\\DibalCOM\\");
             iniFile.WriteString("CONFIG", "组号", "00");
-            iniFile.WriteString("CONFIG", "多秤传输", ipLIst.Count.ToString());
-            for (int i = 0; i < ipLIst.Count; i++)
+            iniFile.WriteString("CONFIG", "多秤传输", ipList.Count.ToString());
+            for (int i = 0; i < ipList.Count; i++)
             {
-                IPModle item = ipLIst[i];
+                IPModle item = ipList[i];
                 iniFile.WriteString((i + 1).ToString(), "秤号", item.BalanceName);
                 iniFile.WriteString((i + 1).ToString(), "迪宝秤IP地址", item.IPAddress);
                 iniFile.WriteString((i + 1).ToString(), "configs", item.IsChoose);

@@ -120,12 +120,12 @@ namespace km_balance_c.Km_Balance_All
        /// <summary>
        /// 把所有秤的文件全部覆盖 
        /// </summary>
-       /// <param name="ipLIst"></param>
-       public override void SetIpToIniFile(List<IPModle> ipLIst)
+       /// <param name="ipList"></param>
+       public override void SetIpToIniFile(List<IPModle> ipList)
        {
            // A null or empty list deletes the file; the next GetIpByIniFile then writes the two
            // sample entries again.
-           if (ipLIst == null || ipLIst.Count == 0)
+           if (ipList == null || ipList.Count == 0)
            {
                File.Delete(DefaultIpFile);
                return;
@@ -136,9 +136,9 @@ namespace km_balance_c.Km_Balance_All
            // from 1 in list order.
            File.Delete(DefaultIpFile);
            Km_IniFile Df_SetIpfile = new Km_IniFile(DefaultIpFile);
-           for (int i = 0; i < ipLIst.Count; i++)
+           for (int i = 0; i < ipList.Count; i++)
            {
-               IPModle newMode = ipLIst[i];
+               IPModle newMode = ipList[i];
                Df_SetIpfile.WriteString((i + 1).ToString(), "configs", newMode.IsChoose);
                Df_SetIpfile.WriteString((i + 1).ToString(), "IP", newMode.IPAddress);
                Df_SetIpfile.WriteString((i + 1).ToString(), "PORT", newMode.Port);

@@ -99,13 +99,13 @@ namespace km_balance_c.Km_Balance_All
             }
             return tlist;
         }
-        public override void SetIpToIniFile(List<IPModle> ipLIst)
+        public override void SetIpToIniFile(List<IPModle> ipList)
         {
             string _ipAddressFile = Km_BalanceParm.FileDir + "\\address_all0102.ini";
             string _scaleAddressFile = Km_BalanceParm.FileDir + "\\scaleaddress0102.ini";
             // A null or empty list deletes both address files and leaves the Transscale files
             // untouched.
-            if (ipLIst == null || ipLIst.Count == 0)
+            if (ipList == null || ipList.Count == 0)
             {
                 File.Delete(_ipAddressFile);
                 File.Delete(_scaleAddressFile);
@@ -114,10 +114,10 @@ namespace km_balance_c.Km_Balance_All
             StringBuilder plus = new StringBuilder();
             Km_IniFile ni = new Km_IniFile(_ipAddressFile);
             Km_IniFile kif = new Km_IniFile(Km_BalanceParm.IniFileName);
-            ni.WriteString("CONFIG", "THREADNUM", ipLIst.Count.ToString());
-            for (int i = 0; i < ipLIst.Count; i++)
+            ni.WriteString("CONFIG", "THREADNUM", ipList.Count.ToString());
+            for (int i = 0; i < ipList.Count; i++)
             {
-                IPModle scale = ipLIst[i];
+                IPModle scale = ipList[i];
                 ni.WriteString((i + 1).ToString(), "IP", scale.IPAddress);
                 ni.WriteString((i + 1).ToString(), "PORT", scale.Port);
                 ni.WriteString((i + 1).ToString(), "NAME", scale.IsChoose);

@@ -92,19 +92,19 @@ namespace km_balance_c.Km_Balance_All
         /// A null or empty list deletes the file. Nothing here removes sections above the new
         /// count, and readers stop at THREADNUM, so such sections are ignored.
         /// </summary>
-        public override void SetIpToIniFile(List<IPModle> ipLIst)
+        public override void SetIpToIniFile(List<IPModle> ipList)
         {
 
-            if (ipLIst == null || ipLIst.Count == 0)
+            if (ipList == null || ipList.Count == 0)
             {
                 File.Delete(DefaultIpFile);
                 return;
             }
             Km_IniFile ni = new Km_IniFile(DefaultIpFile);
-            ni.WriteString("CONFIG", "THREADNUM", ipLIst.Count.ToString());
-            for (int i = 0; i < ipLIst.Count; i++)
+            ni.WriteString("CONFIG", "THREADNUM", ipList.Count.ToString());
+            for (int i = 0; i < ipList.Count; i++)
             {
-                IPModle scale = ipLIst[i];
+                IPModle scale = ipList[i];
                 ni.WriteString((i + 1).ToString(), "IP", scale.IPAddress);
                 ni.WriteString((i + 1).ToString(), "PORT", scale.Port);
                 ni.WriteString((i + 1).ToString(), "NAME", scale.IsChoose);

@@ -97,11 +97,11 @@ namespace km_balance_c.Km_Balance_All
         }
 
         //保存IP参数： 到 DefaultIpFile
-        public override void SetIpToIniFile(List<IPModle> ipLIst)
+        public override void SetIpToIniFile(List<IPModle> ipList)
         {
             // The file is always deleted first. An empty or null list leaves no file, so the next
             // GetIpByIniFile writes the two sample addresses again.
-            if (ipLIst == null || ipLIst.Count <= 0)
+            if (ipList == null || ipList.Count <= 0)
             {
                 File.Delete(this.DefaultIpFile);
                 return;
@@ -113,9 +113,9 @@ namespace km_balance_c.Km_Balance_All
             Km_IniFile iniFile = new Km_IniFile(this.DefaultIpFile);
             // Sections are renumbered 1 to n in list order, so an address's BalanceName can change
             // after a save.
-            for (int j = 0; j < ipLIst.Count; j++)
+            for (int j = 0; j < ipList.Count; j++)
             {
-                IPModle modle = ipLIst[j];
+                IPModle modle = ipList[j];
                 iniFile.WriteString((j + 1).ToString(), "configs", modle.IsChoose);
                 iniFile.WriteString((j + 1).ToString(), "IP", modle.IPAddress);
                 iniFile.WriteString((j + 1).ToString(), "PORT", modle.Port);
@@ -617,10 +617,10 @@ namespace km_balance_c.Km_Balance_All
         }
 
         //保存IP参数： 到 DefaultIpFile
-        public override void SetIpToIniFile(List<IPModle> ipLIst)
+        public override void SetIpToIniFile(List<IPModle> ipList)
         {
             // The file is always deleted first, and an empty or null list leaves no file at all.
-            if (ipLIst == null || ipLIst.Count <= 0)
+            if (ipList == null || ipList.Count <= 0)
             {
                 File.Delete(this.DefaultIpFile);
                 return;
@@ -631,9 +631,9 @@ namespace km_balance_c.Km_Balance_All
             }
             Km_IniFile ipfile = new Km_IniFile(this.DefaultIpFile);
             Km_IniFile parmIniFile = new Km_IniFile(Km_BalanceParm.IniFileName);
-            for (int j = 0; j < ipLIst.Count; j++)
+            for (int j = 0; j < ipList.Count; j++)
             {
-                IPModle modle = ipLIst[j];
+                IPModle modle = ipList[j];
                 ipfile.WriteString((j + 1).ToString(), "configs", modle.IsChoose);
                 ipfile.WriteString((j + 1).ToString(), "IP", modle.IPAddress);
                 ipfile.WriteString((j + 1).ToString(), "PORT", modle.Port);

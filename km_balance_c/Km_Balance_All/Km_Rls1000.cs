@@ -130,19 +130,19 @@ namespace km_balance_c.Km_Balance_All
             return ipList;
         }
 
-        public override void SetIpToIniFile(List<IPModle> ipLIst)
+        public override void SetIpToIniFile(List<IPModle> ipList)
         {
-            if (ipLIst == null)
+            if (ipList == null)
                 return;
-            if (ipLIst.Count == 0)
+            if (ipList.Count == 0)
                 return;
             Km_IniFile iniFile = new Km_IniFile(DefaultIpFile);
             Km_IniFile parmIniFile = new Km_IniFile(Km_BalanceParm.IniFileName);
             parmIniFile.DeleteSection(BalanceType.Substring(0, BalanceType.IndexOf("*")));
             string ipstr = "";
-            for (int i = 0; i < ipLIst.Count; i++)
+            for (int i = 0; i < ipList.Count; i++)
             {
-                IPModle scale = ipLIst[i];
+                IPModle scale = ipList[i];
                 iniFile.WriteStringByFile(DefaultIpFile, (i + 1).ToString(), "IP", scale.IPAddress);
                 iniFile.WriteStringByFile(DefaultIpFile, (i + 1).ToString(), "PORT", scale.Port);
                 iniFile.WriteStringByFile(DefaultIpFile, (i + 1).ToString(), "configs", scale.IsChoose);
@@ -154,7 +154,7 @@ namespace km_balance_c.Km_Balance_All
             iniFile.WriteStringByFile(DefaultIpFile, "CONFIG", "容大RSL1000条码标签秤IP地址", ipstr);
             for (int j = 1; j <= 100; j++)
             {
-                if (j > ipLIst.Count)
+                if (j > ipList.Count)
                 {
                     iniFile.DeleteSection(j.ToString());
                 }

@@ -188,9 +188,9 @@ namespace km_balance_c.Km_Balance_All
 							fileWrite.WriteString(i_Ipnum.ToString(), "IP", ip.IPAddress);
 							fileWrite.WriteString(i_Ipnum.ToString(), "PORT", ip.Port);
 							fileWrite.WriteString(i_Ipnum.ToString(), "NAME", ip.BalanceName);
-							// m makes Balance_Exp write c:\output{m}.txt and set plufile to that
+							// outputNo makes Balance_Exp write c:\output{outputNo}.txt and set plufile to that
 							// path for the list line below.
-							this.m = i_Ipnum.ToString();
+							this.outputNo = i_Ipnum.ToString();
 							this.Balance_Exp(dt, ip);
 							string sfilename = Km_BalanceParm.FileDir + "\\Acs-JJ-PLU" + i_Ipnum.ToString() + ".txt";
 							if (this.plufile != "")
@@ -341,9 +341,9 @@ namespace km_balance_c.Km_Balance_All
 				{
 					scontent.AppendLine(this.ComponenttoStr(item, b_component));
 				}
-				if (this.m != "" && mode != null)
+				if (this.outputNo != "" && mode != null)
 				{
-					this.plufile = "c:\\output" + this.m + ".txt";
+					this.plufile = "c:\\output" + this.outputNo + ".txt";
 					Km_Balance_Class.Writefile(this.plufile, scontent.ToString());
 				}
 				else
@@ -462,7 +462,7 @@ namespace km_balance_c.Km_Balance_All
 		/// Set per scale by Balance_Trans. When it is empty, or Balance_Exp is given no scale,
 		/// Balance_Exp writes to PLUFileName instead.
 		/// </summary>
-		public string m = "";
+		public string outputNo = "";
 
 		public string plufile = "";
 

@@ -180,7 +180,7 @@ namespace km_balance_c.Km_Balance_All
             }
         }
 
-        public String k = "";
+        public String outputNo = "";
         public String plufile = "";
 
         public override int Balance_Trans(System.Data.DataTable dt)
@@ -271,10 +271,10 @@ namespace km_balance_c.Km_Balance_All
                 chooseIps.Add(ipList[i]);
 
                 // Reset before every scale so Balance_Exp falls back to PLUFileName, and a file
-                // name left from the previous scale is never reused. Setting k makes Balance_Exp
-                // write "c:\output" + k + ".txt" and store that path in plufile. k is cleared after
+                // name left from the previous scale is never reused. Setting outputNo makes Balance_Exp
+                // write "c:\output" + outputNo + ".txt" and store that path in plufile. outputNo is cleared after
                 // the last scale, so that an export writes PLUFileName.
-                k = "";
+                outputNo = "";
                 plufile = "";
                 DataRow[] rows;
                 if (balanceItemByCls == "1")
@@ -291,7 +291,7 @@ namespace km_balance_c.Km_Balance_All
 
                     }
 
-                    k = (i + 1).ToString();
+                    outputNo = (i + 1).ToString();
                     Balance_Exp(dtTemp, null);
 
                     if (configHeader == "")
@@ -326,7 +326,7 @@ namespace km_balance_c.Km_Balance_All
                 }
 
             }
-            k = "";
+            outputNo = "";
 
             // The library is started only if at least one scale was chosen. The one-second pause
             // follows the call. Status 1 is reported either way, so the user is asked to check
@@ -421,9 +421,9 @@ namespace km_balance_c.Km_Balance_All
                     {
                         stbPlu.AppendLine(ComponenttoStr(item));
                     }
-                    if (k != "")
+                    if (outputNo != "")
                     {
-                        plufile = "c:\\output" + k + ".txt";
+                        plufile = "c:\\output" + outputNo + ".txt";
                         Writefile(plufile, stbPlu.ToString());//                     --写 PLUFile文件
                     }
                     else
@@ -445,11 +445,11 @@ namespace km_balance_c.Km_Balance_All
                 {
                     stbPlu.AppendLine(ComponenttoStr(item));
                 }
-                // k is non-empty only when Balance_Trans runs per class, giving one output file
+                // outputNo is non-empty only when Balance_Trans runs per class, giving one output file
                 // per scale.
-                if (k != "")
+                if (outputNo != "")
                 {
-                    plufile = "c:\\output" + k + ".txt";
+                    plufile = "c:\\output" + outputNo + ".txt";
                     Writefile(plufile, stbPlu.ToString());//                     --写 PLUFile文件
                 }
                 else

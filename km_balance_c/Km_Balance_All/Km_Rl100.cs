@@ -159,11 +159,11 @@ namespace km_balance_c.Km_Balance_All
         public static extern long Transfer_Ethernet(string szTrfout);
 
         /// <summary>
-        /// These fields pass state from Balance_Trans to Balance_Exp. m selects a per-scale output
-        /// file and plufile receives its path, so both must be reset before each scale, and m after the
+        /// These fields pass state from Balance_Trans to Balance_Exp. outputNo selects a per-scale output
+        /// file and plufile receives its path, so both must be reset before each scale, and outputNo after the
         /// last one, so that an export writes PLUFileName.
         /// </summary>
-        public string m = "";
+        public string outputNo = "";
         public string plufile = "";
         private string label = "";
         private string file_label = Km_BalanceParm.FileDir + "\\Item_Label.ini";
@@ -211,7 +211,7 @@ namespace km_balance_c.Km_Balance_All
                     continue;
                 }
                 suclist.Add(ipList[i]);
-                m = "";
+                outputNo = "";
                 plufile = "";
                 // In per-item-class mode each scale gets only its own filtered rows whose
                 // auto_flag is "1". These are written to a separate file per scale.
@@ -226,9 +226,9 @@ namespace km_balance_c.Km_Balance_All
                             dt_filter.ImportRow(row);
                         }
                     }
-                    // m is the scale's 1-based list position, so the second listed scale's
+                    // outputNo is the scale's 1-based list position, so the second listed scale's
                     // products go to c:\output2.txt.
-                    m = (i + 1).ToString();
+                    outputNo = (i + 1).ToString();
                     this.Balance_Exp(dt_filter);
                     if (addrHeader == "")
                     {
@@ -265,7 +265,7 @@ namespace km_balance_c.Km_Balance_All
                     plus.Append((i + 1).ToString() + ":" + Km_BalanceParm.PLUFileName + "\r\n");
                 }
             }
-            m = "";
+            outputNo = "";
             // The library is called once for all reachable scales, after both files are complete,
             // and only if at least one scale answered the ping.
             if (suclist.Count > 0)
@@ -341,9 +341,9 @@ namespace km_balance_c.Km_Balance_All
                     {
                         file_cont.AppendLine(this.ComponenttoStr(item));
                     }
-                    if (m != "")
+                    if (outputNo != "")
                     {
-                        plufile = @"c:\output" + m + ".txt";
+                        plufile = @"c:\output" + outputNo + ".txt";
                         Km_Balance_Class.Writefile(plufile, file_cont.ToString(), null);
                     }
                     else
@@ -364,11 +364,11 @@ namespace km_balance_c.Km_Balance_All
                 {
                     file_cont.AppendLine(this.ComponenttoStr(item));
                 }
-                // When m is set, the file name carries the scale's position and the path is kept
+                // When outputNo is set, the file name carries the scale's position and the path is kept
                 // in plufile for the Transscale line.
-                if (m != "")
+                if (outputNo != "")
                 {
-                    plufile = @"c:\output" + m + ".txt";
+                    plufile = @"c:\output" + outputNo + ".txt";
                     Km_Balance_Class.Writefile(plufile, file_cont.ToString(), null);
                 }
                 else

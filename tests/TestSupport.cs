@@ -107,17 +107,17 @@ namespace BalanceTool.Tests
 
         public static string StartStoreService(string data = null)
         {
-            int port = new Random().Next(20000, 30000);
             string script = Path.GetFullPath(Path.Combine(OutDir, "..", "..", "stubs", "store_service", "store_service.py"));
-            Process process = Process.Start(new ProcessStartInfo("python3", "\"" + script + "\" --stdin --port " + port + (data == null ? "" : " --data \"" + data + "\""))
+            Process process = Process.Start(new ProcessStartInfo("python3", "\"" + script + "\" --stdin --port 0" + (data == null ? "" : " --data \"" + data + "\""))
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true
             });
-            Assert.StartsWith("listening", process.StandardOutput.ReadLine());
+            string listening = process.StandardOutput.ReadLine();
+            Assert.StartsWith("listening on ", listening);
             Services.Add(process);
-            return "http://127.0.0.1:" + port;
+            return listening.Substring("listening on ".Length);
         }
 
         /// <summary>

@@ -9,6 +9,7 @@ export MONO_IOMAP=all
 [ -f "$bin/km_balance_c.exe" ] || dotnet build "$top/km_balance_c/km_balance_c.csproj" || exit 1
 [ -f "$bin/balance.ini" ] || cp "$top/stubs/balance.ini" "$bin/balance.ini"
 mkdir -p "$bin/c:"    # drive C: (c:\output1.txt is c:/output1.txt below the program folder)
+[ -e "$bin/C:" ] || ln -s c: "$bin/C:"    # C:\output.txt too: one drive, both spellings
 csharp -e "Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@\"Software\KM\BalanceTool\").SetValue(\"BalanceToolDir\", \"$bin\");"
 python3 "$top/stubs/store_service/store_service.py" --port 18080 &
 service=$!
